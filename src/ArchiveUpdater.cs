@@ -1,0 +1,131 @@
+using System;
+using System.IO;
+using App.Views;
+using Ionic.Zip;
+using Ionic.Zlib;
+
+public static class ArchiveUpdater
+{
+	public static bool UpdateFromArchive(string originalPackagePath,
+									string newPackagePath,
+									string assetsPath,
+									Action<byte> progressCallback)
+	{
+		if (!File.Exists(assetsPath))
+		{
+			throw new Exception("Package builder not found: " + assetsPath);
+		}
+
+		if (!File.Exists(originalPackagePath))
+		{
+			throw new Exception("Package builder not found: " + originalPackagePath);
+		}
+
+		// Clears any earlier output first, so a failed run never leaves a stale package behind.
+		FileSystemHelper.DeleteFileSafe(newPackagePath);
+
+		var originalPackageTempDir = PathHelpers.GetTempFilePath(originalPackagePath + "_");
+		var packageTempDir = PathHelpers.GetTempFilePath(newPackagePath + "_");
+		var assetsTempDir = PathHelpers.GetTempFilePath(assetsPath + "_");
+		// Trimming the separator keeps the suffix on the same name instead of making it a child
+		// entry of the temp directory.
+		var extractedPackagePath = originalPackageTempDir.TrimEnd(Path.DirectorySeparatorChar) + "_new";
+		var compressedPackagePath = packageTempDir.TrimEnd(Path.DirectorySeparatorChar) + "_new_";
+		var mergedPackagePath = packageTempDir.TrimEnd(Path.DirectorySeparatorChar) + "_new";
+
+		// Removes leftovers of an interrupted run so extraction and compression start from empty
+		// paths.
+		FileSystemHelper.DeleteFileSafe(newPackagePath);
+		FileSystemHelper.DeleteDirectoryTree(originalPackageTempDir);
+		FileSystemHelper.DeleteDirectoryTree(packageTempDir);
+		FileSystemHelper.DeleteDirectoryTree(assetsTempDir);
+		FileSystemHelper.DeleteFileSafe(extractedPackagePath);
+		FileSystemHelper.DeleteFileSafe(compressedPackagePath);
+		FileSystemHelper.DeleteFileSafe(mergedPackagePath);
+
+		try
+		{
+			// extract asset bundle
+			ArchiveHelper.ExtractArchive(assetsPath,
+										 assetsTempDir,
+										 zip => ArchiveHelper.TrackExtractProgress(zip, 0, 15, progressCallback));
+						
+			// extracting original package
+			ZipHelper.ExtractZipEntries(originalPackagePath,
+										extractedPackagePath,
+										15,
+										40,
+										progressCallback);
+
+			FileSystemHelper.DeleteDirectoryTree(originalPackageTempDir);
+			
+			// merge asset bundle into package
+			var assetBundleFilePath = Directory.GetFiles(assetsTempDir)[0];
+			ArchiveAssetBundleIntoPackage(packagePath: extractedPackagePath,
+										  outputPath: mergedPackagePath,
+										  assetBundleFilePath: assetBundleFilePath);
+			
+			progressCallback(50);
+			FileSystemHelper.DeleteFileSafe(compressedPackagePath);
+
+			ZipHelper.CompressFiles(mergedPackagePath,
+									compressedPackagePath,
+									50,
+									100,
+									progressCallback,
+									CompressionLevel.Level5);
+
+			FileSystemHelper.DeleteFileSafe(mergedPackagePath);
+
+			// relocate the package to an output path
+			FileSystemHelper.MoveFileSafe(compressedPackagePath, newPackagePath, true);
+		}
+		catch (Exception ex)
+		{
+			FileSystemHelper.DeleteFileSafe(newPackagePath);
+			FileSystemHelper.DeleteFileSafe(mergedPackagePath);
+			FileSystemHelper.DeleteFileSafe(compressedPackagePath);
+			// The downloaded bundle is deleted on failure, so it has to be downloaded again before
+			// a retry.
+			FileSystemHelper.DeleteFileSafe(assetsPath);
+			
+			AppServices.GetLogger().Error(ex, "Error building package");
+			// Reports the failure to the user through the notifier instead of throwing, and the
+			// caller gets false.
+			AppServices.GetNotifier().Unsubscribe(
+				() => AppServices.GetStore().ShowMessage(
+					LocalizedStrings.LocalizedText90(),
+					LocalizedStrings.LocalizedText89() + ex.Message,
+					null,
+					ResourceStrings.GetString(-2135200687),
+					false));
+			return false;
+		}
+		finally
+		{
+			// Runs on success and on failure, so temporary extraction output never outlives the
+			// call.
+			FileSystemHelper.DeleteDirectoryTree(originalPackageTempDir);
+			FileSystemHelper.DeleteDirectoryTree(packageTempDir);
+			FileSystemHelper.DeleteDirectoryTree(assetsTempDir);
+			FileSystemHelper.DeleteFileSafe(extractedPackagePath);
+		}
+
+		return true;
+	}
+	
+	private static void ArchiveAssetBundleIntoPackage(string packagePath,
+													  string outputPath,
+													  string assetBundleFilePath)
+	{
+		using (var package = FileSystemHelper.OpenReadSafe(packagePath))
+		using (var assetBundle = FileSystemHelper.OpenReadSafe(assetBundleFilePath))
+		using (var output = FileSystemHelper.OpenFileSafe(outputPath, FileMode.Create))
+		{
+			// Checks for room for both inputs before merging, so a full disk fails early rather
+			// than midway.
+			FileSystemHelper.EnsureFreeSpace(outputPath, package.Length + assetBundle.Length);
+			StreamMerger.Merge(package, assetBundle, output);
+		}
+	}
+}

@@ -1,0 +1,369 @@
+using System;
+using System.Threading;
+using App.Views;
+
+public sealed class DownloadJob
+{
+    public readonly string sourceUrl;
+
+    public readonly string targetPath;
+
+    public readonly Action<PackageRef> onFinished;
+
+    public readonly Action<PackageRef> onCancelled;
+
+    public readonly Action<bool> onActiveChanged;
+
+    public readonly string category;
+
+    private bool isStarted;
+
+    private byte progress;
+
+    private long bytesDone;
+
+    private long bytesTotal;
+
+    private long speed;
+
+    private DownloadState state;
+
+    private Action<byte> onProgressChanged;
+
+    private Action<long> onBytesDoneChanged;
+
+    private Action<long> onBytesTotalChanged;
+
+    private Action<long> onSpeedChanged;
+
+    private Action<DownloadState> onStatusChanged;
+
+    private ProductInstall host;
+
+    private bool canResume;
+
+    private string title;
+
+    public DownloadJob(ProductInstall host,
+                       string title,
+                       string category,
+                       string sourceUrl,
+                       string targetPath,
+                       Action<PackageRef> onFinished,
+                       Action<PackageRef> onCancelled,
+                       Action<bool> onActiveChanged)
+    {
+        this.SetHost(host);
+
+        this.Title = title;
+        this.category = category;
+        this.sourceUrl = sourceUrl;
+        this.targetPath = targetPath;
+        this.onFinished = onFinished;
+        this.onCancelled = onCancelled;
+        this.onActiveChanged = onActiveChanged;
+
+        this.Status = DownloadState.Pending;
+    }
+
+    public void AddProgressHandler(Action<byte> handler)
+    {
+        Action<byte> oldProgress;
+        Action<byte> temp;
+        do
+        {
+            oldProgress = this.onProgressChanged;
+            temp = (Action<byte>)Delegate.Combine(oldProgress, handler);
+        } while (Interlocked.CompareExchange(ref this.onProgressChanged, temp, oldProgress) != oldProgress);
+    }
+
+    public void RemoveProgressHandler(Action<byte> handler)
+    {
+        Action<byte> oldProgress;
+        Action<byte> temp;
+        do
+        {
+            oldProgress = this.onProgressChanged;
+            temp = (Action<byte>)Delegate.Remove(oldProgress, handler);
+        } while (Interlocked.CompareExchange(ref this.onProgressChanged, temp, oldProgress) != oldProgress);
+    }
+
+    public void AddBytesDoneHandler(Action<long> handler)
+    {
+        Action<long> oldProgress;
+        Action<long> temp;
+        do
+        {
+            oldProgress = this.onBytesDoneChanged;
+            temp = (Action<long>)Delegate.Combine(oldProgress, handler);
+        } while (Interlocked.CompareExchange(ref this.onBytesDoneChanged,
+                                             temp,
+                                             oldProgress)
+                 != oldProgress);
+    }
+
+    public void RemoveBytesDoneHandler(Action<long> handler)
+    {
+        Action<long> oldProgress;
+        Action<long> temp;
+        do
+        {
+            oldProgress = this.onBytesDoneChanged;
+            temp = (Action<long>)Delegate.Remove(oldProgress, handler);
+        } while (Interlocked.CompareExchange(ref this.onBytesDoneChanged,
+                                             temp,
+                                             oldProgress)
+                 != oldProgress);
+    }
+
+    public void AddBytesTotalHandler(Action<long> handler)
+    {
+        Action<long> oldProgress;
+        Action<long> temp;
+        do
+        {
+            oldProgress = this.onBytesTotalChanged;
+            temp = (Action<long>)Delegate.Combine(oldProgress, handler);
+        } while (Interlocked.CompareExchange(ref this.onBytesTotalChanged,
+                                             temp,
+                                             oldProgress)
+                 != oldProgress);
+    }
+
+    public void RemoveBytesTotalHandler(Action<long> handler)
+    {
+        Action<long> oldProgress;
+        Action<long> temp;
+        do
+        {
+            oldProgress = this.onBytesTotalChanged;
+            temp = (Action<long>)Delegate.Remove(oldProgress, handler);
+        } while (Interlocked.CompareExchange(ref this.onBytesTotalChanged,
+                                             temp,
+                                             oldProgress)
+                 != oldProgress);
+    }
+
+    public void AddSpeedHandler(Action<long> handler)
+    {
+        Action<long> oldProgress;
+        Action<long> temp;
+        do
+        {
+            oldProgress = this.onSpeedChanged;
+            temp = (Action<long>)Delegate.Combine(oldProgress, handler);
+        } while (Interlocked.CompareExchange(ref this.onSpeedChanged,
+                                             temp,
+                                             oldProgress)
+                 != oldProgress);
+    }
+
+    public void RemoveSpeedHandler(Action<long> handler)
+    {
+        Action<long> oldProgress;
+        Action<long> temp;
+        do
+        {
+            oldProgress = this.onSpeedChanged;
+            temp = (Action<long>)Delegate.Remove(oldProgress, handler);
+        } while (Interlocked.CompareExchange(ref this.onSpeedChanged,
+                                             temp,
+                                             oldProgress)
+                 != oldProgress);
+    }
+
+    public void AddStatusHandler(Action<DownloadState> handler)
+    {
+        Action<DownloadState> oldProgress;
+        Action<DownloadState> temp;
+        do
+        {
+            oldProgress = this.onStatusChanged;
+            temp = (Action<DownloadState>)Delegate.Combine(oldProgress, handler);
+        } while (Interlocked.CompareExchange(ref this.onStatusChanged, temp, oldProgress) != oldProgress);
+    }
+
+    public void RemoveStatusHandler(Action<DownloadState> handler)
+    {
+        Action<DownloadState> oldProgress;
+        Action<DownloadState> temp;
+        do
+        {
+            oldProgress = this.onStatusChanged;
+            temp = (Action<DownloadState>)Delegate.Remove(oldProgress, handler);
+        } while (Interlocked.CompareExchange(ref this.onStatusChanged, temp, oldProgress) != oldProgress);
+    }
+
+    public ProductInstall GetHost()
+    {
+        return this.host;
+    }
+
+    public void SetHost(ProductInstall value)
+    {
+        this.host = value;
+    }
+
+    public bool IsStarted()
+    {
+        return this.isStarted;
+    }
+
+    public void SetStarted(bool value)
+    {
+        if (this.isStarted == value)
+        {
+            return;
+        }
+
+        this.isStarted = value;
+        if (this.isStarted)
+        {
+            if (this.CanResume())
+            {
+                this.Cancel();
+            }
+        }
+    }
+
+    public bool CanResume()
+    {
+        return this.canResume;
+    }
+
+    public void SetCanResume(bool value)
+    {
+        this.canResume = value;
+    }
+
+    public byte Progress
+    {
+        get { return this.progress; }
+
+        set
+        {
+            if (this.progress == value)
+            {
+                return;
+            }
+
+            this.progress = value;
+            this.onProgressChanged?.Invoke(value);
+        }
+    }
+
+    public long GetBytesDone()
+    {
+        return this.bytesDone;
+    }
+
+    public void SetBytesDone(long value)
+    {
+        if (value == this.bytesDone)
+        {
+            return;
+        }
+
+        this.bytesDone = value;
+        this.onBytesDoneChanged?.Invoke(value);
+    }
+
+    public long GetBytesTotal()
+    {
+        return this.bytesTotal;
+    }
+
+    public void SetBytesTotal(long value)
+    {
+        if (value == this.bytesTotal)
+        {
+            return;
+        }
+
+        this.bytesTotal = value;
+        this.onBytesTotalChanged?.Invoke(value);
+    }
+
+    public long GetSpeed()
+    {
+        return this.speed;
+    }
+
+    public void SetSpeed(long value)
+    {
+        if (value == this.speed)
+        {
+            return;
+        }
+
+        this.speed = value;
+        this.onSpeedChanged?.Invoke(value);
+    }
+
+    public DownloadState Status
+    {
+        get { return this.state; }
+
+        set
+        {
+            if (this.state == value)
+            {
+                return;
+            }
+
+            this.state = value;
+            this.onStatusChanged?.Invoke(this.state);
+
+            var callback = this.onActiveChanged;
+            if (callback != null)
+            {
+                if (this.state == DownloadState.Paused)
+                {
+                    callback(true);
+                }
+                else if (this.state == DownloadState.InProgress
+                         || this.state == DownloadState.Preparing)
+                {
+                    callback(false);
+                }
+            }
+        }
+    }
+
+    public string Title
+    {
+        get { return this.title; }
+
+        set { this.title = value; }
+    }
+
+    public void Cancel()
+    {
+        if (!this.IsStarted())
+        {
+            throw new Exception(ResourceStrings.AcquireStringAt(-2135208497));
+        }
+
+        Status = DownloadState.Cancelled;
+
+        AppServices.GetLogger().Log(ResourceStrings.AcquireStringAt(-2135208467) + this, LogLevel.Info);
+        this.onCancelled?.Invoke(new PackageRef(this.sourceUrl, this.category, ResultState.Cancelled));
+    }
+
+    public void Pause()
+    {
+        if (!this.CanResume())
+        {
+            throw new Exception(ResourceStrings.AcquireStringAt(-2135208563));
+        }
+
+        Status = DownloadState.Paused;
+        this.SetSpeed(0);
+        AppServices.GetLogger().Log(ResourceStrings.AcquireStringAt(-2135208532) + this, LogLevel.Info);
+    }
+
+    public override string ToString()
+    {
+        return string.Format(ResourceStrings.AcquireStringAt(-2135208625), Title, this.sourceUrl, this.category);
+    }
+}

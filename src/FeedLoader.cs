@@ -1,0 +1,132 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Net;
+using System.Xml.Linq;
+
+public static class FeedLoader
+{
+    public static void DownloadFeed(string requestUrl,
+                                    Action<List<FeedItem>> responseHandler,
+                                    Action requestErrorHandler)
+    {
+        FeedDownloadState context = new FeedDownloadState();
+        context.url = requestUrl;
+        context.onError = requestErrorHandler;
+        context.onSuccess = responseHandler;
+
+        if (context.onSuccess == null)
+        {
+            throw new ArgumentNullException(ResourceStrings.AcquireStringAt(-2135209996));
+        }
+
+        context.webClient = new WebClient();
+        context.webClient.DownloadStringCompleted += context.OnDownloadCompleted;
+        AppServices.GetLogger().Log(ResourceStrings.AcquireStringAt(-2135210111) + context.url, LogLevel.Info);
+        context.webClient.DownloadStringAsync(new Uri(context.url));
+    }
+
+    private static List<FeedItem> BuildProjectList(XDocument xd)
+    {
+        List<FeedItem> projects = new List<FeedItem>();
+
+        try
+        {
+            foreach (XElement e in xd.Root.Element(ResourceStrings.AcquireStringAt(-2135210067))
+                                     .Elements(ResourceStrings.AcquireStringAt(-2135210049)))
+            {
+                string id = e.Element(ResourceStrings.AcquireStringAt(-2135209484)).Value;
+                string name = System.Net.WebUtility.HtmlDecode(
+                    XElementExtensions.ToStringOrDefault(e.Element(ResourceStrings.AcquireStringAt(-2135209655)),
+                                                         string.Empty)
+                                      .Trim());
+                string summary = XElementExtensions.ToStringOrDefault(
+                    e.Element(ResourceStrings.AcquireStringAt(-2135210060)),
+                    string.Empty);
+                string lastTimestamp = e.Element(ResourceStrings.AcquireStringAt(-2135210175)).Value;
+                DateTime timestamp;
+                try
+                {
+                    timestamp =
+                        DateTime.ParseExact(lastTimestamp,
+                                            ResourceStrings.AcquireStringAt(-2135210157),
+                                            System.Globalization.CultureInfo.InvariantCulture);
+                }
+                catch
+                {
+                    // let's use loose parsing
+                    timestamp = DateTime.Parse(lastTimestamp, System.Globalization.CultureInfo.InvariantCulture);
+                }
+
+                projects.Add(new FeedItem(id, name, summary, timestamp));
+            }
+        }
+        catch
+        {
+        }
+
+        return projects;
+    }
+
+    private sealed class FeedDownloadState
+    {
+        public WebClient webClient;
+        public string url;
+        public Action onError;
+        public Action<List<FeedItem>> onSuccess;
+
+        internal void OnDownloadCompleted(object sender, DownloadStringCompletedEventArgs e)
+        {
+            List<FeedItem> projects;
+
+            this.webClient.DownloadStringCompleted -= this.OnDownloadCompleted;
+
+            if (e.Error != null)
+            {
+                AppServices.GetLogger().LogException(e.Error, ResourceStrings.AcquireStringAt(-2135210309) + this.url);
+                this.onError?.Invoke();
+                return;
+            }
+
+            if (e.Cancelled)
+            {
+                AppServices.GetLogger().Log(ResourceStrings.AcquireStringAt(-2135210414) + this.url, LogLevel.Warning);
+                this.onError?.Invoke();
+                return;
+            }
+
+            try
+            {
+                XDocument xmlDoc = XDocument.Parse(e.Result);
+                projects = BuildProjectList(xmlDoc);
+            }
+            catch (Exception ex)
+            {
+                AppServices.GetLogger().LogException(ex, ResourceStrings.AcquireStringAt(-2135210483) + this.url);
+                this.onError?.Invoke();
+                return;
+            }
+
+            AppServices.GetLogger().Log(string.Format(ResourceStrings.AcquireStringAt(-2135210034), this.url, projects.Count),
+                                        LogLevel.Info);
+
+            this.onSuccess(projects);
+        }
+    }
+
+    public struct FeedItem
+    {
+        public readonly DateTime published;
+        public readonly string summary;
+        public readonly string id;
+        public readonly string link;
+
+        public FeedItem(string id, string summary, string link, DateTime published)
+        {
+            this.id = id;
+            this.summary = summary;
+            this.link = link;
+            this.published = published;
+        }
+    }
+}

@@ -1,0 +1,674 @@
+#region using
+
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Windows;
+
+using App.Views;
+
+#endregion
+
+public static class FileSystemHelper
+{
+    public static void EnsureFreeSpace(string path, long minimumFreeSpace)
+    {
+        // The 200 MB margin is added on top of the request; for example, a 1 GB copy needs about
+        // 1.2 GB free before this returns.
+        long requiredFreeSpace = minimumFreeSpace + 200 * 1024 * 1024; // get 200 more MB free
+
+        // Loops until enough space is free: the user is asked, this thread blocks until they
+        // confirm, then space is measured again.
+        while (true)
+        {
+            // Current free disk space.
+            var rootPath = Path.GetDirectoryName(path);
+            // Separators are trimmed so DriveInfo gets a drive name such as "C:" rather than
+            // "C:\".
+            string driveName = Path.GetPathRoot(rootPath)
+                                   .TrimEnd(new[]
+                                       {
+                                           Path.DirectorySeparatorChar,
+                                           Path.AltDirectorySeparatorChar
+                                       });
+
+            var freeSpace = new DriveInfo(driveName).AvailableFreeSpace;
+
+            // Determine whether there is enough free space on current disk.
+            if (requiredFreeSpace <= freeSpace)
+            {
+                // free space is good
+                return;
+            }
+
+            var requestCleanupEvent = new ManualResetEvent(false);
+
+            AppServices.GetNotifier().Unsubscribe(
+                () =>
+                {
+                    AppServices.GetLogger().__n929ad8f02752ed4db642cd82(
+                        string.Format(
+                            ResourceStrings.amq(-2135205231),
+                            FileFormat.FormatByteSize(freeSpace),
+                            FileFormat.FormatByteSize(requiredFreeSpace)),
+                        LogLevel.Warning);
+
+                    AppServices.GetStore().__n6cecfd3eb235a66a02544b91(
+                        LocalizedStrings.LocalizedText42(),
+                        string.Format(
+                            LocalizedStrings.LocalizedText41(),
+                            FileFormat.FormatByteSize(requiredFreeSpace),
+                            driveName),
+                        () => requestCleanupEvent.Set(),
+                        LocalizedStrings.LocalizedText11(),
+                        false);
+                });
+
+            // Blocks the calling thread until the dialog's callback sets the event, so this must
+            // not be called on the UI thread the dialog runs on.
+            requestCleanupEvent.WaitOne();
+        }
+    }
+
+    public static void EnsureFreeSpace(string path, string copyFrom)
+    {
+        // A source that is neither a file nor a folder causes no check at all.
+        if (Directory.Exists(copyFrom))
+        {
+            EnsureFreeSpace(path, GetDirectorySize(copyFrom));
+        }
+        else if (File.Exists(copyFrom))
+        {
+            EnsureFreeSpace(path, GetFileSize(copyFrom));
+        }
+    }
+
+    public static void CopyFileSafe(string source, string destination, bool overwrite)
+    {
+        EnsureDirectory(Path.GetDirectoryName(destination));
+        try
+        {
+            if (!overwrite && File.Exists(destination))
+            {
+                // file will not be copied as the target file already exists
+                return;
+            }
+
+            var xsource = source;
+            var xdestination = destination;
+            var xoverwrite = overwrite;
+            File.Copy(xsource, xdestination, xoverwrite);
+        }
+        catch (System.UnauthorizedAccessException)
+        {
+            var xsa = destination;
+            AskBecauseAccessDeniedFor(xsa);
+            throw;
+        }
+        catch (Exception ex)
+        {
+            // A missing source can't be cured by closing programs, so it is rethrown at once.
+            if (ex is FileNotFoundException)
+            {
+                // rethrow if source file not found
+                throw;
+            }
+
+            // Any other failure retries only if a locking process was dealt with; the retry
+            // recurses, so each user action leads to one more attempt.
+            if (KillLockingProcessesFor(source) || KillLockingProcessesFor(destination))
+            {
+                CopyFileSafe(source, destination, overwrite);
+            }
+            else
+            {
+                throw;
+            }
+        }
+    }
+
+    public static void CopyDirectory(string source, string destination, bool overwrite)
+    {
+        if (!Directory.Exists(source))
+        {
+            return;
+        }
+
+        EnsureDirectory(destination);
+
+        long size = GetDirectorySize(source);
+        EnsureFreeSpace(destination, size);
+
+        foreach (var item in GetRelativeFiles(source, true))
+        {
+            // Relative paths keep their leading separator, so plain concatenation yields a full
+            // path.
+            CopyFileSafe(source + item, destination + item, overwrite);
+        }
+    }
+
+    public static FileStream CreateFileSafe(string filePath)
+    {
+        DeleteFileSafe(filePath);
+        return File.Create(filePath);
+    }
+
+    public static void EnsureDirectory(string path)
+    {
+        try
+        {
+            if (!Directory.Exists(path))
+            {
+                Directory.CreateDirectory(path);
+            }
+        }
+        catch (System.UnauthorizedAccessException)
+        {
+            var x = path;
+            AskBecauseAccessDeniedFor(x);
+            throw;
+        }
+    }
+
+    public static void DeleteEmptyDirectory(string path)
+    {
+        if (!Directory.Exists(path))
+        {
+            return;
+        }
+
+        var directoryInfo = new DirectoryInfo(path);
+        // Deletes only if the directory holds neither files nor subdirectories; otherwise it is
+        // left as is.
+        if (directoryInfo.GetFileSystemInfos().Length == 0)
+        {
+            directoryInfo.Delete();
+        }
+    }
+
+    public static void DeleteDirectoryTree(string pathToDirectory)
+    {
+        if (!Directory.Exists(pathToDirectory))
+        {
+            return;
+        }
+        try
+        {
+            // Files are deleted one by one first so each gets the lock and access prompts before
+            // the recursive delete.
+            string[] directoryItems = GetRelativeFiles(pathToDirectory, true);
+            for (int i = 0; i < directoryItems.Length; ++i)
+            {
+                string directoryItem = directoryItems[i];
+                DeleteFileSafe(pathToDirectory + directoryItem);
+            }
+
+            // Read-only attributes on remaining subdirectories would make the recursive delete
+            // fail.
+            ClearReadOnlyAttributes(new DirectoryInfo(pathToDirectory));
+            Directory.Delete(pathToDirectory, recursive: true);
+        }
+        catch (System.UnauthorizedAccessException)
+        {
+            var xpath = pathToDirectory;
+            AskBecauseAccessDeniedFor(xpath);
+            throw;
+        }
+        catch
+        {
+            if (KillLockingProcessesFor(pathToDirectory))
+            {
+                // try again
+                DeleteDirectoryTree(pathToDirectory);
+                return;
+            }
+
+            throw;
+        }
+    }
+
+    public static void ClearReadOnlyAttributes(System.IO.DirectoryInfo directory)
+    {
+        var subDirs = directory.GetDirectories();
+        for (int i = 0; i < subDirs.Length; ++i)
+        {
+            var subDir = subDirs[i];
+            var subDirRef = subDir;
+            subDir.Attributes = FileAttributes.Normal;
+            ClearReadOnlyAttributes(subDirRef);
+        }
+
+        var files = directory.GetFiles();
+        foreach (var file in files)
+        {
+            file.Attributes = FileAttributes.Normal;
+        }
+    }
+
+    public static void RemoveDirectorySafe(string startLocation)
+    {
+        try
+        {
+            DeleteEmptyDirs(new DirectoryInfo(startLocation));
+        }
+        catch (Exception x)
+        {
+            // Failures are logged and swallowed, so a partly removed tree is not reported to the
+            // caller.
+            AppServices.GetLogger().__n46ef67b8e288b4437e9cfa69(
+                x,
+                "Failed to delete empty directories in '" + startLocation + "'");
+        }
+    }
+
+    public static void DeleteFileSafe(string path)
+    {
+        if (!File.Exists(path))
+        {
+            return;
+        }
+
+        try
+        {
+            var xpath = path;
+            // Clearing attributes first lets read-only files be deleted.
+            File.SetAttributes(xpath, FileAttributes.Normal);
+            var xpath2 = path;
+            File.Delete(xpath2);
+        }
+        catch (System.UnauthorizedAccessException)
+        {
+            var xpath3 = path;
+            AskBecauseAccessDeniedFor(xpath3);
+            throw;
+        }
+        catch
+        {
+            if (KillLockingProcessesFor(path))
+            {
+                // try again
+                DeleteFileSafe(path);
+                return;
+            }
+
+            throw;
+        }
+    }
+
+    public static long GetDirectorySize(string path)
+    {
+        if (!Directory.Exists(path))
+        {
+            return 0;
+        }
+
+        var allFiles = new DirectoryInfo(path).GetFiles("*", SearchOption.AllDirectories);
+        return allFiles.Sum(f => f.Length);
+    }
+
+    /// <summary>
+    ///     Get's the list of files for the given directory.
+    /// </summary>
+    public static string[] GetRelativeFiles(string path, bool recursive)
+    {
+        var directoryItemsFull = Directory.GetFileSystemEntries(
+            path,
+            "*",
+            recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly);
+
+        // Directories are dropped and the root prefix is cut off, so "C:\a\b.txt" under "C:\a"
+        // becomes "\b.txt".
+        var directoryItemsRelative = directoryItemsFull.Where(
+            e => !((File.GetAttributes(e) & FileAttributes.Directory) == FileAttributes.Directory))
+            .Select(file => file.Substring(path.Length))
+            .ToArray();
+        return directoryItemsRelative;
+    }
+
+    public static long GetFileSize(string filePath)
+    {
+        if (!File.Exists(filePath))
+        {
+            // A missing file throws instead of returning zero, unlike GetDirectorySize.
+            throw new Exception("File not exists: " + filePath);
+        }
+
+        return new FileInfo(filePath).Length;
+    }
+
+    public static string GetEntryAssemblyPath()
+    {
+        return Assembly.GetEntryAssembly().Location;
+    }
+
+    public static bool HasProcessesLocking(string path)
+    {
+        if (!File.Exists(path))
+        {
+            return false;
+        }
+
+        if (FileLockScanner.GetLockingProcesses(path).Count == 0)
+        {
+            return false;
+        }
+
+        return true;
+    }
+
+    /// <summary>
+    ///     Moves a file, replacing the target if it already exists.
+    /// </summary>
+    public static void MoveFileSafe(string file, string targetFile, bool overwrite)
+    {
+        if (!File.Exists(file))
+        {
+            throw new FileNotFoundException("File to be moved wasn't found", file);
+        }
+
+        try
+        {
+            EnsureDirectory(Path.GetDirectoryName(targetFile));
+            // Both a file and a directory at the target are removed first, since File.Move fails
+            // when the target exists; overwrite is not consulted.
+            DeleteFileSafe(targetFile);
+            DeleteDirectoryTree(targetFile);
+            File.Move(file, targetFile);
+            return;
+        }
+        catch (System.UnauthorizedAccessException)
+        {
+            // possible reasons: file is locked by some process or 
+            // target already exists and is read-only
+
+            if (!File.Exists(file))
+            {
+                // silently fail - file is already moved (against the background task)
+                return;
+            }
+
+            // If the target still exists the failure is put to the user and rethrown; otherwise
+            // the move is retried.
+            if (File.Exists(targetFile) || Directory.Exists(targetFile))
+            {
+                // target exists but is readonly - strange, but let it be user fault
+                string s = targetFile;
+                AskBecauseAccessDeniedFor(s);
+                throw;
+            }
+
+            // try again
+            MoveFileSafe(file, targetFile, overwrite);
+        }
+        catch
+        {
+            // Either the source or the target may be the locked one, so both are checked; the
+            // second is checked only if the first returns false.
+            if (KillLockingProcessesFor(file) || KillLockingProcessesFor(targetFile))
+            {
+                // trying to kill the locking processes
+                MoveFileSafe(file, targetFile, overwrite);
+                return;
+            }
+
+            throw;
+        }
+    }
+
+    /// <summary>
+    ///     Open a file safe, this is, killing processes that are locking the file.
+    /// </summary>
+    public static FileStream OpenFileSafe(string filePath, FileMode mode)
+    {
+        FileStream fs;
+        try
+        {
+            fs = File.Open(filePath, mode);
+        }
+        catch (System.UnauthorizedAccessException)
+        {
+            var xfilePath = filePath;
+            AskBecauseAccessDeniedFor(xfilePath);
+            throw;
+        }
+        catch
+        {
+            if (KillLockingProcessesFor(filePath))
+            {
+                // retrying by closing the process
+                fs = OpenFileSafe(filePath, mode);
+            }
+            else
+            {
+                throw;
+            }
+        }
+
+        return fs;
+    }
+
+    public static FileStream OpenReadSafe(string filePath)
+    {
+        FileStream stream = null;
+        try
+        {
+            var fs = File.OpenRead(filePath);
+            stream = fs;
+        }
+        catch (System.UnauthorizedAccessException)
+        {
+            var xfilePath = filePath;
+            AskBecauseAccessDeniedFor(xfilePath);
+            throw;
+        }
+        catch
+        {
+            if (KillLockingProcessesFor(filePath))
+            {
+                // retrying by closing the process
+                var fs = OpenReadSafe(filePath);
+                stream = fs;
+            }
+            else
+            {
+                throw;
+            }
+        }
+
+        return stream;
+    }
+
+    public static void RecreateDirectory(string path)
+    {
+        DeleteDirectoryTree(path);
+        try
+        {
+            Directory.CreateDirectory(path);
+        }
+        catch (System.UnauthorizedAccessException)
+        {
+            var xpath = path;
+            AskBecauseAccessDeniedFor(xpath);
+            throw;
+        }
+    }
+
+    public static string ReadAllTextUtf8(string filePath)
+    {
+        string s = File.ReadAllText(filePath, Encoding.UTF8);
+        return s;
+    }
+
+    public static void WriteAllBytesSafe(string path, byte[] bytes)
+    {
+        // Deleting first makes the write create a fresh file, so attributes or locks on the old
+        // one don't block it.
+        FileSystemHelper.DeleteFileSafe(path);
+        FileSystemHelper.EnsureDirectory(Path.GetDirectoryName(path));
+        try
+        {
+            var xpath = path;
+            var xbytes2 = bytes;
+            File.WriteAllBytes(xpath, xbytes2);
+        }
+        catch (System.UnauthorizedAccessException)
+        {
+            FileSystemHelper.AskBecauseAccessDeniedFor(path);
+            throw;
+        }
+    }
+
+    public static void WriteAllTextSafe(string path, string text)
+    {
+        FileSystemHelper.DeleteFileSafe(path);
+        FileSystemHelper.EnsureDirectory(Path.GetDirectoryName(path));
+        try
+        {
+            var xpath = path;
+            var xtext3 = text;
+            File.WriteAllText(xpath, xtext3, Encoding.UTF8);
+        }
+        catch (System.UnauthorizedAccessException)
+        {
+            FileSystemHelper.AskBecauseAccessDeniedFor(path);
+            throw;
+        }
+    }
+
+    private static void AskBecauseAccessDeniedFor(string path)
+    {
+        // The prompt runs on the UI thread; this thread waits until the user presses OK, then the
+        // caller rethrows the original exception.
+        var accessDeniedEvent = new ManualResetEvent(false);
+
+        AppServices.GetNotifier().Unsubscribe(
+            () =>
+            {
+                AppServices.GetStore().__n6cecfd3eb235a66a02544b91(
+                    ResourceStrings.amq(-2135205286),
+                    string.Format(
+                        "We won't be able to proceed because we can't access this file:"
+                        + "{0}"
+                        + "{1}"
+                        + "{0}"
+                        + "Please grant access and press 'OK'.{0}Do not forget to disable antivirus software on this location or add it to exceptions.",
+                        Environment.NewLine,
+                        path),
+                    () =>
+                    {
+                        AppServices.GetLogger().__n929ad8f02752ed4db642cd82(
+                            ResourceStrings.amq(-2135204966),
+                            LogLevel.Info);
+                        accessDeniedEvent.Set();
+                    },
+                    ResourceStrings.amq(-2135200687),
+                    false);
+            });
+
+        accessDeniedEvent.WaitOne();
+    }
+
+    private static bool DeleteEmptyDirs(DirectoryInfo directory)
+    {
+        var isOk = true;
+
+        // Every subdirectory is visited even after one fails, and a directory is removed only when
+        // all its children were and it holds no files.
+        foreach (var subDir in directory.GetDirectories())
+        {
+            isOk &= DeleteEmptyDirs(subDir);
+        }
+
+        if (isOk && directory.GetFiles().Length == 0)
+        {
+            directory.Delete();
+            return true;
+        }
+
+        return false;
+    }
+
+    private static void KillAllProcessesSpawnedFrom(IEnumerable<Process> processes)
+    {
+        Process process = null;
+        foreach (var p in processes)
+        {
+            process = p;
+            try
+            {
+                // Kill failures are suppressed, since a process may have exited already or be out
+                // of reach.
+                process.Kill();
+            }
+            catch
+            {
+                // suppress
+            }
+        }
+    }
+
+    /// <summary>
+    ///     This method will ask a user to close or terminate all locking processes.
+    ///     Returns true when the file is not locked anymore and false when it doesn't exist.
+    /// </summary>
+    private static bool KillLockingProcessesFor(string criticalPath)
+    {
+        while (true)
+        {
+            // False means the path is no file at all, so callers don't retry; a directory path
+            // always gives false here.
+            if (!File.Exists(criticalPath))
+            {
+                return false;
+            }
+
+            var lockingProcessess = FileLockScanner.GetLockingProcesses(criticalPath);
+            if (lockingProcessess.Count == 0)
+            {
+                // file is not locked anymore
+                return true;
+            }
+
+            // ask the user to close those processes and retry, or to terminate them
+            var requestCloseDepedantAppsEvent = new ManualResetEvent(false);
+
+            AppServices.GetNotifier().Unsubscribe(
+                () =>
+                {
+                    var lockingProcessNames = lockingProcessess.Select(p => p.ProcessName).ToList();
+
+                    AppServices.GetLogger().__n929ad8f02752ed4db642cd82(
+                        string.Format(
+                            "Can't proceed to update file '{0}' locked by processess: {1}",
+                            criticalPath,
+                            CollectionExtensions.JoinToString(lockingProcessNames, ", ")),
+                        LogLevel.Warning);
+
+                    AppServices.GetStore().ShowDialog(
+                        LocalizedStrings.LocalizedText37(),
+                        string.Format(
+                            LocalizedStrings.LocalizedText36(),
+                            Environment.NewLine,
+                            CollectionExtensions.JoinToString(lockingProcessNames, Environment.NewLine)),
+                        () => requestCloseDepedantAppsEvent.Set(),
+                        () =>
+                        {
+                            // terminate the locking processes
+                            lockingProcessess = FileLockScanner.GetLockingProcesses(criticalPath);
+                            FileSystemHelper.KillAllProcessesSpawnedFrom(lockingProcessess);
+                            requestCloseDepedantAppsEvent.Set();
+                        },
+                        LocalizedStrings.LocalizedText38(),
+                        LocalizedStrings.LocalizedText35());
+                });
+
+            // waits for the user to click the button
+            requestCloseDepedantAppsEvent.WaitOne();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Returns the untyped cursor.
+/// </summary>
+internal interface ICursorProvider
+{
+   ICursor GetCursor();
+}

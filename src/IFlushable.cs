@@ -1,0 +1,7 @@
+/// <summary>
+/// Has a single Flush member.
+/// </summary>
+internal interface IFlushable
+{
+   void Flush();
+}

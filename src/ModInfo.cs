@@ -1,0 +1,101 @@
+/// <summary>
+/// Holds the details of one mod, read-only apart from IsEnabled.
+/// </summary>
+public sealed class ModInfo
+{
+    private readonly string author;
+
+    private readonly string dateUpdated;
+
+    private readonly string description;
+
+    private readonly string path;
+
+    private readonly string id;
+
+    private readonly bool enabledByDefault;
+
+    private readonly string checksum;
+
+    private readonly ModKind source;
+
+    /// <summary>
+    /// Taken as given; the constructor does not check for negative or zero values.
+    /// </summary>
+    private readonly long size;
+
+    private readonly string title;
+
+    private readonly string version;
+
+    public ModInfo(
+        string id,
+        string path,
+        string title,
+        string version,
+        ModKind source,
+        string dateUpdated,
+        string author,
+        string description,
+        long size,
+        bool enabledByDefault,
+        string checksum)
+    {
+        this.id = id;
+        this.path = path;
+        this.title = title;
+        this.version = version;
+        this.source = source;
+        this.dateUpdated = dateUpdated;
+        this.author = author;
+        this.description = description;
+        this.size = size;
+        this.enabledByDefault = enabledByDefault;
+        this.checksum = checksum;
+        // Only the starting value comes from the default; after that IsEnabled can be changed
+        // freely and does not alter GetEnabledByDefault.
+        this.IsEnabled = this.GetEnabledByDefault();
+    }
+
+    public string Author => this.author;
+
+    public string DateUpdated => this.dateUpdated;
+
+    public string Description => this.description;
+
+    public string GetPath()
+    {
+        return this.path;
+    }
+
+    public string GetId()
+    {
+        return this.id;
+    }
+
+    public bool GetEnabledByDefault()
+    {
+        return this.enabledByDefault;
+    }
+
+    public bool IsEnabled { get; set; }
+
+    public string GetChecksum()
+    {
+        return this.checksum;
+    }
+
+    public ModKind GetSource()
+    {
+        return this.source;
+    }
+
+    public long GetSize()
+    {
+        return this.size;
+    }
+
+    public string Title => this.title;
+
+    public string Version => this.version;
+}

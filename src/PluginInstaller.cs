@@ -1,0 +1,229 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using App.Views;
+using Microsoft.Win32;
+
+using System.IO;
+
+public static class PluginInstaller
+{
+    public static List<ModInfo> LoadPlugins(ProductInstall install)
+    {
+        var folder = Path.Combine(install.GetInstallDirectory(), ResourceStrings.Get(-2135209329));
+        if (!Directory.Exists(folder))
+        {
+            return new List<ModInfo>();
+        }
+
+        var pluginFiles = Directory.GetFiles(
+            folder,
+            ResourceStrings.Get(-2135205057),
+            SearchOption.TopDirectoryOnly).Where(
+            p => p.EndsWith(ResourceStrings.Get(-2135209493), StringComparison.InvariantCultureIgnoreCase)
+                 || p.EndsWith(ResourceStrings.Get(-2135209234), StringComparison.InvariantCultureIgnoreCase)).ToList();
+
+        var result = new List<ModInfo>();
+
+        foreach (var pluginFile in pluginFiles)
+        {
+            try
+            {
+                var plugin = ModInfoLoader.Load(pluginFile);
+                result.Add(plugin);
+            }
+            catch (Exception ex)
+            {
+                AppServices.GetLogger()
+                      .Error(ex, ResourceStrings.Get(-2135209340) + pluginFile);
+            }
+        }
+
+        result = ItemStore.LoadItems(install, result);
+
+        return result;
+    }
+
+    public static void InstallFromCommandLine()
+    {
+        var args = LaunchArguments.LoadArgs();
+        var argument = args.FirstOrDefault(a => a.StartsWith(ResourceStrings.Get(-2135209221)));
+        if (argument == null)
+        {
+            return;
+        }
+
+        InstallPlugin(argument.Substring(argument.IndexOf('=') + 1).Trim('\''), false);
+    }
+
+    public static void RegisterShellEntries()
+    {
+        var registryKey =
+            Registry.CurrentUser.OpenSubKey(
+                ResourceStrings.Get(-2135209292),
+                RegistryKeyPermissionCheck.ReadWriteSubTree);
+
+        var keyExtension = registryKey.CreateSubKey(ResourceStrings.Get(-2135209234));
+        keyExtension.SetValue(
+            string.Empty,
+            ResourceStrings.Get(-2135209379),
+            RegistryValueKind.String);
+
+        var thisFileFullPath = FileSystemHelper.GetEntryAssemblyPath();
+        var keyCommand = registryKey.CreateSubKey(ResourceStrings.Get(-2135209345));
+        keyCommand.SetValue(
+            string.Empty,
+            thisFileFullPath,
+            RegistryValueKind.String);
+
+        var keyApplication = registryKey.CreateSubKey(ResourceStrings.Get(-2135209451));
+        keyApplication.SetValue(
+            string.Empty,
+            LocalizedStrings.LocalizedText10(),
+            RegistryValueKind.String);
+
+        var keyDefaultIcon = registryKey.CreateSubKey(ResourceStrings.Get(-2135209012));
+        keyDefaultIcon.SetValue(
+            string.Empty,
+            ResourceStrings.Get(-2135201737) + FileSystemHelper.GetEntryAssemblyPath() + ResourceStrings.Get(-2135208973),
+            RegistryValueKind.String);
+    }
+
+    public static void SetPluginEnabled(ProductInstall install, string name, bool isEnabled)
+    {
+        var plugins = LoadPlugins(install);
+        var plugin = plugins.FirstOrDefault(
+            p => string.Equals(p.GetChecksum(), name, StringComparison.OrdinalIgnoreCase));
+        if (plugin != null)
+        {
+            plugin.IsEnabled = isEnabled;
+        }
+
+        ItemStore.SaveEnabledNames(install, plugins);
+    }
+
+    private static void ValidatePluginFile(string path)
+    {
+        if (!File.Exists(path))
+        {
+            throw new FileNotFoundException(ResourceStrings.Get(-2135209064));
+        }
+
+        if (!ArchiveHelper.IsValidZipArchive(path))
+        {
+            throw new Exception(ResourceStrings.Get(-2135209044));
+        }
+    }
+
+    private static void InstallPlugin(string path, bool overwrite)
+    {
+        try
+        {
+            ValidatePluginFile(path);
+            var plugin = ModInfoLoader.Load(path);
+
+            var host = LauncherSettingsService.Instance.GetGames()
+                                              .FirstOrDefault(g => g.GetInstallTag() == plugin.GetPath());
+            if (host == null)
+            {
+                throw new Exception(string.Format(LocalizedStrings.LocalizedText82(), plugin.Title));
+            }
+
+            var targetPath = Path.Combine(
+                host.GetInstallDirectory(),
+                ResourceStrings.Get(-2135209329),
+                plugin.GetId() + ResourceStrings.Get(-2135209234));
+
+            if (!path.Equals(targetPath, StringComparison.OrdinalIgnoreCase))
+            {
+                if (!overwrite && File.Exists(targetPath))
+                {
+                    try
+                    {
+                        var existingPlugin = ModInfoLoader.Load(targetPath);
+                        AppServices.GetNotifier().Invoke(
+                            () =>
+                                {
+                                    AppServices.GetStore().ShowDialog(
+                                        LocalizedStrings.LocalizedText77(),
+                                        string.Format(
+                                            LocalizedStrings.LocalizedText76(),
+                                            plugin.Title,
+                                            plugin.Version,
+                                            host.Title,
+                                            Environment.NewLine,
+                                            existingPlugin.Title,
+                                            existingPlugin.Version),
+                                        () => InstallPlugin(path, true),
+                                        () => { },
+                                        LocalizedStrings.LocalizedText97(),
+                                        LocalizedStrings.LocalizedText13());
+                                });
+                        return;
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+
+                FileSystemHelper.CopyFileSafe(path, targetPath, true);
+                AppServices.GetLogger().Write(
+                    ResourceStrings.Get(-2135209141) + plugin.GetPath() + ResourceStrings.Get(-2135209152)
+                    + plugin.Version + ResourceStrings.Get(-2135209121) + plugin.GetPath()
+                    + ResourceStrings.Get(-2135209109),
+                    LogLevel.Info);
+            }
+            else
+            {
+                AppServices.GetLogger().Write(
+                    ResourceStrings.Get(-2135209141) + plugin.GetPath() + ResourceStrings.Get(-2135209152)
+                    + plugin.Version + ResourceStrings.Get(-2135209121) + plugin.GetPath()
+                    + ResourceStrings.Get(-2135209099),
+                    LogLevel.Info);
+            }
+
+            AppServices.GetNotifier().Invoke(
+                () =>
+                    {
+                        AppServices.GetStore().ShowDialog(
+                            LocalizedStrings.LocalizedText79(),
+                            string.Format(
+                                LocalizedStrings.LocalizedText78(),
+                                plugin.Title,
+                                plugin.Version,
+                                host.Title,
+                                Environment.NewLine),
+                            () =>
+                                {
+                                    SetPluginEnabled(host, targetPath, true);
+                                    GameInstallManager.ResetGame(host);
+                                },
+                            () =>
+                                {
+                                    SetPluginEnabled(host, targetPath, false);
+                                    GameInstallManager.ResetGame(host);
+                                },
+                            LocalizedStrings.LocalizedText97(),
+                            LocalizedStrings.LocalizedText13());
+                    });
+        }
+        catch (Exception ex)
+        {
+            AppServices.GetLogger().Error(ex, ResourceStrings.Get(-2135209199) + path);
+            AppServices.GetNotifier().Invoke(
+                () =>
+                    {
+                        AppServices.GetStore().ShowMessage(
+                            LocalizedStrings.LocalizedText81(),
+                            string.Format(
+                                LocalizedStrings.LocalizedText80(),
+                                Path.GetFileNameWithoutExtension(path),
+                                Environment.NewLine,
+                                ex.Message),
+                            () => { },
+                            ResourceStrings.Get(-2135200687),
+                            false);
+                    });
+        }
+    }
+}

@@ -1,0 +1,994 @@
+using App.Views;
+using BelnoFen.Launcher.Core.MasterServer.DTO;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+
+public partial class ProductInstall
+{
+    /// <summary>
+    /// Set only through Initialize, together with EditionTitle.
+    /// </summary>
+    protected string title;
+
+    private DownloadJob owner;
+
+    /// <summary>
+    /// Non-null while an operation holds this install through AcquireLock; cleared by ReleaseLock.
+    /// </summary>
+    private DisposableAction activeLock;
+
+    private bool hidden;
+
+    private byte progress;
+
+    private InstallState status;
+
+    private ReleaseVersion? versionLatestExperimental;
+
+    private ReleaseVersion? versionLatestStable;
+
+    private EventHandler eventOwnerChanged;
+
+    private EventHandler eventChildrenChanged;
+
+    private Action eventFinished;
+
+    private EventHandler eventHiddenChanged;
+
+    private EventHandler eventRefreshed;
+
+    private EventHandler eventInvalidated;
+
+    private Action<byte> eventProgressChanged;
+
+    private EventHandler eventStatusChanged;
+
+    private EventHandler eventInstalledVersionChanged;
+
+    private EventHandler eventLatestExperimentalChanged;
+
+    private EventHandler eventLatestStableChanged;
+
+    private string description;
+
+    private string editionTitle;
+
+    private string installRoot;
+
+    private string dataRoot;
+
+    private int revision;
+
+    private ItemDTO itemInfo;
+
+    private Process process;
+
+    private string installTag;
+
+    /// <summary>
+    /// Guards the check-and-set of activeLock so two threads cannot both take the lock.
+    /// </summary>
+    private readonly object lockObject = new object();
+
+    /// <summary>
+    /// A set, so a child entry appears at most once even if UpdateChildren receives duplicates.
+    /// </summary>
+    private readonly HashSet<ProductInstall> children = new HashSet<ProductInstall>();
+
+    /// <summary>
+    /// Lock-free subscribe. Delegate.Combine builds a new delegate, and CompareExchange stores it
+    /// only if no other thread changed the field since it was read. Otherwise the loop retries with
+    /// the fresh value, so no concurrent subscription is lost. All the Add and Remove pairs below
+    /// follow the same pattern.
+    /// </summary>
+    public void AddOwnerChanged(EventHandler value)
+    {
+        EventHandler eventHandler = this.eventOwnerChanged;
+        EventHandler eventHandler2;
+        do
+        {
+            eventHandler2 = eventHandler;
+            EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventOwnerChanged, value2, eventHandler2);
+        }
+        while ((object)eventHandler != eventHandler2);
+    }
+
+    /// <summary>
+    /// Same retry loop with Delegate.Remove. Removing a handler that was never added leaves the
+    /// field unchanged.
+    /// </summary>
+    public void RemoveOwnerChanged(EventHandler value)
+    {
+        EventHandler eventHandler = this.eventOwnerChanged;
+        EventHandler eventHandler2;
+        do
+        {
+            eventHandler2 = eventHandler;
+            EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventOwnerChanged, value2, eventHandler2);
+        }
+        while ((object)eventHandler != eventHandler2);
+    }
+
+    public void AddChildrenChanged(EventHandler value)
+    {
+        EventHandler eventHandler = this.eventChildrenChanged;
+        EventHandler eventHandler2;
+        do
+        {
+            eventHandler2 = eventHandler;
+            EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventChildrenChanged, value2, eventHandler2);
+        }
+        while ((object)eventHandler != eventHandler2);
+    }
+
+    public void RemoveChildrenChanged(EventHandler value)
+    {
+        EventHandler eventHandler = this.eventChildrenChanged;
+        EventHandler eventHandler2;
+        do
+        {
+            eventHandler2 = eventHandler;
+            EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventChildrenChanged, value2, eventHandler2);
+        }
+        while ((object)eventHandler != eventHandler2);
+    }
+
+    public void AddFinished(Action value)
+    {
+        Action action = this.eventFinished;
+        Action action2;
+        do
+        {
+            action2 = action;
+            Action value2 = (Action)Delegate.Combine(action2, value);
+            action = Interlocked.CompareExchange(ref this.eventFinished, value2, action2);
+        }
+        while ((object)action != action2);
+    }
+
+    public void RemoveFinished(Action value)
+    {
+        Action action = this.eventFinished;
+        Action action2;
+        do
+        {
+            action2 = action;
+            Action value2 = (Action)Delegate.Remove(action2, value);
+            action = Interlocked.CompareExchange(ref this.eventFinished, value2, action2);
+        }
+        while ((object)action != action2);
+    }
+
+    public void AddHiddenChanged(EventHandler value)
+    {
+        EventHandler eventHandler = this.eventHiddenChanged;
+        EventHandler eventHandler2;
+        do
+        {
+            eventHandler2 = eventHandler;
+            EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventHiddenChanged, value2, eventHandler2);
+        }
+        while ((object)eventHandler != eventHandler2);
+    }
+
+    public void RemoveHiddenChanged(EventHandler value)
+    {
+        EventHandler eventHandler = this.eventHiddenChanged;
+        EventHandler eventHandler2;
+        do
+        {
+            eventHandler2 = eventHandler;
+            EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventHiddenChanged, value2, eventHandler2);
+        }
+        while ((object)eventHandler != eventHandler2);
+    }
+
+    public void AddRefreshed(EventHandler value)
+    {
+        EventHandler eventHandler = this.eventRefreshed;
+        EventHandler eventHandler2;
+        do
+        {
+            eventHandler2 = eventHandler;
+            EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventRefreshed, value2, eventHandler2);
+        }
+        while ((object)eventHandler != eventHandler2);
+    }
+
+    public void RemoveRefreshed(EventHandler value)
+    {
+        EventHandler eventHandler = this.eventRefreshed;
+        EventHandler eventHandler2;
+        do
+        {
+            eventHandler2 = eventHandler;
+            EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventRefreshed, value2, eventHandler2);
+        }
+        while ((object)eventHandler != eventHandler2);
+    }
+
+    public void AddInvalidated(EventHandler value)
+    {
+        EventHandler eventHandler = this.eventInvalidated;
+        EventHandler eventHandler2;
+        do
+        {
+            eventHandler2 = eventHandler;
+            EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventInvalidated, value2, eventHandler2);
+        }
+        while ((object)eventHandler != eventHandler2);
+    }
+
+    public void RemoveInvalidated(EventHandler value)
+    {
+        EventHandler eventHandler = this.eventInvalidated;
+        EventHandler eventHandler2;
+        do
+        {
+            eventHandler2 = eventHandler;
+            EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventInvalidated, value2, eventHandler2);
+        }
+        while ((object)eventHandler != eventHandler2);
+    }
+
+    public void AddProgressChanged(Action<byte> value)
+    {
+        Action<byte> action = this.eventProgressChanged;
+        Action<byte> action2;
+        do
+        {
+            action2 = action;
+            Action<byte> value2 = (Action<byte>)Delegate.Combine(action2, value);
+            action = Interlocked.CompareExchange(ref this.eventProgressChanged, value2, action2);
+        }
+        while ((object)action != action2);
+    }
+
+    public void RemoveProgressChanged(Action<byte> value)
+    {
+        Action<byte> action = this.eventProgressChanged;
+        Action<byte> action2;
+        do
+        {
+            action2 = action;
+            Action<byte> value2 = (Action<byte>)Delegate.Remove(action2, value);
+            action = Interlocked.CompareExchange(ref this.eventProgressChanged, value2, action2);
+        }
+        while ((object)action != action2);
+    }
+
+    public void AddStatusChanged(EventHandler value)
+    {
+        EventHandler eventHandler = this.eventStatusChanged;
+        EventHandler eventHandler2;
+        do
+        {
+            eventHandler2 = eventHandler;
+            EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventStatusChanged, value2, eventHandler2);
+        }
+        while ((object)eventHandler != eventHandler2);
+    }
+
+    public void RemoveStatusChanged(EventHandler value)
+    {
+        EventHandler eventHandler = this.eventStatusChanged;
+        EventHandler eventHandler2;
+        do
+        {
+            eventHandler2 = eventHandler;
+            EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventStatusChanged, value2, eventHandler2);
+        }
+        while ((object)eventHandler != eventHandler2);
+    }
+
+    public void AddInstalledVersionChanged(EventHandler value)
+    {
+        EventHandler eventHandler = this.eventInstalledVersionChanged;
+        EventHandler eventHandler2;
+        do
+        {
+            eventHandler2 = eventHandler;
+            EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventInstalledVersionChanged, value2, eventHandler2);
+        }
+        while ((object)eventHandler != eventHandler2);
+    }
+
+    public void RemoveInstalledVersionChanged(EventHandler value)
+    {
+        EventHandler eventHandler = this.eventInstalledVersionChanged;
+        EventHandler eventHandler2;
+        do
+        {
+            eventHandler2 = eventHandler;
+            EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventInstalledVersionChanged, value2, eventHandler2);
+        }
+        while ((object)eventHandler != eventHandler2);
+    }
+
+    public void AddLatestExperimentalChanged(EventHandler value)
+    {
+        EventHandler eventHandler = this.eventLatestExperimentalChanged;
+        EventHandler eventHandler2;
+        do
+        {
+            eventHandler2 = eventHandler;
+            EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventLatestExperimentalChanged, value2, eventHandler2);
+        }
+        while ((object)eventHandler != eventHandler2);
+    }
+
+    public void RemoveLatestExperimentalChanged(EventHandler value)
+    {
+        EventHandler eventHandler = this.eventLatestExperimentalChanged;
+        EventHandler eventHandler2;
+        do
+        {
+            eventHandler2 = eventHandler;
+            EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventLatestExperimentalChanged, value2, eventHandler2);
+        }
+        while ((object)eventHandler != eventHandler2);
+    }
+
+    public void AddLatestStableChanged(EventHandler value)
+    {
+        EventHandler eventHandler = this.eventLatestStableChanged;
+        EventHandler eventHandler2;
+        do
+        {
+            eventHandler2 = eventHandler;
+            EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventLatestStableChanged, value2, eventHandler2);
+        }
+        while ((object)eventHandler != eventHandler2);
+    }
+
+    public void RemoveLatestStableChanged(EventHandler value)
+    {
+        EventHandler eventHandler = this.eventLatestStableChanged;
+        EventHandler eventHandler2;
+        do
+        {
+            eventHandler2 = eventHandler;
+            EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventLatestStableChanged, value2, eventHandler2);
+        }
+        while ((object)eventHandler != eventHandler2);
+    }
+
+    public DownloadJob GetOwner()
+    {
+        return owner;
+    }
+
+    /// <summary>
+    /// Reference comparison, so assigning the current job again raises no OwnerChanged.
+    /// </summary>
+    public void SetOwner(DownloadJob value)
+    {
+        if (value == owner)
+        {
+            return;
+        }
+        owner = value;
+        EventHandler eventHandler = this.eventOwnerChanged;
+        if (eventHandler != null)
+        {
+            eventHandler(this, EventArgs.Empty);
+        }
+    }
+
+    public string Description
+    {
+        get
+        {
+            return description;
+        }
+        set
+        {
+            description = value;
+        }
+    }
+
+    /// <summary>
+    /// Returns a copy, so callers can neither change the set nor break UpdateChildren by iterating
+    /// it.
+    /// </summary>
+    public IReadOnlyList<ProductInstall> GetChildren()
+    {
+        return children.ToList();
+    }
+
+    /// <summary>
+    /// The per-user directory named after the install tag. GetInstallFolder is a subfolder inside
+    /// it.
+    /// </summary>
+    public string GetInstallDirectory()
+    {
+        return PathHelpers.GetPersonalPath(GetInstallName());
+    }
+
+    public string EditionTitle
+    {
+        get
+        {
+            return editionTitle;
+        }
+        private set
+        {
+            editionTitle = value;
+        }
+    }
+
+    public string GetInstallName()
+    {
+        return GetInstallTag();
+    }
+
+    public string GetInstallRoot()
+    {
+        return installRoot;
+    }
+
+    public void SetInstallRoot(string value)
+    {
+        installRoot = value;
+    }
+
+    /// <summary>
+    /// Null means no archive file is present. Building the path also creates the install folder.
+    /// </summary>
+    public string FindArchive()
+    {
+        string text = GetArchivePath();
+        if (!File.Exists(text))
+        {
+            return null;
+        }
+        return text;
+    }
+
+    public string GetDataRoot()
+    {
+        return dataRoot;
+    }
+
+    public void SetDataRoot(string value)
+    {
+        dataRoot = value;
+    }
+
+    public int GetRevision()
+    {
+        return revision;
+    }
+
+    public void SetRevision(int value)
+    {
+        revision = value;
+    }
+
+    public virtual string GetNormalizedInstallName()
+    {
+        return PathHelpers.GetDirectoryPathWithSeparator(GetInstallName());
+    }
+
+    /// <summary>
+    /// True if this install or any direct child holds a lock. Only one level of children is
+    /// checked.
+    /// </summary>
+    public virtual bool HasLockedChildren()
+    {
+        if (activeLock == null)
+        {
+            return children.Any(child => child.activeLock != null);
+        }
+        return true;
+    }
+
+    public bool HasInstallMarker()
+    {
+        return File.Exists(GetInstallMarkerPath());
+    }
+
+    /// <summary>
+    /// The marker's existence is the whole state and its content is empty. No file is touched when
+    /// the state already matches.
+    /// </summary>
+    public void SetInstallMarker(bool value)
+    {
+        if (HasInstallMarker() == value)
+        {
+            return;
+        }
+        string path = GetInstallMarkerPath();
+        if (value)
+        {
+            // The folder must exist before the write; the file is then marked hidden like the
+            // other state files.
+            FileSystemHelper.EnsureDirectory(Path.GetDirectoryName(path));
+            FileSystemHelper.WriteAllTextSafe(path, string.Empty);
+            File.SetAttributes(path, FileAttributes.Hidden);
+        }
+        else
+        {
+            FileSystemHelper.DeleteFileSafe(path);
+        }
+    }
+
+    public bool IsUpdateAvailable()
+    {
+        ReleaseVersion? targetVersion = GetTargetVersion();
+        if (VersionInstalled == targetVersion)
+        {
+            return true;
+        }
+        return VersionInstalled > targetVersion;
+    }
+
+    /// <summary>
+    /// The executable path is derived from the install directory, not from the hidden install
+    /// folder.
+    /// </summary>
+    public bool IsExecutablePresent()
+    {
+        string path = ExecutableLocator.brq(GetInstallDirectory());
+        return File.Exists(path);
+    }
+
+    public bool IsHidden()
+    {
+        return hidden;
+    }
+
+    public void SetHidden(bool value)
+    {
+        if (value != hidden)
+        {
+            hidden = value;
+            EventHandler eventHandler = this.eventHiddenChanged;
+            if (eventHandler != null)
+            {
+                eventHandler(this, EventArgs.Empty);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Child entries have no flag file of their own and take the flag from their parent,
+    /// recursively up to the top-level install.
+    /// </summary>
+    public bool IsFlagged()
+    {
+        if (!(this is ChildEntry childEntry))
+        {
+            return File.Exists(GetFlagFilePath());
+        }
+        return childEntry.GetParent().IsFlagged();
+    }
+
+    /// <summary>
+    /// Returns early when the state already matches, so no Refreshed event fires for a no-op.
+    /// </summary>
+    public void SetFlagged(bool value)
+    {
+        if (IsFlagged() == value)
+        {
+            return;
+        }
+        // A child's flag is read from its parent, so no file is written for a child here.
+        if (!(this is ChildEntry))
+        {
+            string path = GetFlagFilePath();
+            if (value)
+            {
+                FileSystemHelper.EnsureDirectory(Path.GetDirectoryName(path));
+                FileSystemHelper.WriteAllTextSafe(path, string.Empty);
+                File.SetAttributes(path, FileAttributes.Hidden);
+            }
+            else
+            {
+                FileSystemHelper.DeleteFileSafe(path);
+            }
+        }
+        // Refreshed is raised on this install and on every child, because a child's IsFlagged, and
+        // so its GetTargetVersion, follows the parent's flag file.
+        EventHandler eventHandler = this.eventRefreshed;
+        if (eventHandler != null)
+        {
+            eventHandler(this, EventArgs.Empty);
+        }
+        foreach (ProductInstall child in children)
+        {
+            EventHandler eventHandler2 = child.eventRefreshed;
+            if (eventHandler2 != null)
+            {
+                eventHandler2(child, EventArgs.Empty);
+            }
+        }
+    }
+
+    public bool IsReadyToLaunch()
+    {
+        return VersionInstalled.HasValue && FileSystemHelper.HasProcessesLocking(cbu());
+    }
+
+    public ItemDTO GetItemInfo()
+    {
+        return itemInfo;
+    }
+
+    public void SetItemInfo(ItemDTO value)
+    {
+        itemInfo = value;
+    }
+
+    /// <summary>
+    /// Creates the folder and hides it only when it is missing; an existing folder keeps its
+    /// attributes. Every state-file path getter calls this, so merely asking for a path creates the
+    /// folder.
+    /// </summary>
+    public string EnsureInstallDirectory()
+    {
+        string text = GetInstallFolder();
+        if (!Directory.Exists(text))
+        {
+            FileSystemHelper.EnsureDirectory(text);
+            DirectoryInfo directoryInfo = new DirectoryInfo(text);
+            directoryInfo.Attributes |= FileAttributes.Hidden;
+        }
+        return text;
+    }
+
+    public byte Progress
+    {
+        get
+        {
+            return progress;
+        }
+        // Listeners are notified only when the value actually changes, and they receive the new
+        // value.
+        set
+        {
+            if (progress == value)
+            {
+                return;
+            }
+            progress = value;
+            Action<byte> action = this.eventProgressChanged;
+            if (action != null)
+            {
+                action(progress);
+            }
+        }
+    }
+
+    public Process GetProcess()
+    {
+        return process;
+    }
+
+    public void SetProcess(Process value)
+    {
+        process = value;
+    }
+
+    public InstallState Status
+    {
+        get
+        {
+            return status;
+        }
+        // StatusChanged handlers run while Progress still holds the old value. The reset to 0
+        // afterwards raises ProgressChanged only if progress was nonzero.
+        set
+        {
+            if (value != status)
+            {
+                status = value;
+                EventHandler eventHandler = this.eventStatusChanged;
+                if (eventHandler != null)
+                {
+                    eventHandler(this, EventArgs.Empty);
+                }
+                Progress = 0;
+            }
+        }
+    }
+
+    public string GetInstallTag()
+    {
+        return installTag;
+    }
+
+    public void SetInstallTag(string value)
+    {
+        installTag = value;
+    }
+
+    public virtual string Title
+    {
+        get
+        {
+            return title;
+        }
+    }
+
+    /// <summary>
+    /// Read from the version file on every access with no caching, so each get costs a file read. A
+    /// file that fails to parse is logged and treated as not installed (null).
+    /// </summary>
+    public ReleaseVersion? VersionInstalled
+    {
+        get
+        {
+            string text = GetVersionFilePath();
+            if (File.Exists(text))
+            {
+                string content = FileSystemHelper.ReadAllTextUtf8(text);
+                try
+                {
+                    return ReleaseVersion.Parse(content);
+                }
+                catch (Exception exception)
+                {
+                    AppServices.GetLogger().__n46ef67b8e288b4437e9cfa69(exception, ResourceStrings.amq(-2135205767) + content);
+                    return null;
+                }
+            }
+            return null;
+        }
+        set
+        {
+            // Compares against the value re-read from disk. Writing the same version causes no
+            // file write and no event.
+            if (value == VersionInstalled)
+            {
+                return;
+            }
+            string text = GetVersionFilePath();
+            // Deleted first so that null leaves no file behind. It also matters because
+            // File.WriteAllText throws on an existing hidden file, and this file is hidden once
+            // written.
+            FileSystemHelper.DeleteFileSafe(text);
+            if (value.HasValue)
+            {
+                FileSystemHelper.EnsureDirectory(Path.GetDirectoryName(text));
+                // The version is written as its ToString form, which ReleaseVersion.Parse must be
+                // able to read back in the getter.
+                File.WriteAllText(text, value.ToString(), Encoding.UTF8);
+                File.SetAttributes(text, FileAttributes.Hidden);
+            }
+            EventHandler eventHandler = this.eventInstalledVersionChanged;
+            if (eventHandler != null)
+            {
+                eventHandler(this, EventArgs.Empty);
+            }
+        }
+    }
+
+    public ReleaseVersion? VersionLatestExperimental
+    {
+        get
+        {
+            return versionLatestExperimental;
+        }
+        set
+        {
+            // Nullable comparison, so changing between null and a value also raises the event.
+            if (versionLatestExperimental != value)
+            {
+                versionLatestExperimental = value;
+                EventHandler eventHandler = this.eventLatestExperimentalChanged;
+                if (eventHandler != null)
+                {
+                    eventHandler(this, EventArgs.Empty);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// An unflagged install always targets the latest stable version. A flagged one prefers the
+    /// experimental version and falls back to stable when none is known. For example, with stable
+    /// 1.2 and experimental null, a flagged install targets 1.2; with experimental 1.3 it targets
+    /// 1.3.
+    /// </summary>
+    public ReleaseVersion? GetTargetVersion()
+    {
+        if (!IsFlagged())
+        {
+            return versionLatestStable;
+        }
+        return VersionLatestExperimental ?? versionLatestStable;
+    }
+
+    public ReleaseVersion? VersionLatestStable
+    {
+        get
+        {
+            return versionLatestStable;
+        }
+        set
+        {
+            if (versionLatestStable != value)
+            {
+                versionLatestStable = value;
+                EventHandler eventHandler = this.eventLatestStableChanged;
+                if (eventHandler != null)
+                {
+                    eventHandler(this, EventArgs.Empty);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Like the other state files, this path sits inside the hidden install folder and creates it
+    /// when missing.
+    /// </summary>
+    public string GetStateFilePath()
+    {
+        return EnsureInstallDirectory() + ResourceStrings.amq(-2135205863);
+    }
+
+    public void RaiseInvalidated()
+    {
+        EventHandler eventHandler = this.eventInvalidated;
+        if (eventHandler != null)
+        {
+            eventHandler(this, EventArgs.Empty);
+        }
+    }
+
+    /// <summary>
+    /// Brings the child set in line with entries: removes children not listed, then adds new ones.
+    /// Iterating a copy allows removal from the set during the loop. Only newly added entries get
+    /// SetParent. ChildrenChanged fires at most once, and only if something was added or removed.
+    /// </summary>
+    public void UpdateChildren(List<ChildEntry> entries)
+    {
+        bool flag = false;
+        foreach (ProductInstall child in children.ToList())
+        {
+            if (entries.Contains<ProductInstall>(child))
+            {
+                continue;
+            }
+            children.Remove(child);
+            flag = true;
+        }
+        foreach (ChildEntry entry in entries)
+        {
+            // HashSet.Add returns false for a child already present, so existing children are not
+            // re-parented.
+            if (children.Add(entry))
+            {
+                entry.SetParent(this);
+                flag = true;
+            }
+        }
+        if (flag)
+        {
+            EventHandler eventHandler = this.eventChildrenChanged;
+            eventHandler?.Invoke(this, EventArgs.Empty);
+        }
+    }
+
+    /// <summary>
+    /// Only one holder at a time. A second caller gets a PackageException that carries the current
+    /// holder's label. Disposing the returned object calls ReleaseLock.
+    /// </summary>
+    public IDisposable AcquireLock(string label)
+    {
+        lock (lockObject)
+        {
+            if (activeLock != null)
+            {
+                throw new PackageException(this, activeLock.GetLabel());
+            }
+            activeLock = new DisposableAction(label, ReleaseLock);
+            return activeLock;
+        }
+    }
+
+    /// <summary>
+    /// Replaces any previous archive. The old file is deleted first because the archive is stored
+    /// hidden, and writing over a hidden file fails. Finished is raised through the notifier only
+    /// after the file is written and hidden.
+    /// </summary>
+    public void InstallArchive(byte[] contentBytes)
+    {
+        string text = GetArchivePath();
+        FileSystemHelper.DeleteFileSafe(text);
+        FileSystemHelper.WriteAllBytesSafe(text, contentBytes);
+        File.SetAttributes(text, FileAttributes.Hidden);
+        AppServices.GetNotifier().__n918e4df057d15c9c4ca1664f(new Action(RaiseFinished));
+    }
+
+    /// <summary>
+    /// Sets the display names. The edition title has no public setter, so this is the only way to
+    /// change it from outside.
+    /// </summary>
+    public void Initialize(string gameTitle, string gameEditionTitle)
+    {
+        title = gameTitle;
+        EditionTitle = gameEditionTitle;
+    }
+
+    public override string ToString()
+    {
+        return string.Format(ResourceStrings.amq(-2135205868), Title, VersionInstalled);
+    }
+
+    /// <summary>
+    /// The trailing separator lets the state-file getters append a file name by plain
+    /// concatenation.
+    /// </summary>
+    protected virtual string GetInstallFolder()
+    {
+        string text = Path.Combine(PathHelpers.GetPersonalPath(GetInstallName()), ResourceStrings.amq(-2135205829));
+        return text + Path.DirectorySeparatorChar;
+    }
+
+    private string GetInstallMarkerPath()
+    {
+        return EnsureInstallDirectory() + ResourceStrings.amq(-2135205429);
+    }
+
+    private string GetArchivePath()
+    {
+        return EnsureInstallDirectory() + ResourceStrings.amq(-2135205436);
+    }
+
+    private string GetFlagFilePath()
+    {
+        return EnsureInstallDirectory() + ResourceStrings.amq(-2135205424);
+    }
+
+    private string GetVersionFilePath()
+    {
+        return EnsureInstallDirectory() + ResourceStrings.amq(-2135205404);
+    }
+
+    /// <summary>
+    /// Clears the lock unconditionally. The disposable from AcquireLock is the only caller shown.
+    /// </summary>
+    private void ReleaseLock()
+    {
+        lock (lockObject)
+        {
+            activeLock = null;
+        }
+    }
+
+    /// <summary>
+    /// Handlers are copied to a local first, so an unsubscribe between the null check and the call
+    /// cannot cause a null invocation.
+    /// </summary>
+    private void RaiseFinished()
+    {
+        Action action = this.eventFinished;
+        action?.Invoke();
+    }
+}

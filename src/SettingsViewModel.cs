@@ -1,0 +1,340 @@
+using System;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using System.Windows.Input;
+using App.Views;
+using Microsoft.Expression.Interactivity.Core;
+
+/// <summary>
+/// View model for launcher settings. Changing the install path checks that nothing is running, asks
+/// for confirmation, then moves the data.
+/// </summary>
+public sealed class SettingsViewModel : DependencyObject, INotifyPropertyChanged
+{
+    private string otherDataInstallationPath;
+
+    private bool otherIsAutoCloseWhenGameLaunch;
+
+    private PropertyChangedEventHandler handlerPropertyChanged;
+
+    private ICommand otherDataInstallationPathChangeCommand;
+
+    public SettingsViewModel()
+    {
+        this.DataInstallationPath = StringSettings.GetCurrentValue();
+        this.IsAutoCloseWhenGameLaunch = LauncherSettingsService.IsAutoCloseWhenGameLaunch;
+
+        this.DataInstallationPathChangeCommand =
+            new ActionCommand(this.ExecuteCommandDataInstallationPathChangeChange);
+    }
+
+    public event PropertyChangedEventHandler PropertyChanged
+    {
+        add
+        {
+            PropertyChangedEventHandler handlerPropertyChanged = this.handlerPropertyChanged;
+            PropertyChangedEventHandler comparand;
+            do
+            {
+                comparand = handlerPropertyChanged;
+                PropertyChangedEventHandler value2 =
+                    (PropertyChangedEventHandler)Delegate.Combine(comparand, value);
+                handlerPropertyChanged =
+                    System.Threading.Interlocked.CompareExchange(
+                        ref this.handlerPropertyChanged,
+                        value2,
+                        comparand);
+            }
+            while ((object)handlerPropertyChanged != (object)comparand);
+        }
+
+        remove
+        {
+            PropertyChangedEventHandler handlerPropertyChanged = this.handlerPropertyChanged;
+            PropertyChangedEventHandler comparand;
+            do
+            {
+                comparand = handlerPropertyChanged;
+                PropertyChangedEventHandler value2 =
+                    (PropertyChangedEventHandler)Delegate.Remove(comparand, value);
+                handlerPropertyChanged =
+                    System.Threading.Interlocked.CompareExchange(
+                        ref this.handlerPropertyChanged,
+                        value2,
+                        comparand);
+            }
+            while ((object)handlerPropertyChanged != (object)comparand);
+        }
+    }
+
+    public string DataInstallationPath
+    {
+        get
+        {
+            return this.otherDataInstallationPath;
+        }
+
+        set
+        {
+            // The check compares the unexpanded value against the stored expanded one. A value
+            // containing environment variables therefore passes and is expanded again.
+            if (value == this.otherDataInstallationPath)
+            {
+                return;
+            }
+
+            this.otherDataInstallationPath =
+                Environment.ExpandEnvironmentVariables(value);
+            this.OnPropertyChanged("DataInstallationPath");
+        }
+    }
+
+    public ICommand DataInstallationPathChangeCommand
+    {
+        get
+        {
+            return this.otherDataInstallationPathChangeCommand;
+        }
+
+        private set
+        {
+            this.otherDataInstallationPathChangeCommand = value;
+        }
+    }
+
+    public bool IsAutoCloseWhenGameLaunch
+    {
+        get
+        {
+            return this.otherIsAutoCloseWhenGameLaunch;
+        }
+
+        set
+        {
+            if (value == this.otherIsAutoCloseWhenGameLaunch)
+            {
+                return;
+            }
+
+            this.otherIsAutoCloseWhenGameLaunch = value;
+            // The setting is persisted at once; there is no separate save step.
+            LauncherSettingsService.IsAutoCloseWhenGameLaunch = value;
+            this.OnPropertyChanged("IsAutoCloseWhenGameLaunch");
+        }
+    }
+
+    protected void OnPropertyChanged(string propertyName)
+    {
+        PropertyChangedEventHandler handlerPropertyChanged = this.handlerPropertyChanged;
+        if (handlerPropertyChanged == null)
+        {
+            return;
+        }
+
+        handlerPropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+    }
+
+    /// <summary>
+    /// The checks run in order and stop at the first one that fails: running tasks, then a game
+    /// with locked children, then the readiness check. Only after all of them pass is the folder
+    /// picker shown.
+    /// </summary>
+    private void ExecuteCommandDataInstallationPathChangeChange()
+    {
+        if (TaskManager.GetInstance().GetTasks().cuz() > 0)
+        {
+            AppServices.GetStore().__n6cecfd3eb235a66a02544b91(
+                ResourceStrings.amq(-2135216695),
+                "You cannot change the installation path while the server is running!",
+                null,
+                ResourceStrings.amq(-2135200687),
+                false);
+            return;
+        }
+
+        var game = LauncherSettingsService.Instance.GetGames().FirstOrDefault(a => a.HasLockedChildren());
+        if (game != null)
+        {
+            AppServices.GetStore().__n6cecfd3eb235a66a02544b91(
+                ResourceStrings.amq(-2135216821),
+                $"You cannot change the installation path while the {game.Title} is running!",
+                null,
+                ResourceStrings.amq(-2135200687),
+                false);
+            return;
+        }
+
+        var gameNotInstalled = LauncherSettingsService.Instance.GetGames().FirstOrDefault(a => a.IsReadyToLaunch());
+        if (gameNotInstalled != null)
+        {
+            AppServices.GetStore().__n6cecfd3eb235a66a02544b91(
+                ResourceStrings.amq(-2135216856),
+                $"You cannot change the installation path while the {gameNotInstalled.Title} is not installed!",
+                null,
+                ResourceStrings.amq(-2135200687),
+                false);
+            return;
+        }
+
+        var folderBrowser = new PathPicker();
+
+        if (folderBrowser.ShowDialog())
+        {
+            var folder = Path.GetFullPath(folderBrowser.FileName);
+            // A trailing separator makes the StartsWith test below match whole folder names, not
+            // just a name prefix.
+            if (!folder.EndsWith(Path.DirectorySeparatorChar.ToString()))
+            {
+                folder += Path.DirectorySeparatorChar;
+            }
+
+            var currentDataInstallationPath = this.DataInstallationPath;
+            // This runs before the subfolder name is appended, so picking the current folder or
+            // anything under it is rejected here.
+            if (folder.StartsWith(currentDataInstallationPath))
+            {
+                AppServices.GetStore().__n6cecfd3eb235a66a02544b91(
+                    ResourceStrings.amq(-2135216415),
+                    "New installation path cannot be a subfolder of the existing installation folder!",
+                    null,
+                    ResourceStrings.amq(-2135200687),
+                    false);
+                return;
+            }
+
+            // The data always goes into a fixed-name subfolder of the picked folder, always ending
+            // with a separator so it can be compared with the current path.
+            folder = Path.Combine(folder, ResourceStrings.amq(-2135216454)) + Path.DirectorySeparatorChar;
+            if (folder.Equals(currentDataInstallationPath))
+            {
+                AppServices.GetStore().__n6cecfd3eb235a66a02544b91(
+                    ResourceStrings.amq(-2135216415),
+                    "Selected folder is already a default installation folder!",
+                    null,
+                    ResourceStrings.amq(-2135200687),
+                    false);
+                return;
+            }
+
+            // A target folder that exists but is empty is accepted. Only a folder that already
+            // holds files is refused.
+            if (Directory.Exists(folder) && bn.ajb<string>(FileSystemHelper.GetRelativeFiles(folder, true)))
+            {
+                // the target folder exists and not empty
+                AppServices.GetStore().__n6cecfd3eb235a66a02544b91(
+                    ResourceStrings.amq(-2135216609),
+                    $"The selected folder is not empty and cannot be used as the new installation folder.{Environment.NewLine}" +
+                    $"Folder: {folder}",
+                    null,
+                    ResourceStrings.amq(-2135200687),
+                    false);
+                return;
+            }
+
+            AppServices.GetStore().__n67601b201ac83713c349eea5(
+                ResourceStrings.amq(-2135216150),
+                $"Are you sure you want to change data installation path to:{Environment.NewLine}{folder}?" +
+                Environment.NewLine                   +
+                Environment.NewLine                   +
+                "The current data will be moved to the new destination." +
+                Environment.NewLine                   +
+                Environment.NewLine                   +
+                "Any custom titles with their data (if any installed) will be placed in the same folder as ACE.",
+                () =>
+                {
+                    // The move is queued only after the user confirms. Cancelling does nothing.
+                    AppServices.GetNotifier().Unsubscribe(() => this.ChangeDataInstallationPath(folder));
+                },
+                () => { },
+                LocalizedStrings.LocalizedText97(),
+                LocalizedStrings.LocalizedText09());
+        }
+    }
+
+    /// <summary>
+    /// Copies both data folders, deletes the old copies, saves the new path, and then queues a
+    /// reinstall of every installed game.
+    /// </summary>
+    private void ChangeDataInstallationPath(string newPath)
+    {
+        var currentDataInstallationPath = this.DataInstallationPath;
+        var newInstallDataPath = newPath + ResourceStrings.amq(-2135201588);
+        var newInstallDataPathOld = newPath + ResourceStrings.amq(-2135197923);
+        var currentDataInstallationPathCurrent = currentDataInstallationPath + ResourceStrings.amq(-2135201588);
+        var currentDataInstallationPathOld = currentDataInstallationPath + ResourceStrings.amq(-2135197923);
+
+        try
+        {
+            // firstly copy the folders to the new location
+            FileSystemHelper.CopyDirectory(currentDataInstallationPathCurrent, newInstallDataPath, true);
+            FileSystemHelper.CopyDirectory(currentDataInstallationPathOld, newInstallDataPathOld, true);
+
+            // delete the folders at the old location (restore them on failure)
+            try
+            {
+                FileSystemHelper.DeleteDirectoryTree(currentDataInstallationPathCurrent);
+            }
+            catch (Exception)
+            {
+                // If deleting the current folder fails partway through, it is rebuilt from the new
+                // copy before the exception is rethrown.
+                FileSystemHelper.CopyDirectory(newInstallDataPath, currentDataInstallationPathCurrent, false);
+                throw;
+            }
+
+            try
+            {
+                FileSystemHelper.DeleteDirectoryTree(currentDataInstallationPathOld);
+            }
+            catch (Exception)
+            {
+                // The current folder is already gone at this point, so both folders are restored
+                // from the new copies.
+                FileSystemHelper.CopyDirectory(newInstallDataPath, currentDataInstallationPathCurrent, false);
+                FileSystemHelper.CopyDirectory(newInstallDataPathOld, currentDataInstallationPathOld, false);
+                throw;
+            }
+
+            // save the folder
+            LauncherSettingsService.SetDataFolderPath(newPath);
+
+            // delete the current folder
+            FileSystemHelper.DeleteEmptyDirectory(currentDataInstallationPath);
+
+            // ToList takes a snapshot of the installed games before their reinstalls are queued.
+            foreach (var game in LauncherSettingsService.Instance.GetGames().Where(a => a.VersionInstalled.HasValue).ToList())
+            {
+                AppServices.GetNotifier().__nb4475831730751c697dedb4a(() => GameInstallManager.InstallGame(game, false));
+            }
+
+            AppServices.GetStore().__n6cecfd3eb235a66a02544b91(
+                ResourceStrings.amq(-2135216199),
+                "The installation path was successfully changed. If you have any custom titles installed then you need to re-install GameApi for them (via the launcher title actions).",
+                null,
+                ResourceStrings.amq(-2135200687),
+                false);
+        }
+        catch (Exception ex)
+        {
+            // Removes the partial copies at the new location.
+            FileSystemHelper.DeleteDirectoryTree(newInstallDataPath);
+            FileSystemHelper.DeleteDirectoryTree(newInstallDataPathOld);
+            FileSystemHelper.DeleteEmptyDirectory(newPath);
+            var message = ResourceStrings.amq(-2135216270);
+            AppServices.GetLogger().LogException(ex, message);
+
+            AppServices.GetStore().__n6cecfd3eb235a66a02544b91(
+                message,
+                ResourceStrings.amq(-2135216363) + ex.Message,
+                () => { },
+                ResourceStrings.amq(-2135216324),
+                false);
+        }
+
+        // The path is reloaded from the settings on both success and failure, so the screen shows
+        // the value that is actually stored.
+        this.DataInstallationPath = StringSettings.GetCurrentValue();
+    }
+}

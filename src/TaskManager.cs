@@ -1,0 +1,93 @@
+using System;
+using System.Linq;
+using App.Views;
+
+/// <summary>
+/// Process-wide singleton, created eagerly when the type is first touched and reached through
+/// GetInstance.
+/// </summary>
+public sealed class TaskManager : IDisposable
+{
+    private static readonly TaskManager instance = new TaskManager();
+
+    private readonly DownloadQueue tasks = new DownloadQueue();
+
+    private byte maxConcurrency = 4;
+
+    public static TaskManager GetInstance()
+    {
+        return instance;
+    }
+
+    public DownloadQueue GetTasks()
+    {
+        return tasks;
+    }
+
+    public byte GetMaxConcurrency()
+    {
+        return maxConcurrency;
+    }
+
+    public void SetMaxConcurrency(byte value)
+    {
+        this.maxConcurrency = value;
+    }
+
+    /// <summary>
+    /// Both the cache file path and the indexed cache path come from the same fileName. The job is
+    /// queued before it is returned.
+    /// </summary>
+    public DownloadJob CreateTask(
+        ProductInstall owner,
+        string category,
+        string source,
+        string fileName,
+        Action<byte> progressHandler,
+        Action<PackageRef> onCompleted,
+        Action<PackageRef> onFailed,
+        Action<bool> onFinished)
+    {
+        var cacheFilePath = PathHelpers.GetCacheFilePath(fileName);
+        var indexedCachePath = PathHelpers.GetIndexedCachePath(fileName);
+        var job = new DownloadJob(owner, category, source, cacheFilePath, indexedCachePath, onCompleted, onFailed, onFinished);
+        job.AddProgressHandler(progressHandler);
+        tasks.Enqueue(job);
+        return job;
+    }
+
+    /// <summary>
+    /// Marks as started every queued job whose host matches owner by ==. Jobs with other hosts are
+    /// left untouched.
+    /// </summary>
+    public void FlagTasksOf(ProductInstall owner)
+    {
+        foreach (var task in tasks.GetJobs().Where(job => job.GetHost() == owner))
+        {
+            task.SetStarted(true);
+        }
+    }
+
+    public void Dispose()
+    {
+        this.tasks.Dispose();
+    }
+
+    /// <summary>
+    /// Matching is ordinal and case-sensitive. Only Pending, Preparing and InProgress jobs count,
+    /// so finished or failed jobs with the same category give false.
+    /// </summary>
+    public bool HasTaskNamed(string name)
+    {
+        return tasks.GetJobs().Any(
+            job => job.category.Equals(name, StringComparison.Ordinal)
+                   && (job.Status == DownloadState.InProgress
+                       || job.Status == DownloadState.Preparing
+                       || job.Status == DownloadState.Pending));
+    }
+
+    public void RemoveTask(DownloadJob job)
+    {
+        this.tasks.ResumeJob(job);
+    }
+}
