@@ -5,6 +5,18 @@ using BelnoFen.Launcher.Core.MasterServer.DTO;
 
 public static partial class AccountLogin
 {
+    public enum LogonResult
+    {
+        Success,
+        ErrorWrongCredentials,
+        ErrorConnectingToBackend,
+        ErrorServerUnavailable,
+        ErrorTooManyErrors,
+        ErrorAccountNotActivated,
+        ErrorAccountBlocked,
+        ErrorOther
+    }
+
     /// <summary>
     /// Checks a stored token with the account server without user input and maps the outcome to a
     /// LogonResult; the callback is called exactly once on every path.
@@ -30,7 +42,7 @@ public static partial class AccountLogin
                 // the server.
                 if (r.HasErrors)
                 {
-                    callback(LogonResult.ConnectionError);
+                    callback(LogonResult.ErrorConnectingToBackend);
                     return;
                 }
 
@@ -65,36 +77,36 @@ public static partial class AccountLogin
                             break;
 
                         case MasterTokenCheckResult.PasswordIncorrect:
-                            result = LogonResult.AuthPasswordIncorrect;
+                            result = LogonResult.ErrorWrongCredentials;
                             break;
 
                         case MasterTokenCheckResult.AccountBlocked:
-                            result = LogonResult.AuthAccountBlocked;
+                            result = LogonResult.ErrorAccountBlocked;
                             break;
 
                         case MasterTokenCheckResult.AccountNotActivated:
-                            result = LogonResult.AuthAccountNotActivated;
+                            result = LogonResult.ErrorAccountNotActivated;
                             break;
 
                         case MasterTokenCheckResult.UsernameNotSelected:
-                            result = LogonResult.AuthUsernameNotSelected;
+                            result = LogonResult.ErrorOther;
                             break;
 
                         case MasterTokenCheckResult.GameNotOwn:
-                            result = LogonResult.AuthGameNotOwn;
+                            result = LogonResult.ErrorOther;
                             break;
 
                         // Any check result not listed above, including values added on the server
                         // later, maps to a generic Error.
                         default:
-                            result = LogonResult.Error;
+                            result = LogonResult.ErrorOther;
                             break;
                     }
                 }
                 catch (Exception ex)
                 {
                     AppServices.GetLogger().LogException(ex, "Critical error when storing the master token data");
-                    result = LogonResult.Error;
+                    result = LogonResult.ErrorOther;
                 }
 
                 callback(result);

@@ -89,7 +89,7 @@ public static class ArchiveUpdater
 			// a retry.
 			FileSystemHelper.DeleteFileSafe(assetsPath);
 			
-			AppServices.GetLogger().Error(ex, "Error building package");
+			AppServices.GetLogger().LogException(ex, "Error building package");
 			// Reports the failure to the user through the notifier instead of throwing, and the
 			// caller gets false.
 			AppServices.GetNotifier().Unsubscribe(
@@ -97,7 +97,7 @@ public static class ArchiveUpdater
 					LocalizedStrings.LocalizedText90(),
 					LocalizedStrings.LocalizedText89() + ex.Message,
 					null,
-					ResourceStrings.GetString(-2135200687),
+					ResourceStrings.Get(-2135200687),
 					false));
 			return false;
 		}
@@ -125,7 +125,7 @@ public static class ArchiveUpdater
 			// Checks for room for both inputs before merging, so a full disk fails early rather
 			// than midway.
 			FileSystemHelper.EnsureFreeSpace(outputPath, package.Length + assetBundle.Length);
-			StreamMerger.Merge(package, assetBundle, output);
+			StreamMerger.Apply(package, assetBundle, output);
 		}
 	}
 }

@@ -319,12 +319,12 @@ public sealed class DownloadJob
             {
                 if (this.state == DownloadState.Paused)
                 {
-                    callback(true);
+                    callback(false);
                 }
                 else if (this.state == DownloadState.InProgress
                          || this.state == DownloadState.Preparing)
                 {
-                    callback(false);
+                    callback(true);
                 }
             }
         }
@@ -341,12 +341,12 @@ public sealed class DownloadJob
     {
         if (!this.IsStarted())
         {
-            throw new Exception(ResourceStrings.AcquireStringAt(-2135208497));
+            throw new Exception(ResourceStrings.Get(-2135208497));
         }
 
         Status = DownloadState.Cancelled;
 
-        AppServices.GetLogger().Log(ResourceStrings.AcquireStringAt(-2135208467) + this, LogLevel.Info);
+        AppServices.GetLogger().Log(ResourceStrings.Get(-2135208467) + this, LogLevel.Info);
         this.onCancelled?.Invoke(new PackageRef(this.sourceUrl, this.category, ResultState.Cancelled));
     }
 
@@ -354,16 +354,16 @@ public sealed class DownloadJob
     {
         if (!this.CanResume())
         {
-            throw new Exception(ResourceStrings.AcquireStringAt(-2135208563));
+            throw new Exception(ResourceStrings.Get(-2135208563));
         }
 
         Status = DownloadState.Paused;
         this.SetSpeed(0);
-        AppServices.GetLogger().Log(ResourceStrings.AcquireStringAt(-2135208532) + this, LogLevel.Info);
+        AppServices.GetLogger().Log(ResourceStrings.Get(-2135208532) + this, LogLevel.Info);
     }
 
     public override string ToString()
     {
-        return string.Format(ResourceStrings.AcquireStringAt(-2135208625), Title, this.sourceUrl, this.category);
+        return string.Format(ResourceStrings.Get(-2135208625), Title, this.sourceUrl, this.category);
     }
 }

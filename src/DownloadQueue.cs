@@ -56,7 +56,7 @@ public sealed class DownloadQueue : IDisposable
         // list but are not counted.
         return this.downloadsList.Count(d => d.Status == DownloadState.InProgress
                                              || d.Status == DownloadState.Paused
-                                             || d.Status == DownloadState.Queued
+                                             || d.Status == DownloadState.Pending
                                              || d.Status == DownloadState.Preparing);
     }
 
@@ -115,7 +115,7 @@ public sealed class DownloadQueue : IDisposable
 
     private void RunOnDispatcher(Action action)
     {
-        AppServices.GetNotifier().Invoke(
+        AppServices.GetNotifier().Unsubscribe(
             () =>
             {
                 try

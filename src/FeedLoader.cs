@@ -17,12 +17,12 @@ public static class FeedLoader
 
         if (context.onSuccess == null)
         {
-            throw new ArgumentNullException(ResourceStrings.AcquireStringAt(-2135209996));
+            throw new ArgumentNullException(ResourceStrings.Get(-2135209996));
         }
 
         context.webClient = new WebClient();
         context.webClient.DownloadStringCompleted += context.OnDownloadCompleted;
-        AppServices.GetLogger().Log(ResourceStrings.AcquireStringAt(-2135210111) + context.url, LogLevel.Info);
+        AppServices.GetLogger().Log(ResourceStrings.Get(-2135210111) + context.url, LogLevel.Info);
         context.webClient.DownloadStringAsync(new Uri(context.url));
     }
 
@@ -32,24 +32,24 @@ public static class FeedLoader
 
         try
         {
-            foreach (XElement e in xd.Root.Element(ResourceStrings.AcquireStringAt(-2135210067))
-                                     .Elements(ResourceStrings.AcquireStringAt(-2135210049)))
+            foreach (XElement e in xd.Root.Element(ResourceStrings.Get(-2135210067))
+                                     .Elements(ResourceStrings.Get(-2135210049)))
             {
-                string id = e.Element(ResourceStrings.AcquireStringAt(-2135209484)).Value;
+                string id = e.Element(ResourceStrings.Get(-2135209484)).Value;
                 string name = System.Net.WebUtility.HtmlDecode(
-                    XElementExtensions.ToStringOrDefault(e.Element(ResourceStrings.AcquireStringAt(-2135209655)),
+                    XElementExtensions.ToStringOrDefault(e.Element(ResourceStrings.Get(-2135209655)),
                                                          string.Empty)
                                       .Trim());
                 string summary = XElementExtensions.ToStringOrDefault(
-                    e.Element(ResourceStrings.AcquireStringAt(-2135210060)),
+                    e.Element(ResourceStrings.Get(-2135210060)),
                     string.Empty);
-                string lastTimestamp = e.Element(ResourceStrings.AcquireStringAt(-2135210175)).Value;
+                string lastTimestamp = e.Element(ResourceStrings.Get(-2135210175)).Value;
                 DateTime timestamp;
                 try
                 {
                     timestamp =
                         DateTime.ParseExact(lastTimestamp,
-                                            ResourceStrings.AcquireStringAt(-2135210157),
+                                            ResourceStrings.Get(-2135210157),
                                             System.Globalization.CultureInfo.InvariantCulture);
                 }
                 catch
@@ -83,14 +83,14 @@ public static class FeedLoader
 
             if (e.Error != null)
             {
-                AppServices.GetLogger().LogException(e.Error, ResourceStrings.AcquireStringAt(-2135210309) + this.url);
+                AppServices.GetLogger().LogException(e.Error, ResourceStrings.Get(-2135210309) + this.url);
                 this.onError?.Invoke();
                 return;
             }
 
             if (e.Cancelled)
             {
-                AppServices.GetLogger().Log(ResourceStrings.AcquireStringAt(-2135210414) + this.url, LogLevel.Warning);
+                AppServices.GetLogger().Log(ResourceStrings.Get(-2135210414) + this.url, LogLevel.Important);
                 this.onError?.Invoke();
                 return;
             }
@@ -102,12 +102,12 @@ public static class FeedLoader
             }
             catch (Exception ex)
             {
-                AppServices.GetLogger().LogException(ex, ResourceStrings.AcquireStringAt(-2135210483) + this.url);
+                AppServices.GetLogger().LogException(ex, ResourceStrings.Get(-2135210483) + this.url);
                 this.onError?.Invoke();
                 return;
             }
 
-            AppServices.GetLogger().Log(string.Format(ResourceStrings.AcquireStringAt(-2135210034), this.url, projects.Count),
+            AppServices.GetLogger().Log(string.Format(ResourceStrings.Get(-2135210034), this.url, projects.Count),
                                         LogLevel.Info);
 
             this.onSuccess(projects);

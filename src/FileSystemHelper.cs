@@ -36,6 +36,11 @@ public static class FileSystemHelper
                                            Path.DirectorySeparatorChar,
                                            Path.AltDirectorySeparatorChar
                                        });
+            // A root of separators only (such as "/") trims to nothing: keep the root then.
+            if (driveName.Length == 0)
+            {
+                driveName = Path.GetPathRoot(rootPath);
+            }
 
             var freeSpace = new DriveInfo(driveName).AvailableFreeSpace;
 
@@ -51,14 +56,14 @@ public static class FileSystemHelper
             AppServices.GetNotifier().Unsubscribe(
                 () =>
                 {
-                    AppServices.GetLogger().__n929ad8f02752ed4db642cd82(
+                    AppServices.GetLogger().Log(
                         string.Format(
-                            ResourceStrings.amq(-2135205231),
+                            ResourceStrings.Get(-2135205231),
                             FileFormat.FormatByteSize(freeSpace),
                             FileFormat.FormatByteSize(requiredFreeSpace)),
-                        LogLevel.Warning);
+                        LogLevel.Important);
 
-                    AppServices.GetStore().__n6cecfd3eb235a66a02544b91(
+                    AppServices.GetStore().ShowMessage(
                         LocalizedStrings.LocalizedText42(),
                         string.Format(
                             LocalizedStrings.LocalizedText41(),
@@ -260,7 +265,7 @@ public static class FileSystemHelper
         {
             // Failures are logged and swallowed, so a partly removed tree is not reported to the
             // caller.
-            AppServices.GetLogger().__n46ef67b8e288b4437e9cfa69(
+            AppServices.GetLogger().LogException(
                 x,
                 "Failed to delete empty directories in '" + startLocation + "'");
         }
@@ -549,8 +554,8 @@ public static class FileSystemHelper
         AppServices.GetNotifier().Unsubscribe(
             () =>
             {
-                AppServices.GetStore().__n6cecfd3eb235a66a02544b91(
-                    ResourceStrings.amq(-2135205286),
+                AppServices.GetStore().ShowMessage(
+                    ResourceStrings.Get(-2135205286),
                     string.Format(
                         "We won't be able to proceed because we can't access this file:"
                         + "{0}"
@@ -561,12 +566,12 @@ public static class FileSystemHelper
                         path),
                     () =>
                     {
-                        AppServices.GetLogger().__n929ad8f02752ed4db642cd82(
-                            ResourceStrings.amq(-2135204966),
+                        AppServices.GetLogger().Log(
+                            ResourceStrings.Get(-2135204966),
                             LogLevel.Info);
                         accessDeniedEvent.Set();
                     },
-                    ResourceStrings.amq(-2135200687),
+                    ResourceStrings.Get(-2135200687),
                     false);
             });
 
@@ -642,12 +647,12 @@ public static class FileSystemHelper
                 {
                     var lockingProcessNames = lockingProcessess.Select(p => p.ProcessName).ToList();
 
-                    AppServices.GetLogger().__n929ad8f02752ed4db642cd82(
+                    AppServices.GetLogger().Log(
                         string.Format(
                             "Can't proceed to update file '{0}' locked by processess: {1}",
                             criticalPath,
                             CollectionExtensions.JoinToString(lockingProcessNames, ", ")),
-                        LogLevel.Warning);
+                        LogLevel.Important);
 
                     AppServices.GetStore().ShowDialog(
                         LocalizedStrings.LocalizedText37(),

@@ -178,7 +178,7 @@ public static partial class GameInstallManager
             string packagePath;
             try
             {
-                packagePath = GetPackagePath(game, game.GetLatestVersion().Value);
+                packagePath = GetPackagePath(game, game.GetTargetVersion().Value);
             }
             catch (Exception)
             {
@@ -206,28 +206,28 @@ public static partial class GameInstallManager
             {
                 // When a package for the other channel's version is in the cache, the game moves
                 // between versions with a patch instead of downloading the full package.
-                if (game.GetLatestVersion() == game.VersionLatestExperimental
+                if (game.GetTargetVersion() == game.VersionLatestExperimental
                     && game.VersionLatestExperimental != game.VersionLatestStable
                     && game.VersionLatestStable.HasValue
                     && ArchiveHelper.IsValidZipArchive(GetPackagePath(game, game.VersionLatestStable.Value)))
                 {
-                    UpdateToVersion(game, game.VersionLatestStable.Value, game.GetLatestVersion().Value);
+                    UpdateToVersion(game, game.VersionLatestStable.Value, game.GetTargetVersion().Value);
                     return;
                 }
 
-                if (game.GetLatestVersion() == game.VersionLatestStable
+                if (game.GetTargetVersion() == game.VersionLatestStable
                     && game.VersionLatestExperimental != game.VersionLatestStable
                     && game.VersionLatestExperimental.HasValue
                     && ArchiveHelper.IsValidZipArchive(GetPackagePath(game, game.VersionLatestExperimental.Value)))
                 {
-                    UpdateToVersion(game, game.VersionLatestExperimental.Value, game.GetLatestVersion().Value);
+                    UpdateToVersion(game, game.VersionLatestExperimental.Value, game.GetTargetVersion().Value);
                     return;
                 }
             }
 
             // A default latest version means there is no release to install, so the user is shown
             // a dialog and nothing is downloaded.
-            if (game.GetLatestVersion().Value == default(ReleaseVersion))
+            if (game.GetTargetVersion().Value == default(ReleaseVersion))
             {
                 AppServices.GetNotifier().Unsubscribe(
                     () => AppServices.GetStore().ShowDialog(
@@ -240,7 +240,7 @@ public static partial class GameInstallManager
                 return;
             }
 
-            string status = string.Format(LocalizedStrings.LocalizedText12(), game.Title, game.GetLatestVersion());
+            string status = string.Format(LocalizedStrings.LocalizedText12(), game.Title, game.GetTargetVersion());
             game.Status = InstallState.Downloading;
 
             ReleaseVersion? downloadVersion = game.IsFlagged()
@@ -277,7 +277,7 @@ public static partial class GameInstallManager
                             ResourceStrings.Get(-2135200687),
                             false));
                 },
-                isActive => game.Status = isActive ? InstallState.Downloading : InstallState.Queued);
+                isActive => game.Status = isActive ? InstallState.Downloading : InstallState.DownloadingPaused);
         }
     }
 
@@ -372,7 +372,7 @@ public static partial class GameInstallManager
             string packagePath;
             if (!game.VersionInstalled.HasValue)
             {
-                packagePath = GetPackagePath(game, game.GetLatestVersion().Value);
+                packagePath = GetPackagePath(game, game.GetTargetVersion().Value);
                 if (ArchiveHelper.IsValidZipArchive(packagePath))
                 {
                     InstallPackage(game, InstallState.Installing);
@@ -384,7 +384,7 @@ public static partial class GameInstallManager
             if (ArchiveHelper.IsValidZipArchive(packagePath))
             {
                 // Repair is queued with Post rather than run inside the lock held by this method.
-                AppServices.GetNotifier().Post(
+                AppServices.GetNotifier().Subscribe(
                     () =>
                     {
                         game.Status = InstallState.Repair;
@@ -393,7 +393,7 @@ public static partial class GameInstallManager
                 return;
             }
 
-            packagePath = GetPackagePath(game, game.GetLatestVersion().Value);
+            packagePath = GetPackagePath(game, game.GetTargetVersion().Value);
             if (ArchiveHelper.IsValidZipArchive(packagePath))
             {
                 InstallPackage(game, InstallState.Updating);
@@ -417,7 +417,7 @@ public static partial class GameInstallManager
             }
 
             game.Status = InstallState.Downloading;
-            string status = string.Format(LocalizedStrings.LocalizedText12(), game.Title, game.GetLatestVersion());
+            string status = string.Format(LocalizedStrings.LocalizedText12(), game.Title, game.GetTargetVersion());
 
             ReleaseVersion? downloadVersion = game.IsFlagged()
                                                   ? game.VersionLatestExperimental
@@ -452,7 +452,7 @@ public static partial class GameInstallManager
                             ResourceStrings.Get(-2135200687),
                             false));
                 },
-                isActive => game.Status = isActive ? InstallState.Downloading : InstallState.Queued);
+                isActive => game.Status = isActive ? InstallState.Downloading : InstallState.DownloadingPaused);
         }
     }
 
@@ -471,7 +471,7 @@ public static partial class GameInstallManager
                     return;
                 }
 
-                AppServices.GetNotifier().Post(
+                AppServices.GetNotifier().Subscribe(
                     () => AppServices.GetNotifier().Unsubscribe(
                         () => AppServices.GetStore().ShowDialog(
                             ResourceStrings.Get(-2135211914),
@@ -531,7 +531,7 @@ public static partial class GameInstallManager
                             return;
                         }
 
-                        AppServices.GetNotifier().Post(
+                        AppServices.GetNotifier().Subscribe(
                             () =>
                             {
                                 // There is a short pause before the retry launch is scheduled.
@@ -549,7 +549,7 @@ public static partial class GameInstallManager
                 AppServices.GetLogger().Log(
                     ResourceStrings.Get(-2135211147) + game + ResourceStrings.Get(-2135211233),
                     LogLevel.Error);
-                AppServices.GetNotifier().Post(() => InstallGame(game, true));
+                AppServices.GetNotifier().Subscribe(() => InstallGame(game, true));
                 return;
             }
 
@@ -584,7 +584,7 @@ public static partial class GameInstallManager
 
             if (LauncherSettingsService.IsAutoCloseWhenGameLaunch)
             {
-                AppServices.GetStore().CloseWindow();
+                AppServices.GetStore().CloseDialog();
             }
         }
     }
@@ -877,7 +877,7 @@ public static partial class GameInstallManager
             LocalizedStrings.LocalizedText15(),
             game.Title,
             fromVersion.ToString(),
-            game.GetLatestVersion().ToString());
+            game.GetTargetVersion().ToString());
 
         TaskManager.GetInstance().CreateTask(
             game,
@@ -908,7 +908,7 @@ public static partial class GameInstallManager
                         LocalizedStrings.LocalizedText29(),
                         LocalizedStrings.LocalizedText09()));
             },
-            isActive => game.Status = isActive ? InstallState.Downloading : InstallState.Queued);
+            isActive => game.Status = isActive ? InstallState.Downloading : InstallState.DownloadingPaused);
     }
 
     private static string GetPackageFileName(ProductInstall game, ReleaseVersion version)
@@ -957,7 +957,7 @@ public static partial class GameInstallManager
         // version. In both cases the chosen version must have a value.
         ReleaseVersion version = (installState == InstallState.Repair
                                       ? game.VersionInstalled
-                                      : game.GetLatestVersion()).Value;
+                                      : game.GetTargetVersion()).Value;
         string packagePath = GetPackagePath(game, version);
         string extractPath = PathHelpers.GetTempFilePath(packagePath + ResourceStrings.Get(-2135210607));
 
@@ -1120,7 +1120,7 @@ public static partial class GameInstallManager
             // These Value accesses rely on an Installed status, which implies that
             // VersionInstalled has a value.
             ReleaseVersion installedVersion = game.VersionInstalled.Value;
-            ReleaseVersion latestVersion = game.GetLatestVersion().Value;
+            ReleaseVersion latestVersion = game.GetTargetVersion().Value;
 
             if (installedVersion == latestVersion)
             {

@@ -37,7 +37,7 @@ public sealed class HomeViewModel : DependencyObject, IDisposable, INotifyProper
                 LauncherSettingsService.Instance.SetValue((FileRecord?)null);
             });
 
-        this.CommandOpenDownloads = new ActionCommand(DownloadsWindow.ShowOrActivate);
+        this.CommandOpenDownloads = new ActionCommand(DialogWindow.ShowOrActivate);
         this.CommandHelp = new ActionCommand(() =>
                                              {
                                                  // The link below is given the same MaxWidth of 350

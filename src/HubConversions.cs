@@ -67,10 +67,10 @@ internal sealed class StoredItem
         param[9] = etag;
 
         CipherEngine invoker = SessionProvider.GetConnection();
-        Stream strm = SessionProvider.__StreamInstance();
+        Stream strm = SessionProvider.GetStream();
         string authKey = "]Y2%oVRa9:";
         object[] ars = param;
-        invoker.DynamicInvoke(strm, authKey, ars);
+        invoker.Execute(strm, authKey, ars);
     }
 }
 
@@ -82,23 +82,23 @@ internal sealed class ItemXmlSerializer
         DateTime lastDownloadTimestampUtc;
         TimeSpan lastOperationDuration;
 
-        XElement el = XElement.Parse(ResourceStrings.AcquireStringAt(-2135199174)
+        XElement el = XElement.Parse(ResourceStrings.Get(-2135199174)
                                      + xmlTestingString
-                                     + ResourceStrings.AcquireStringAt(-2135199179));
-        projectId = el.Element(ResourceStrings.AcquireStringAt(-2135198777)).Value;
+                                     + ResourceStrings.Get(-2135199179));
+        projectId = el.Element(ResourceStrings.Get(-2135198777)).Value;
         lastDownloadTimestampUtc =
-            DateTime.ParseExact(el.Element(ResourceStrings.AcquireStringAt(-2135198763)).Value,
-                                ResourceStrings.AcquireStringAt(-2135198726),
+            DateTime.ParseExact(el.Element(ResourceStrings.Get(-2135198763)).Value,
+                                ResourceStrings.Get(-2135198726),
                                 null);
         lastOperationDuration =
             TimeSpan.FromTicks(
-                long.Parse(el.Element(ResourceStrings.AcquireStringAt(-2135198827)).Value));
-        string downloadUrl = el.Element(ResourceStrings.AcquireStringAt(-2135198810)).Value;
-        UInt32 progressDuration = UInt32.Parse(el.Element(ResourceStrings.AcquireStringAt(-2135198800)).Value);
-        string lastOperationKey = el.Element(ResourceStrings.AcquireStringAt(-2135198909)).Value;
-        string lastOperationParams = el.Element(ResourceStrings.AcquireStringAt(-2135198884)).Value;
-        string releaseTag = el.Element(ResourceStrings.AcquireStringAt(-2135198880)).Value;
-        string etag = el.Element(ResourceStrings.AcquireStringAt(-2135198857)).Value;
+                long.Parse(el.Element(ResourceStrings.Get(-2135198827)).Value));
+        string downloadUrl = el.Element(ResourceStrings.Get(-2135198810)).Value;
+        UInt32 progressDuration = UInt32.Parse(el.Element(ResourceStrings.Get(-2135198800)).Value);
+        string lastOperationKey = el.Element(ResourceStrings.Get(-2135198909)).Value;
+        string lastOperationParams = el.Element(ResourceStrings.Get(-2135198884)).Value;
+        string releaseTag = el.Element(ResourceStrings.Get(-2135198880)).Value;
+        string etag = el.Element(ResourceStrings.Get(-2135198857)).Value;
 
         return new StoredItem(projectId,
                               lastDownloadTimestampUtc,
@@ -113,27 +113,27 @@ internal sealed class ItemXmlSerializer
 
     public static string ToXml(FileRecord record)
     {
-        XElement el = new XElement(ResourceStrings.AcquireStringAt(-2135198969));
+        XElement el = new XElement(ResourceStrings.Get(-2135198969));
 
-        el.Add(new XElement(ResourceStrings.AcquireStringAt(-2135198777)) { Value = record.Hash });
+        el.Add(new XElement(ResourceStrings.Get(-2135198777)) { Value = record.Hash });
 
-        el.Add(new XElement(ResourceStrings.AcquireStringAt(-2135198763))
+        el.Add(new XElement(ResourceStrings.Get(-2135198763))
             {
-                Value = record.CreatedAt.ToString(ResourceStrings.AcquireStringAt(-2135198726),
+                Value = record.CreatedAt.ToString(ResourceStrings.Get(-2135198726),
                                                   null)
             });
 
-        el.Add(new XElement(ResourceStrings.AcquireStringAt(-2135198827))
+        el.Add(new XElement(ResourceStrings.Get(-2135198827))
             { Value = record.Duration.Ticks.ToString() });
 
-        el.Add(new XElement(ResourceStrings.AcquireStringAt(-2135198810)) { Value = record.Folder });
-        el.Add(new XElement(ResourceStrings.AcquireStringAt(-2135198800))
+        el.Add(new XElement(ResourceStrings.Get(-2135198810)) { Value = record.Folder });
+        el.Add(new XElement(ResourceStrings.Get(-2135198800))
             { Value = record.Size.ToString() });
-        el.Add(new XElement(ResourceStrings.AcquireStringAt(-2135198909)) { Value = record.Url });
-        el.Add(new XElement(ResourceStrings.AcquireStringAt(-2135198884))
+        el.Add(new XElement(ResourceStrings.Get(-2135198909)) { Value = record.Url });
+        el.Add(new XElement(ResourceStrings.Get(-2135198884))
             { Value = record.Name });
-        el.Add(new XElement(ResourceStrings.AcquireStringAt(-2135198880)) { Value = record.Label });
-        el.Add(new XElement(ResourceStrings.AcquireStringAt(-2135198857)) { Value = record.Signature });
+        el.Add(new XElement(ResourceStrings.Get(-2135198880)) { Value = record.Label });
+        el.Add(new XElement(ResourceStrings.Get(-2135198857)) { Value = record.Signature });
 
         var xmlReader = el.CreateReader();
         xmlReader.MoveToContent();

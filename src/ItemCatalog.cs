@@ -109,7 +109,7 @@ public static partial class ItemCatalog
             {
                 if (LauncherSettingsService.GetRecheckingRequired())
                 {
-                    AppServices.GetLogger().Log(string.Format("Reinstallation required: {0}", gameDlcItem), LogLevel.Warning);
+                    AppServices.GetLogger().Log(string.Format("Reinstallation required: {0}", gameDlcItem), LogLevel.Important);
                     gameDlcItem.SetInstallMarker(true);
                 }
 
@@ -135,7 +135,7 @@ public static partial class ItemCatalog
         }
 
         // Entries that are not hidden and not ready to play get queued for removal.
-        if (!gameDlcItem.IsHidden() && gameDlcItem.Status != GameStatus.ReadyToPlay)
+        if (!gameDlcItem.IsHidden() && gameDlcItem.Status != App.Views.InstallState.Installed)
         {
             AppServices.GetNotifier().Subscribe(
                 () => AppServices.GetNotifier().Unsubscribe(
@@ -172,7 +172,7 @@ public static partial class ItemCatalog
                                                  StringComparison.Ordinal));
         foreach (var subdirectory in subdirectories)
         {
-            DeleteDirectory(subdirectory);
+            FileSystemHelper.DeleteDirectoryTree(subdirectory);
         }
     }
 

@@ -192,7 +192,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
                 AppServices.GetStore().ShowDialog(
                     "DLC version",
                     "The version of this DLC will be changed to use the version of host game " + parent.Title + ".",
-                    () => AppServices.GetNotifier().Enqueue(() => parent.SetFlagged(value)),
+                    () => AppServices.GetNotifier().Subscribe(() => parent.SetFlagged(value)),
                     () => { },
                     LocalizedStrings.LocalizedText97(),
                     LocalizedStrings.LocalizedText13());
@@ -740,7 +740,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
         if (this.itemInfo.Status == InstallState.Downloading
             || this.itemInfo.Status == InstallState.DownloadingPaused)
         {
-            DownloadsWindow.ShowOrActivate();
+            DialogWindow.ShowOrActivate();
         }
     }
 
@@ -756,7 +756,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
         AppServices.GetStore().ShowDialog(
             title,
             message,
-            () => AppServices.GetNotifier().Enqueue(() => GameInstallManager.RemoveGame(item)),
+            () => AppServices.GetNotifier().Subscribe(() => GameInstallManager.RemoveGame(item)),
             () => { },
             LocalizedStrings.LocalizedText97(),
             LocalizedStrings.LocalizedText13());
@@ -899,7 +899,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
     {
         // ItemInfo must be non-null here. The log call and every status read below dereference it.
         var itemInfo = this.ItemInfo;
-        AppServices.GetLogger().Write(
+        AppServices.GetLogger().Log(
             $"Updating fields: {itemInfo}, {itemInfo.Status}",
             LogLevel.Important);
 

@@ -10,7 +10,7 @@ internal sealed class KeyProvider
     {
         if (installationId == null)
         {
-            throw new Exception(ResourceStrings.AcquireStringAt(-2135199088));
+            throw new Exception(ResourceStrings.Get(-2135199088));
         }
 
         return installationId;
@@ -29,7 +29,7 @@ internal sealed class KeyProvider
         }
 
         installationId = KeyHasher.ComputeHash(string.Join(string.Empty, entropy)
-                                               + ResourceStrings.AcquireStringAt(-2135199049));
+                                               + ResourceStrings.Get(-2135199049));
     }
 
     private static string GetPlatformId()
@@ -37,15 +37,15 @@ internal sealed class KeyProvider
         PlatformID f = Environment.OSVersion.Platform;
         if (f == PlatformID.Win32NT || f == PlatformID.Win32S || f == PlatformID.Win32Windows || f == PlatformID.WinCE)
         {
-            return ResourceStrings.AcquireStringAt(-2135199224);
+            return ResourceStrings.Get(-2135199224);
         }
 
-        return ResourceStrings.AcquireStringAt(-2135199206);
+        return ResourceStrings.Get(-2135199206);
     }
 
     private static string[] GetInstallationEntropy()
     {
-        return (string[])SessionProvider.GetConnection().DynamicEvaluate(SessionProvider.__StreamInstance(), "", null);
+        return (string[])SessionProvider.GetConnection().Invoke(SessionProvider.GetStream(), "", null);
     }
 
     private static class KeyHasher
@@ -55,16 +55,16 @@ internal sealed class KeyProvider
         static KeyHasher()
         {
             CipherEngine invoker = SessionProvider.GetConnection();
-            Stream strm = SessionProvider.__StreamInstance();
+            Stream strm = SessionProvider.GetStream();
             string authKey = "]Y2%oS@Q4Q";
-            invoker.DynamicInvoke(strm, authKey, null);
+            invoker.Execute(strm, authKey, null);
         }
 
         public static string ComputeHash(string input)
         {
             object[] param = new object[1];
             param[0] = input;
-            return (string)SessionProvider.GetConnection().DynamicEvaluate(SessionProvider.__StreamInstance(), "", param);
+            return (string)SessionProvider.GetConnection().Invoke(SessionProvider.GetStream(), "", param);
         }
     }
 }

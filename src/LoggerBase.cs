@@ -27,7 +27,7 @@ internal abstract class LoggerBase : IDisposable, ILogger
     public static string FormatException(Exception exception)
     {
         return string.Format(
-            ResourceStrings.amq(-2135201379),
+            ResourceStrings.Get(-2135201379),
             Environment.NewLine,
             exception.Message,
             exception.StackTrace,
@@ -90,6 +90,6 @@ internal abstract class LoggerBase : IDisposable, ILogger
     {
         // Goes straight to WriteEntry, so the level change is recorded whatever the new threshold
         // is.
-        this.WriteEntry(ResourceStrings.amq(-2135201410) + this.level.ToString(), null, LogLevel.Important);
+        this.WriteEntry(ResourceStrings.Get(-2135201410) + this.level.ToString(), null, LogLevel.Important);
     }
 }

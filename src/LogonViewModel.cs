@@ -141,7 +141,7 @@ public sealed class LogonViewModel : DependencyObject, INotifyPropertyChanged
     /// </summary>
     private void UserLoginCallback(AccountLogin.LogonResult result)
     {
-        AppServices.GetNotifier().RunOnUiThread(() =>
+        AppServices.GetNotifier().Unsubscribe(() =>
                                    {
                                        // The overlay is hidden before the switch, so it also goes
                                        // away on success and when an unknown result throws.
@@ -193,7 +193,7 @@ public sealed class LogonViewModel : DependencyObject, INotifyPropertyChanged
 
                                        // Every failure shares one title and the tag "LoginError";
                                        // only the message text differs.
-                                       AppServices.GetStore().ShowNotification(
+                                       AppServices.GetStore().ShowMessage(
                                                           LocalizedStrings.LocalizedText65(),
                                                           message,
                                                           null,

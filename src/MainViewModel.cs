@@ -33,7 +33,7 @@ public sealed class MainViewModel : DependencyObject, INotifyPropertyChanged
 
     private ICommand otherCommandSave;
 
-    private mj otherModsListViewModel;
+    private ModListViewModel otherModsListViewModel;
 
     public MainViewModel(ProductInstall game)
     {
@@ -56,7 +56,7 @@ public sealed class MainViewModel : DependencyObject, INotifyPropertyChanged
             this.modToModEntryViewMap.Add(mod, modEntry);
         }
 
-        this.ModsListViewModel = new mj(this.modEntryCollection);
+        this.ModsListViewModel = new ModListViewModel(this.modEntryCollection);
 
         this.CommandClose = new ActionCommand(this.ExecuteCommandClose);
         this.CommandSave = new ActionCommand(this.ExecuteCommandSave);
@@ -167,7 +167,7 @@ public sealed class MainViewModel : DependencyObject, INotifyPropertyChanged
         }
     }
 
-    public mj ModsListViewModel
+    public ModListViewModel ModsListViewModel
     {
         get
         {

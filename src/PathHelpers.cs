@@ -5,7 +5,7 @@ internal static class PathHelpers
 {
     public static string GetExpandedRootDirectory()
     {
-        return Environment.ExpandEnvironmentVariables(ResourceKeys.dix);
+        return Environment.ExpandEnvironmentVariables(ResourceKeys.DataFolder);
     }
 
     /// <summary>
@@ -64,7 +64,7 @@ internal static class PathHelpers
 
     public static string GetExpandedPathUnderRoot(string path)
     {
-        return Environment.ExpandEnvironmentVariables(Path.Combine(ResourceKeys.dix, "BelnoFen_P2P", path));
+        return Environment.ExpandEnvironmentVariables(Path.Combine(ResourceKeys.DataFolder, "BelnoFen_P2P", path));
     }
 
     /// <summary>

@@ -29,13 +29,13 @@ public static class PluginInstaller
         {
             try
             {
-                var plugin = ModInfoLoader.Load(pluginFile);
+                var plugin = ModPackageReader.ReadPackage(pluginFile);
                 result.Add(plugin);
             }
             catch (Exception ex)
             {
                 AppServices.GetLogger()
-                      .Error(ex, ResourceStrings.Get(-2135209340) + pluginFile);
+                      .LogException(ex, ResourceStrings.Get(-2135209340) + pluginFile);
             }
         }
 
@@ -120,7 +120,7 @@ public static class PluginInstaller
         try
         {
             ValidatePluginFile(path);
-            var plugin = ModInfoLoader.Load(path);
+            var plugin = ModPackageReader.ReadPackage(path);
 
             var host = LauncherSettingsService.Instance.GetGames()
                                               .FirstOrDefault(g => g.GetInstallTag() == plugin.GetPath());
@@ -140,8 +140,8 @@ public static class PluginInstaller
                 {
                     try
                     {
-                        var existingPlugin = ModInfoLoader.Load(targetPath);
-                        AppServices.GetNotifier().Invoke(
+                        var existingPlugin = ModPackageReader.ReadPackage(targetPath);
+                        AppServices.GetNotifier().Unsubscribe(
                             () =>
                                 {
                                     AppServices.GetStore().ShowDialog(
@@ -167,7 +167,7 @@ public static class PluginInstaller
                 }
 
                 FileSystemHelper.CopyFileSafe(path, targetPath, true);
-                AppServices.GetLogger().Write(
+                AppServices.GetLogger().Log(
                     ResourceStrings.Get(-2135209141) + plugin.GetPath() + ResourceStrings.Get(-2135209152)
                     + plugin.Version + ResourceStrings.Get(-2135209121) + plugin.GetPath()
                     + ResourceStrings.Get(-2135209109),
@@ -175,14 +175,14 @@ public static class PluginInstaller
             }
             else
             {
-                AppServices.GetLogger().Write(
+                AppServices.GetLogger().Log(
                     ResourceStrings.Get(-2135209141) + plugin.GetPath() + ResourceStrings.Get(-2135209152)
                     + plugin.Version + ResourceStrings.Get(-2135209121) + plugin.GetPath()
                     + ResourceStrings.Get(-2135209099),
                     LogLevel.Info);
             }
 
-            AppServices.GetNotifier().Invoke(
+            AppServices.GetNotifier().Unsubscribe(
                 () =>
                     {
                         AppServices.GetStore().ShowDialog(
@@ -209,8 +209,8 @@ public static class PluginInstaller
         }
         catch (Exception ex)
         {
-            AppServices.GetLogger().Error(ex, ResourceStrings.Get(-2135209199) + path);
-            AppServices.GetNotifier().Invoke(
+            AppServices.GetLogger().LogException(ex, ResourceStrings.Get(-2135209199) + path);
+            AppServices.GetNotifier().Unsubscribe(
                 () =>
                     {
                         AppServices.GetStore().ShowMessage(

@@ -552,7 +552,7 @@ public partial class ProductInstall
     /// </summary>
     public bool IsExecutablePresent()
     {
-        string path = ExecutableLocator.brq(GetInstallDirectory());
+        string path = ExecutableLocator.FindExecutable(GetInstallDirectory());
         return File.Exists(path);
     }
 
@@ -630,7 +630,7 @@ public partial class ProductInstall
 
     public bool IsReadyToLaunch()
     {
-        return VersionInstalled.HasValue && FileSystemHelper.HasProcessesLocking(cbu());
+        return VersionInstalled.HasValue && FileSystemHelper.HasProcessesLocking(GetExecutablePath());
     }
 
     public ItemDTO GetItemInfo()
@@ -752,7 +752,7 @@ public partial class ProductInstall
                 }
                 catch (Exception exception)
                 {
-                    AppServices.GetLogger().__n46ef67b8e288b4437e9cfa69(exception, ResourceStrings.amq(-2135205767) + content);
+                    AppServices.GetLogger().LogException(exception, ResourceStrings.Get(-2135205767) + content);
                     return null;
                 }
             }
@@ -849,7 +849,7 @@ public partial class ProductInstall
     /// </summary>
     public string GetStateFilePath()
     {
-        return EnsureInstallDirectory() + ResourceStrings.amq(-2135205863);
+        return EnsureInstallDirectory() + ResourceStrings.Get(-2135205863);
     }
 
     public void RaiseInvalidated()
@@ -923,7 +923,7 @@ public partial class ProductInstall
         FileSystemHelper.DeleteFileSafe(text);
         FileSystemHelper.WriteAllBytesSafe(text, contentBytes);
         File.SetAttributes(text, FileAttributes.Hidden);
-        AppServices.GetNotifier().__n918e4df057d15c9c4ca1664f(new Action(RaiseFinished));
+        AppServices.GetNotifier().Unsubscribe(new Action(RaiseFinished));
     }
 
     /// <summary>
@@ -938,7 +938,7 @@ public partial class ProductInstall
 
     public override string ToString()
     {
-        return string.Format(ResourceStrings.amq(-2135205868), Title, VersionInstalled);
+        return string.Format(ResourceStrings.Get(-2135205868), Title, VersionInstalled);
     }
 
     /// <summary>
@@ -947,28 +947,28 @@ public partial class ProductInstall
     /// </summary>
     protected virtual string GetInstallFolder()
     {
-        string text = Path.Combine(PathHelpers.GetPersonalPath(GetInstallName()), ResourceStrings.amq(-2135205829));
+        string text = Path.Combine(PathHelpers.GetPersonalPath(GetInstallName()), ResourceStrings.Get(-2135205829));
         return text + Path.DirectorySeparatorChar;
     }
 
     private string GetInstallMarkerPath()
     {
-        return EnsureInstallDirectory() + ResourceStrings.amq(-2135205429);
+        return EnsureInstallDirectory() + ResourceStrings.Get(-2135205429);
     }
 
     private string GetArchivePath()
     {
-        return EnsureInstallDirectory() + ResourceStrings.amq(-2135205436);
+        return EnsureInstallDirectory() + ResourceStrings.Get(-2135205436);
     }
 
     private string GetFlagFilePath()
     {
-        return EnsureInstallDirectory() + ResourceStrings.amq(-2135205424);
+        return EnsureInstallDirectory() + ResourceStrings.Get(-2135205424);
     }
 
     private string GetVersionFilePath()
     {
-        return EnsureInstallDirectory() + ResourceStrings.amq(-2135205404);
+        return EnsureInstallDirectory() + ResourceStrings.Get(-2135205404);
     }
 
     /// <summary>

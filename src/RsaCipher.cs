@@ -22,7 +22,7 @@ internal sealed class RsaCipher : IDisposable
         object[] param = new object[2];
         param[0] = this;
         param[1] = data;
-        return (byte[])SessionProvider.GetConnection().DynamicEvaluate(SessionProvider.__StreamInstance(), "", param);
+        return (byte[])SessionProvider.GetConnection().Invoke(SessionProvider.GetStream(), "", param);
     }
 
     public void Dispose()
@@ -31,10 +31,10 @@ internal sealed class RsaCipher : IDisposable
         param[0] = this;
 
         CipherEngine invoker = SessionProvider.GetConnection();
-        Stream strm = SessionProvider.__StreamInstance();
+        Stream strm = SessionProvider.GetStream();
         string authKey = "]Y2%oTXhXn";
         object[] ars = param;
-        invoker.DynamicInvoke(strm, authKey, ars);
+        invoker.Execute(strm, authKey, ars);
     }
 
     public byte[] Encrypt(byte[] data)
@@ -42,7 +42,7 @@ internal sealed class RsaCipher : IDisposable
         object[] param = new object[2];
         param[0] = this;
         param[1] = data;
-        return (byte[])SessionProvider.GetConnection().DynamicEvaluate(SessionProvider.__StreamInstance(), "", param);
+        return (byte[])SessionProvider.GetConnection().Invoke(SessionProvider.GetStream(), "", param);
     }
 
     private void Initialize(string primaryKey, string secondaryKey)
@@ -53,9 +53,9 @@ internal sealed class RsaCipher : IDisposable
         param[2] = secondaryKey;
 
         CipherEngine invoker = SessionProvider.GetConnection();
-        Stream strm = SessionProvider.__StreamInstance();
+        Stream strm = SessionProvider.GetStream();
         string authKey = "]Y2%oXLYo4";
         object[] ars = param;
-        invoker.DynamicInvoke(strm, authKey, ars);
+        invoker.Execute(strm, authKey, ars);
     }
 }

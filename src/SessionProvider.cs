@@ -25,9 +25,14 @@ internal static class SessionProvider
 			return new CipherEngine(cache);
 		}
 		
+		public static Stream GetStream()
+		{
+			return stream;
+		}
+
 		public static string GetTitle()
 		{
-			return ResourceStrings.GetString(-2135197680);
+			return ResourceStrings.Get(-2135197680);
 		}
 		
 	}

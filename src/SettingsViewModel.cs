@@ -143,13 +143,13 @@ public sealed class SettingsViewModel : DependencyObject, INotifyPropertyChanged
     /// </summary>
     private void ExecuteCommandDataInstallationPathChangeChange()
     {
-        if (TaskManager.GetInstance().GetTasks().cuz() > 0)
+        if (TaskManager.GetInstance().GetTasks().CountActiveJobs() > 0)
         {
-            AppServices.GetStore().__n6cecfd3eb235a66a02544b91(
-                ResourceStrings.amq(-2135216695),
+            AppServices.GetStore().ShowMessage(
+                ResourceStrings.Get(-2135216695),
                 "You cannot change the installation path while the server is running!",
                 null,
-                ResourceStrings.amq(-2135200687),
+                ResourceStrings.Get(-2135200687),
                 false);
             return;
         }
@@ -157,11 +157,11 @@ public sealed class SettingsViewModel : DependencyObject, INotifyPropertyChanged
         var game = LauncherSettingsService.Instance.GetGames().FirstOrDefault(a => a.HasLockedChildren());
         if (game != null)
         {
-            AppServices.GetStore().__n6cecfd3eb235a66a02544b91(
-                ResourceStrings.amq(-2135216821),
+            AppServices.GetStore().ShowMessage(
+                ResourceStrings.Get(-2135216821),
                 $"You cannot change the installation path while the {game.Title} is running!",
                 null,
-                ResourceStrings.amq(-2135200687),
+                ResourceStrings.Get(-2135200687),
                 false);
             return;
         }
@@ -169,11 +169,11 @@ public sealed class SettingsViewModel : DependencyObject, INotifyPropertyChanged
         var gameNotInstalled = LauncherSettingsService.Instance.GetGames().FirstOrDefault(a => a.IsReadyToLaunch());
         if (gameNotInstalled != null)
         {
-            AppServices.GetStore().__n6cecfd3eb235a66a02544b91(
-                ResourceStrings.amq(-2135216856),
+            AppServices.GetStore().ShowMessage(
+                ResourceStrings.Get(-2135216856),
                 $"You cannot change the installation path while the {gameNotInstalled.Title} is not installed!",
                 null,
-                ResourceStrings.amq(-2135200687),
+                ResourceStrings.Get(-2135200687),
                 false);
             return;
         }
@@ -195,46 +195,46 @@ public sealed class SettingsViewModel : DependencyObject, INotifyPropertyChanged
             // anything under it is rejected here.
             if (folder.StartsWith(currentDataInstallationPath))
             {
-                AppServices.GetStore().__n6cecfd3eb235a66a02544b91(
-                    ResourceStrings.amq(-2135216415),
+                AppServices.GetStore().ShowMessage(
+                    ResourceStrings.Get(-2135216415),
                     "New installation path cannot be a subfolder of the existing installation folder!",
                     null,
-                    ResourceStrings.amq(-2135200687),
+                    ResourceStrings.Get(-2135200687),
                     false);
                 return;
             }
 
             // The data always goes into a fixed-name subfolder of the picked folder, always ending
             // with a separator so it can be compared with the current path.
-            folder = Path.Combine(folder, ResourceStrings.amq(-2135216454)) + Path.DirectorySeparatorChar;
+            folder = Path.Combine(folder, ResourceStrings.Get(-2135216454)) + Path.DirectorySeparatorChar;
             if (folder.Equals(currentDataInstallationPath))
             {
-                AppServices.GetStore().__n6cecfd3eb235a66a02544b91(
-                    ResourceStrings.amq(-2135216415),
+                AppServices.GetStore().ShowMessage(
+                    ResourceStrings.Get(-2135216415),
                     "Selected folder is already a default installation folder!",
                     null,
-                    ResourceStrings.amq(-2135200687),
+                    ResourceStrings.Get(-2135200687),
                     false);
                 return;
             }
 
             // A target folder that exists but is empty is accepted. Only a folder that already
             // holds files is refused.
-            if (Directory.Exists(folder) && bn.ajb<string>(FileSystemHelper.GetRelativeFiles(folder, true)))
+            if (Directory.Exists(folder) && FileSystemHelper.GetRelativeFiles(folder, true).Any())
             {
                 // the target folder exists and not empty
-                AppServices.GetStore().__n6cecfd3eb235a66a02544b91(
-                    ResourceStrings.amq(-2135216609),
+                AppServices.GetStore().ShowMessage(
+                    ResourceStrings.Get(-2135216609),
                     $"The selected folder is not empty and cannot be used as the new installation folder.{Environment.NewLine}" +
                     $"Folder: {folder}",
                     null,
-                    ResourceStrings.amq(-2135200687),
+                    ResourceStrings.Get(-2135200687),
                     false);
                 return;
             }
 
-            AppServices.GetStore().__n67601b201ac83713c349eea5(
-                ResourceStrings.amq(-2135216150),
+            AppServices.GetStore().ShowDialog(
+                ResourceStrings.Get(-2135216150),
                 $"Are you sure you want to change data installation path to:{Environment.NewLine}{folder}?" +
                 Environment.NewLine                   +
                 Environment.NewLine                   +
@@ -260,10 +260,10 @@ public sealed class SettingsViewModel : DependencyObject, INotifyPropertyChanged
     private void ChangeDataInstallationPath(string newPath)
     {
         var currentDataInstallationPath = this.DataInstallationPath;
-        var newInstallDataPath = newPath + ResourceStrings.amq(-2135201588);
-        var newInstallDataPathOld = newPath + ResourceStrings.amq(-2135197923);
-        var currentDataInstallationPathCurrent = currentDataInstallationPath + ResourceStrings.amq(-2135201588);
-        var currentDataInstallationPathOld = currentDataInstallationPath + ResourceStrings.amq(-2135197923);
+        var newInstallDataPath = newPath + ResourceStrings.Get(-2135201588);
+        var newInstallDataPathOld = newPath + ResourceStrings.Get(-2135197923);
+        var currentDataInstallationPathCurrent = currentDataInstallationPath + ResourceStrings.Get(-2135201588);
+        var currentDataInstallationPathOld = currentDataInstallationPath + ResourceStrings.Get(-2135197923);
 
         try
         {
@@ -306,14 +306,14 @@ public sealed class SettingsViewModel : DependencyObject, INotifyPropertyChanged
             // ToList takes a snapshot of the installed games before their reinstalls are queued.
             foreach (var game in LauncherSettingsService.Instance.GetGames().Where(a => a.VersionInstalled.HasValue).ToList())
             {
-                AppServices.GetNotifier().__nb4475831730751c697dedb4a(() => GameInstallManager.InstallGame(game, false));
+                AppServices.GetNotifier().Subscribe(() => GameInstallManager.InstallGame(game, false));
             }
 
-            AppServices.GetStore().__n6cecfd3eb235a66a02544b91(
-                ResourceStrings.amq(-2135216199),
+            AppServices.GetStore().ShowMessage(
+                ResourceStrings.Get(-2135216199),
                 "The installation path was successfully changed. If you have any custom titles installed then you need to re-install GameApi for them (via the launcher title actions).",
                 null,
-                ResourceStrings.amq(-2135200687),
+                ResourceStrings.Get(-2135200687),
                 false);
         }
         catch (Exception ex)
@@ -322,14 +322,14 @@ public sealed class SettingsViewModel : DependencyObject, INotifyPropertyChanged
             FileSystemHelper.DeleteDirectoryTree(newInstallDataPath);
             FileSystemHelper.DeleteDirectoryTree(newInstallDataPathOld);
             FileSystemHelper.DeleteEmptyDirectory(newPath);
-            var message = ResourceStrings.amq(-2135216270);
+            var message = ResourceStrings.Get(-2135216270);
             AppServices.GetLogger().LogException(ex, message);
 
-            AppServices.GetStore().__n6cecfd3eb235a66a02544b91(
+            AppServices.GetStore().ShowMessage(
                 message,
-                ResourceStrings.amq(-2135216363) + ex.Message,
+                ResourceStrings.Get(-2135216363) + ex.Message,
                 () => { },
-                ResourceStrings.amq(-2135216324),
+                ResourceStrings.Get(-2135216324),
                 false);
         }
 

@@ -23,7 +23,7 @@ internal sealed class SingleInstanceGuard
 		// Not new means another copy already owns the name; it is logged and startup continues.
 		if (!createdNew)
 		{
-			AppServices.GetLogger().Write("Mutex isn't unique: ", LogLevel.Error);
+			AppServices.GetLogger().Log("Mutex isn't unique: ", LogLevel.Error);
 		}
 
 		// A timeout of -1 waits forever, and false keeps the wait registered, so each new start
@@ -33,7 +33,7 @@ internal sealed class SingleInstanceGuard
 
 	private static void WaitOrTimerCallback(object state, bool timedOut)
 	{
-		AppServices.GetLogger().Write("Event triggered, another instance of launcher has started", LogLevel.Info);
+		AppServices.GetLogger().Log("Event triggered, another instance of launcher has started", LogLevel.Info);
 		SingleInstance.ScheduleExitCheck();
 
 		// Runs on a pool thread, so the UI is touched only through the dispatcher.

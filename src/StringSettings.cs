@@ -1,6 +1,6 @@
 internal static class StringSettings
 {
-	public static readonly string DefaultValue = ResourceKeys.Default;
+	public static readonly string DefaultValue = ResourceKeys.DataFolder;
 	/// <summary>
 	/// Shared by the whole process with no locking; the last call to SetCurrentValue wins.
 	/// </summary>

@@ -36,7 +36,7 @@ public sealed class UiDispatcher : IEventSubscriber
     /// <summary>
     ///     Executes <see cref="System.Action" /> on the thread pool and reports package errors to the user.
     /// </summary>
-    public void __nb4475831730751c697dedb4a(Action action)
+    public void Subscribe(Action action)
     {
         var registeredCallback = action;
         // The action runs on a pool thread; only PackageException is caught, so any other
@@ -50,11 +50,11 @@ public sealed class UiDispatcher : IEventSubscriber
                     }
                     catch (PackageException ex)
                     {
-                        AppServices.GetLogger().__n46ef67b8e288b4437e9cfa69(ex, ResourceStrings.amq(-2135214040));
+                        AppServices.GetLogger().LogException(ex, ResourceStrings.Get(-2135214040));
                         // The error dialog must be created on the UI thread, so it is sent through
                         // the dispatcher; the pool thread waits until it has been shown.
                         this.Unsubscribe(
-                            () => AppServices.GetStore().__n6cecfd3eb235a66a02544b91(
+                            () => AppServices.GetStore().ShowMessage(
                                 LocalizedStrings.LocalizedText19(),
                                 string.Format(
                                     LocalizedStrings.LocalizedText18(),
@@ -62,7 +62,7 @@ public sealed class UiDispatcher : IEventSubscriber
                                     ex.GetDetail().ToLower(),
                                     Environment.NewLine),
                                 null,
-                                ResourceStrings.amq(-2135200687),
+                                ResourceStrings.Get(-2135200687),
                                 false));
                     }
                 });

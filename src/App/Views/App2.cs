@@ -13,6 +13,36 @@ namespace App.Views
         /// </summary>
         private readonly System.Reflection.Assembly callingAssembly = System.Reflection.Assembly.GetEntryAssembly();
 
+        /// <summary>
+        /// Sets up the services, handles the update commands, keeps to one running copy (a second
+        /// start hands its arguments to the first and exits), then loads the settings and shows the
+        /// main window, which opens the login page or the dashboard.
+        /// </summary>
+        private void OnApplicationStartup(object sender, StartupEventArgs e)
+        {
+            AppServices.SetLogger(new FileLogger("Logs"));
+            AppServices.SetNotifier(new UiDispatcher(this.Dispatcher));
+            AppServices.SetStore(new OverlayManager());
+            AppDomain.CurrentDomain.AssemblyResolve += this.OnCurrentDomainDllLoad;
+
+            if (this.InterceptLauncherLink(e))
+            {
+                return;
+            }
+
+            if (!SingleInstance.Start())
+            {
+                AppServices.GetStore().CloseDialog();
+                return;
+            }
+
+            // The settings are read when the service is first used.
+            _ = LauncherSettingsService.Instance;
+
+            this.MainWindow = new MainWindow2();
+            this.MainWindow.Show();
+        }
+
         private void OnApplicationExit(object sender, ExitEventArgs e)
         {
             // dispose logger
@@ -29,12 +59,12 @@ namespace App.Views
             var message = LocalizedStrings.LocalizedText34()
                           + Environment.NewLine
                           + e.Exception?.ToString();
-            dialogs.ShowMessage(LocalizedStrings.LocalizedText33(), message, null, ResourceStrings.GetString(-2135200687), true);
+            dialogs.ShowMessage(LocalizedStrings.LocalizedText33(), message, null, ResourceStrings.Get(-2135200687), true);
 
             // Marking the exception handled stops WPF from tearing the process down itself, so the
             // shutdown below runs through the store instead.
             e.Handled = true;
-            AppServices.GetStore().Shutdown();
+            AppServices.GetStore().CloseDialog();
         }
 
         private System.Reflection.Assembly OnCurrentDomainDllLoad(object sender, ResolveEventArgs args)
@@ -66,8 +96,8 @@ namespace App.Views
                 // running, this copy logs and quits.
                 if (!SingleInstance.WaitForExit(20000, ConnectionType.Local))
                 {
-                    AppServices.GetLogger().Log(ResourceStrings.GetString(-2135213722), LogLevel.Info);
-                    AppServices.GetStore().Shutdown();
+                    AppServices.GetLogger().Log(ResourceStrings.Get(-2135213722), LogLevel.Info);
+                    AppServices.GetStore().CloseDialog();
                     return true;
                 }
 
@@ -75,12 +105,12 @@ namespace App.Views
             }
 
             // This branch and the next read e.Args[1], so these commands need a second argument.
-            if (e.Args[0] == ResourceStrings.GetString(-2135213785))
+            if (e.Args[0] == ResourceStrings.Get(-2135213785))
             {
                 if (!SingleInstance.WaitForExit(20000, ConnectionType.Local))
                 {
-                    AppServices.GetLogger().Log(ResourceStrings.GetString(-2135213722), LogLevel.Info);
-                    AppServices.GetStore().Shutdown();
+                    AppServices.GetLogger().Log(ResourceStrings.Get(-2135213722), LogLevel.Info);
+                    AppServices.GetStore().CloseDialog();
                     return true;
                 }
 
@@ -88,16 +118,16 @@ namespace App.Views
                 // single-instance slot before it hands over and shuts down.
                 SingleInstance.Start();
                 SetupLauncher.CopyAndLaunch(e.Args[1]);
-                AppServices.GetStore().Shutdown();
+                AppServices.GetStore().CloseDialog();
                 return true;
             }
 
-            if (e.Args[0] == ResourceStrings.GetString(-2135213769))
+            if (e.Args[0] == ResourceStrings.Get(-2135213769))
             {
                 if (!SingleInstance.WaitForExit(20000, ConnectionType.Local))
                 {
-                    AppServices.GetLogger().Log(ResourceStrings.GetString(-2135213722), LogLevel.Info);
-                    AppServices.GetStore().Shutdown();
+                    AppServices.GetLogger().Log(ResourceStrings.Get(-2135213722), LogLevel.Info);
+                    AppServices.GetStore().CloseDialog();
                     return true;
                 }
 

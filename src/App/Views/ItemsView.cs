@@ -63,7 +63,7 @@ namespace App.Views
 
         public void ScheduleLoadItems()
         {
-            AppServices.GetNotifier().Schedule(this.BeginUpdateInternal);
+            AppServices.GetNotifier().Subscribe(this.BeginUpdateInternal);
         }
 
         private void OnInfosChanged(object sender, NotifyCollectionChangedEventArgs e)
@@ -142,9 +142,9 @@ namespace App.Views
         {
             this.viewModel.IsLoadingVisible = false;
 
-            if (task.IsSuccessful)
+            if (task.HasValue)
             {
-                this.Dispatcher.Invoke(() => this.ApplyUpdatesInternal(task.Data));
+                this.Dispatcher.Invoke(() => this.ApplyUpdatesInternal(task.Value));
             }
         }
 

@@ -27,7 +27,7 @@ namespace App.Views {
             }
             MouseDown += OnWindowMouseDown;
             LauncherSettingsService.Instance.AddSettingsChanged(OnSettingsChanged);
-            AppServices.GetNotifier().RunAsync(FetchServerAddress);
+            AppServices.GetNotifier().Subscribe(FetchServerAddress);
         }
 
         public static MainWindow2 GetInstance() {
@@ -56,21 +56,21 @@ namespace App.Views {
                 var rq = HttpRequestFactory.CreateRequest("https://belnofen.com/media/Launcher/ServerAddress/address.txt");
                 rq.CachePolicy = new System.Net.Cache.HttpRequestCachePolicy(System.Net.Cache.HttpRequestCacheLevel.NoCacheNoStore);
                 var response = rq.GetResponse();
-                var address = Encoding.UTF8.GetString(StreamHelper.ReadToEnd(response.GetResponseStream()));
+                var address = Encoding.UTF8.GetString(StreamHelpers.ReadAllBytes(response.GetResponseStream()));
                 if (string.IsNullOrEmpty(address)) {
                     return;
                 }
                 if ("preview" != address) {
-                    AppServices.GetNotifier().Dispatch(() => {
+                    AppServices.GetNotifier().Unsubscribe(() => {
                         var job = SetupLauncher.StartDownload(address);
                         var notifier = new DownloadNotifier(address, new DownloadItem(job));
                         if (job.Status != DownloadState.Complete) {
-                            AppServices.GetStore().Add(new DraggableHostWindow(notifier));
+                            AppServices.GetStore().ShowDialog(new DraggableHostWindow(notifier));
                         }
                     });
                 }
             } catch (Exception e) {
-                AppServices.GetLogger().Error(e, "initialize master server");
+                AppServices.GetLogger().LogException(e, "initialize master server");
             }
         }
 

@@ -57,7 +57,7 @@ namespace App.Views {
         private void OnMainButtonClick(object sender, RoutedEventArgs e) {
             // An empty Menu opens nothing and only writes a warning naming the button's content.
             if (Menu.Count == 0) {
-                AppServices.GetLogger().Log("No commands available here for " + Content, LogLevel.Warning);
+                AppServices.GetLogger().Log("No commands available here for " + Content, LogLevel.Important);
                 return;
             }
             // Detaches any earlier menu first, because an element can belong to only one

@@ -14,7 +14,7 @@ namespace App.Views
 		{
 			// Loading is queued rather than run during Loaded so the view can finish appearing
 			// first.
-			AppServices.GetNotifier().Enqueue(LoadData);
+			AppServices.GetNotifier().Subscribe(LoadData);
 		}
 
 		private static void LoadData()

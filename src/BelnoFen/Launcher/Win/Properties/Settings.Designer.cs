@@ -8,5 +8,14 @@ namespace BelnoFen.Launcher.Win.Properties {
         public static Settings GetInstance() {
             return defaultInstance;
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:8080/")]
+        public string DownloadServerUrl {
+            get {
+                return ((string)(this["DownloadServerUrl"]));
+            }
+        }
     }
 }
