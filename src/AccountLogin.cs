@@ -48,7 +48,7 @@ public static partial class AccountLogin
 
                 LogonResult result;
                 // A failure while reading the response or decoding the renewed token gives a
-                // generic Error, not an exception through the callback.
+                // generic ErrorOther, not an exception through the callback.
                 try
                 {
                     var response = r.Response;
@@ -97,7 +97,7 @@ public static partial class AccountLogin
                             break;
 
                         // Any check result not listed above, including values added on the server
-                        // later, maps to a generic Error.
+                        // later, maps to a generic ErrorOther.
                         default:
                             result = LogonResult.ErrorOther;
                             break;
