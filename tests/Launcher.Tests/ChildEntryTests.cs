@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -28,10 +27,7 @@ public sealed class ChildEntryTests : IDisposable
     {
         foreach (var item in new[] { this.game, this.first, this.second })
         {
-            if (Directory.Exists(item.GetInstallDirectory()))
-            {
-                Directory.Delete(item.GetInstallDirectory(), true);
-            }
+            GameFolders.Remove(item);
         }
     }
 

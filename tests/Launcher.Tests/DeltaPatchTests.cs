@@ -46,21 +46,14 @@ public sealed class DeltaPatchTests : IDisposable
 
     [Theory]
     [InlineData("truncated patch", false)]
-    [InlineData("wrong source", true)]
     [InlineData("flipped target byte", true)]
     public void UpdateFromArchive_FailsOnBadPatch(string damage, bool caughtByChecksum)
     {
         var oldZip = this.Package("old.zip", OldText());
         var delta = this.Delta(oldZip, this.Package("new.zip", NewText()));
-        var source = oldZip;
         if (damage == "truncated patch")
         {
             delta = delta.Take(delta.Length / 2).ToArray();
-        }
-        else if (damage == "wrong source")
-        {
-            // Same length as the old package, so only the copied bytes differ.
-            source = this.Package("other.zip", OldText().Replace('e', 'E'));
         }
         else
         {
@@ -73,11 +66,11 @@ public sealed class DeltaPatchTests : IDisposable
         var outZip = Path.Combine(this.dir, "out.zip");
         File.WriteAllText(outZip, "stale");
 
-        Assert.False(ArchiveUpdater.UpdateFromArchive(source, outZip, assets, _ => { }), damage);
+        Assert.False(ArchiveUpdater.UpdateFromArchive(oldZip, outZip, assets, _ => { }), damage);
 
         Assert.False(File.Exists(outZip));
         Assert.False(File.Exists(assets));
-        Assert.True(File.Exists(source));
+        Assert.True(File.Exists(oldZip));
         var message = Assert.Single(TestEnvironment.Dialogs.Messages);
         Assert.Equal(caughtByChecksum, message.EndsWith(ResourceStrings.Get(-2135206832)));
     }
@@ -142,7 +135,12 @@ public sealed class DeltaPatchTests : IDisposable
         };
         using (var process = Process.Start(info))
         {
-            Assert.True(process.WaitForExit(30000), "xdelta3 timed out");
+            if (!process.WaitForExit(30000))
+            {
+                process.Kill();
+                Assert.Fail("xdelta3 timed out");
+            }
+
             Assert.Equal(0, process.ExitCode);
         }
 

@@ -23,7 +23,6 @@ public sealed class DownloadTests : IDisposable
     {
         TestEnvironment.Init();
         new Random(7).NextBytes(this.content);
-        Settings.GetInstance()["DownloadServerUrl"] = this.server.BaseUrl;
         this.game.SetInstallTag("dl-" + Guid.NewGuid().ToString("N"));
         this.game.SetRevision(7);
         this.game.SetHidden(true);
@@ -48,22 +47,24 @@ public sealed class DownloadTests : IDisposable
     [Fact]
     public void RunningGameDownload_PausesResumesAndCancels_WithGameStatusFollowing()
     {
-        this.server.Add("7/1.0.0.zip", this.content);
+        TestGames.ServePackage(this.server, 7, "1.0.0", this.content);
         GameInstallManager.UpdateGame(this.game, false, true);
         this.job = TaskManager.GetInstance().GetTasks().GetJobs().Last(j => j.GetHost() == this.game);
         Assert.True(TestWait.Until(() => this.job.GetBytesDone() > 160 * 1024));
         Assert.Equal(InstallState.Downloading, this.game.Status);
 
         this.job.SetCanResume(true); // DownloadItem's pause
-        Assert.True(TestWait.Until(() => this.job.Status == DownloadState.Paused));
+        // The job's status is stored before its callbacks set the game's: wait for both.
+        Assert.True(TestWait.Until(() => this.job.Status == DownloadState.Paused && this.game.Status == InstallState.DownloadingPaused));
         Assert.Equal(InstallState.DownloadingPaused, this.game.Status);
 
         TaskManager.GetInstance().RemoveTask(this.job); // DownloadItem's resume
-        Assert.True(TestWait.Until(() => this.job.Status == DownloadState.InProgress));
+        Assert.True(TestWait.Until(() => this.job.Status == DownloadState.InProgress && this.game.Status == InstallState.Downloading));
         Assert.Equal(InstallState.Downloading, this.game.Status);
 
         this.job.SetStarted(true); // DownloadItem's cancel
-        Assert.True(TestWait.Until(() => this.job.Status == DownloadState.Cancelled));
+        Assert.True(TestWait.Until(() => this.game.Status == InstallState.NotInstalled && !File.Exists(this.job.sourceUrl)));
+        Assert.Equal(DownloadState.Cancelled, this.job.Status);
         Assert.Equal(InstallState.NotInstalled, this.game.Status);
         Assert.False(File.Exists(this.job.sourceUrl));
     }
@@ -81,7 +82,8 @@ public sealed class DownloadTests : IDisposable
         this.server.ChunkDelayMs = 0;
         TaskManager.GetInstance().RemoveTask(this.job);
 
-        Assert.True(TestWait.Until(() => this.job.Status == DownloadState.Complete));
+        Assert.True(TestWait.Until(() => finished.HasValue));
+        Assert.Equal(DownloadState.Complete, this.job.Status);
         Assert.Equal(ResultState.Success, finished.Value.Source);
         Assert.Equal("whole.bin bytes=" + (partial - 64 * 1024) + "-", this.server.Requests.Last());
         Assert.Equal(this.content, File.ReadAllBytes(this.job.sourceUrl));
@@ -107,10 +109,12 @@ public sealed class DownloadTests : IDisposable
     [Fact]
     public void MissingPackage_FailsTheDownload_GameReturnsToNotInstalledWithAMessage()
     {
+        Settings.GetInstance()["DownloadServerUrl"] = this.server.BaseUrl;
         GameInstallManager.UpdateGame(this.game, false, true);
         this.job = TaskManager.GetInstance().GetTasks().GetJobs().Last(j => j.GetHost() == this.game);
 
-        Assert.True(TestWait.Until(() => this.job.Status == DownloadState.Failed));
+        Assert.True(TestWait.Until(() => TestEnvironment.Dialogs.Messages.Count == 1));
+        Assert.Equal(DownloadState.Failed, this.job.Status);
         Assert.Equal(InstallState.NotInstalled, this.game.Status);
         Assert.Single(TestEnvironment.Dialogs.Messages);
     }

@@ -6,7 +6,13 @@ internal static class GameFolders
     /// <summary>Deletes the game's library folder, then its parents up to "games" while they are empty.</summary>
     public static void Remove(ProductInstall game)
     {
-        var dir = new DirectoryInfo(game.GetInstallDirectory());
+        Remove(game.GetInstallDirectory());
+    }
+
+    /// <summary>Deletes the folder, then its parents up to "games" while they are empty.</summary>
+    public static void Remove(string path)
+    {
+        var dir = new DirectoryInfo(path);
         if (dir.Exists)
         {
             dir.Delete(true);

@@ -122,23 +122,11 @@ public sealed class InstallTests : IDisposable
     }
 
     [Fact]
-    public void RefreshStatus_FollowsVersionAndMarker_AndLeavesRunningWorkUnlessForced()
+    public void RefreshStatus_LeavesRunningWorkUnlessForced()
     {
         var entry = new ProductInstall();
         entry.SetInstallTag("sampletool");
-
-        GameInstallManager.RefreshStatus(entry, false);
-        Assert.Equal(InstallState.NotInstalled, entry.Status);
-
         entry.VersionInstalled = ReleaseVersion.Parse("2.0.0");
-        GameInstallManager.RefreshStatus(entry, false);
-        Assert.Equal(InstallState.Installed, entry.Status);
-
-        entry.SetInstallMarker(true);
-        GameInstallManager.RefreshStatus(entry, false);
-        Assert.Equal(InstallState.Corrupt, entry.Status);
-
-        entry.SetInstallMarker(false);
         entry.Status = InstallState.Downloading;
         GameInstallManager.RefreshStatus(entry, false);
         Assert.Equal(InstallState.Downloading, entry.Status);

@@ -32,7 +32,12 @@ public sealed class LaunchTests : IDisposable
 
     public void Dispose()
     {
-        this.game.GetProcess()?.WaitForExit(5000);
+        var process = this.game.GetProcess();
+        if (process != null && !process.WaitForExit(5000))
+        {
+            process.Kill();
+        }
+
         LauncherSettingsService.Instance.SetValue(null);
         LauncherSettingsService.IsAutoCloseWhenGameLaunch = false;
         Directory.Delete(this.gameDir, true);
@@ -111,7 +116,12 @@ public sealed class LaunchTests : IDisposable
         File.WriteAllText(path, "#!/bin/sh\nprintf '%s\\n' \"$@\" > '" + this.output + ".tmp' && mv '" + this.output + ".tmp' '" + this.output + "'\n");
         using (var chmod = Process.Start(new ProcessStartInfo("chmod", "+x '" + path + "'") { UseShellExecute = false }))
         {
-            Assert.True(chmod.WaitForExit(10000));
+            if (!chmod.WaitForExit(10000))
+            {
+                chmod.Kill();
+                Assert.Fail("chmod timed out");
+            }
+
             Assert.Equal(0, chmod.ExitCode);
         }
     }

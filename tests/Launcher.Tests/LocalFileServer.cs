@@ -30,14 +30,27 @@ internal sealed class LocalFileServer : IDisposable
 
     public LocalFileServer()
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        // The free port is probed, then released before the listener binds it: another may take it between.
+        for (var attempt = 1; ; attempt++)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
 
-        this.BaseUrl = "http://127.0.0.1:" + port + "/";
-        this.listener.Prefixes.Add(this.BaseUrl);
-        this.listener.Start();
+            this.BaseUrl = "http://127.0.0.1:" + port + "/";
+            this.listener.Prefixes.Add(this.BaseUrl);
+            try
+            {
+                this.listener.Start();
+                break;
+            }
+            catch (HttpListenerException) when (attempt < 5)
+            {
+                this.listener.Prefixes.Clear();
+            }
+        }
+
         this.thread = new Thread(this.Run) { IsBackground = true };
         this.thread.Start();
     }

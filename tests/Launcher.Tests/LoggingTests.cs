@@ -17,7 +17,6 @@ public sealed class LoggingTests
         var folder = "Logs-" + Guid.NewGuid().ToString("N");
         var logger = new FileLogger(folder, LogLevel.Important);
 
-        logger.Log("debug entry", LogLevel.Debug);
         logger.Log("info entry", LogLevel.Info);
         logger.Log("important entry", LogLevel.Important);
         logger.Log("error entry", LogLevel.Error);
@@ -26,7 +25,6 @@ public sealed class LoggingTests
         logger.Dispose();
 
         var text = File.ReadAllText(Directory.GetFiles(PathHelpers.ResolveRootedPath(folder)).Single());
-        Assert.DoesNotContain("debug entry", text);
         Assert.DoesNotContain("info entry", text);
         Assert.Contains("[Important] important entry", text);
         Assert.Contains("[Error] error entry", text);

@@ -29,10 +29,7 @@ public sealed class ModTests : IDisposable
     {
         LauncherSettingsService.Instance.GetGames().Remove(this.game);
         Directory.Delete(this.dir, true);
-        if (Directory.Exists(this.game.GetInstallDirectory()))
-        {
-            Directory.Delete(this.game.GetInstallDirectory(), true);
-        }
+        GameFolders.Remove(this.game);
     }
 
     [Fact]

@@ -11,15 +11,16 @@ using Xunit;
 /// </summary>
 public sealed class SettingsTests : IDisposable
 {
-    private static readonly string SettingsFile = Path.Combine(ResourceKeys.DataFolder, "LauncherSettings.xml");
+    private readonly string dataFolder;
 
-    private readonly string dataFolder = StringSettings.GetCurrentValue();
+    private readonly bool recheck;
 
-    private readonly bool recheck = LauncherSettingsService.GetRecheckingRequired();
-
+    /// <summary>Set after TestEnvironment.Init, which moves the data folders under its Root.</summary>
     public SettingsTests()
     {
         TestEnvironment.Init();
+        this.dataFolder = StringSettings.GetCurrentValue();
+        this.recheck = LauncherSettingsService.GetRecheckingRequired();
     }
 
     public void Dispose()
@@ -48,12 +49,13 @@ public sealed class SettingsTests : IDisposable
     [Fact]
     public void UnreadableFileGivesDefaults_AndAFileWithoutDataFolderGetsTheDefaultFolder()
     {
-        File.WriteAllText(SettingsFile, "not settings");
+        var settingsFile = Path.Combine(ResourceKeys.DataFolder, "LauncherSettings.xml");
+        File.WriteAllText(settingsFile, "not settings");
         var defaults = Reload();
         Assert.False(defaults.IsAutoCloseWhenGameLaunch);
         Assert.Equal(StringSettings.DefaultValue, defaults.DataFolderPath);
 
-        using (var stream = File.Create(SettingsFile))
+        using (var stream = File.Create(settingsFile))
         {
             new DataContractSerializer(typeof(LauncherSettings)).WriteObject(
                 stream,

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
-using System.Threading;
 using Xunit;
 
 /// <summary>
@@ -54,12 +53,20 @@ public sealed class SetupLauncherTests : IDisposable
         }
 
         Assert.Equal(File.ReadAllBytes(build), File.ReadAllBytes(target));
-        for (var i = 0; i < 200 && !File.Exists(started); i++)
-        {
-            Thread.Sleep(100);
-        }
-
-        Thread.Sleep(500);
+        // The started build writes the file on its own; wait until it reads whole.
+        Assert.True(TestWait.Until(
+            () =>
+            {
+                try
+                {
+                    return File.ReadAllLines(started).Length == 2;
+                }
+                catch (IOException)
+                {
+                    return false;
+                }
+            },
+            20000));
         Assert.Equal(new[] { ResourceStrings.Get(-2135213769), build }, File.ReadAllLines(started));
     }
 

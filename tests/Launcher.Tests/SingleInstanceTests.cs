@@ -4,8 +4,8 @@ using System.Threading;
 using Xunit;
 
 /// <summary>
-/// One running launcher: a later start hands its arguments over and steps back, and saved arguments
-/// are given once. A start's mutex belongs to its thread, so each start runs on a thread of its own.
+/// One running launcher: a later start hands its arguments over (given once) and steps back.
+/// A start's mutex belongs to its thread, so each start runs on a thread of its own.
 /// The running copy's wake-up handler needs WPF (not under Mono), so the second start is made while
 /// the slot is held under SingleInstance's mutex name, before any copy listens for the wake-up.
 /// </summary>
@@ -33,26 +33,26 @@ public sealed class SingleInstanceTests
                     release.WaitOne();
                     mutex.ReleaseMutex();
                 }
-            });
-        first.Start();
-        held.WaitOne();
-
-        Assert.False(RunStart());
-        Assert.Equal(Environment.GetCommandLineArgs(), LaunchArguments.LoadArgs());
-
-        release.Set();
-        first.Join();
-        Assert.True(RunStart());
-    }
-
-    [Fact]
-    public void LoadArgs_GivesSavedArgumentsOnce()
-    {
+            }) { IsBackground = true };
+        var captured = LaunchArguments.argsCaptured;
         LaunchArguments.argsCaptured = true;
-        LaunchArguments.SaveArgs();
+        first.Start();
+        try
+        {
+            Assert.True(held.WaitOne(5000));
 
-        Assert.Equal(Environment.GetCommandLineArgs(), LaunchArguments.LoadArgs());
-        Assert.Empty(LaunchArguments.LoadArgs());
+            Assert.False(RunStart());
+            Assert.Equal(Environment.GetCommandLineArgs(), LaunchArguments.LoadArgs());
+            Assert.Empty(LaunchArguments.LoadArgs());
+        }
+        finally
+        {
+            release.Set();
+            first.Join(5000);
+            LaunchArguments.argsCaptured = captured;
+        }
+
+        Assert.True(RunStart());
     }
 
     private static bool RunStart()
@@ -60,7 +60,7 @@ public sealed class SingleInstanceTests
         var result = false;
         var thread = new Thread(() => result = SingleInstance.Start());
         thread.Start();
-        thread.Join();
+        Assert.True(thread.Join(5000));
         return result;
     }
 }

@@ -23,12 +23,44 @@ internal static class TestEnvironment
         AppServices.SetStore(Dialogs);
         AppServices.SetLogger(new FileLogger("Logs", LogLevel.Debug));
         LauncherSettingsService.SetDataFolderPath(Path.Combine(Root, "data"));
+        // xunit runs the tests in a domain of its own, whose unload comes before the process exits (if that is seen at all).
+        AppDomain.CurrentDomain.ProcessExit += (s, e) => CleanUp();
+        AppDomain.CurrentDomain.DomainUnload += (s, e) => CleanUp();
     }
 
     /// <summary>Makes sure the environment is set and clears the recorded messages.</summary>
     public static void Init()
     {
         Dialogs.Messages.Clear();
+    }
+
+    /// <summary>At exit: stops the download thread, deletes Root, and the app's temp folder when empty.</summary>
+    private static void CleanUp()
+    {
+        try
+        {
+            TaskManager.GetInstance().Dispose();
+        }
+        catch (Exception)
+        {
+        }
+
+        try
+        {
+            Directory.Delete(Root, true);
+        }
+        catch (Exception)
+        {
+        }
+
+        try
+        {
+            // Not recursive: fails (and is left) unless the folder is empty.
+            Directory.Delete(Path.Combine(Path.GetTempPath(), "BelnoFen"));
+        }
+        catch (Exception)
+        {
+        }
     }
 }
 

@@ -39,31 +39,10 @@ internal static class TestGames
         LauncherSettingsService.Instance.GetGames().Clear();
         foreach (var tag in Tags)
         {
-            DeleteDirectory(PathHelpers.GetPersonalPath(tag));
+            GameFolders.Remove(PathHelpers.GetPersonalPath(tag));
         }
 
         DeleteDirectory(PathHelpers.GetRootDirectoryWithSeparator());
-
-        // The per-user folders above the items' folders go too when nothing else is left in them.
-        for (var dir = PathHelpers.GetDataRootDirectory(); dir != PathHelpers.GetPersonalDirectory(); dir = Path.GetDirectoryName(dir))
-        {
-            try
-            {
-                Directory.Delete(dir);
-            }
-            catch (IOException)
-            {
-                return;
-            }
-        }
-
-        try
-        {
-            Directory.Delete(PathHelpers.GetPersonalDirectory());
-        }
-        catch (IOException)
-        {
-        }
     }
 
     /// <summary>Asks the catalog stand-in for its items, as ItemsView does, with a bounded wait.</summary>

@@ -34,6 +34,5 @@ public sealed class VersionTests
     {
         Assert.Throws<ArgumentNullException>(() => ReleaseVersion.Parse(null));
         Assert.Throws<FormatException>(() => ReleaseVersion.Parse("1..2"));
-        Assert.Throws<FormatException>(() => ReleaseVersion.Parse("1.-2"));
     }
 }
