@@ -31,9 +31,9 @@ public static class LocalizedStrings
     // Name of the mod package file type in the shell.
     public static string LocalizedText10() { return "Launcher mod package"; }
 
-    // Not enough disk space: {0} = required size, {1} = drive.
     public static string LocalizedText11() { return "Retry"; }
 
+    // Not enough disk space: {0} = required size, {1} = drive.
     public static string LocalizedText41() { return "At least {0} of free space is needed on drive {1}. Please free some space and press Retry."; }
 
     public static string LocalizedText42() { return "Not enough disk space"; }

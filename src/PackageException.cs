@@ -8,13 +8,10 @@ public class PackageException : Exception
 {
     private readonly ProductInstall source;
 
-    private readonly string detail;
-
     public PackageException(ProductInstall source, string detail)
         : base(detail)
     {
         this.source = source;
-        this.detail = detail;
     }
 
     public ProductInstall GetSource()
@@ -24,6 +21,6 @@ public class PackageException : Exception
 
     public string GetDetail()
     {
-        return detail;
+        return Message;
     }
 }

@@ -86,7 +86,7 @@ public sealed class PathPicker
 
       // Advise writes the cookie back into the array slot, so the value must be read from
       // adviceParameters after the call and not from num.
-      r.InvokeMethod(typeIFileDialog, dialog, "Advise", adviceParameters);
+      r.InvokeOnType(typeIFileDialog, dialog, "Advise", adviceParameters);
       num = (uint)adviceParameters[1];
       try
       {

@@ -70,11 +70,6 @@ public sealed class ReflectionInvoker
     return type.GetMethod(methodName, AnyInstance).Invoke(target, parameters);
   }
 
-  public object InvokeMethod(Type type, object target, string methodName, object[] parameters)
-  {
-    return InvokeOnType(type, target, methodName, parameters);
-  }
-
   public object GetStaticFieldValue(string typeName, string fieldName)
   {
     return FindType(typeName).GetField(fieldName, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(null);

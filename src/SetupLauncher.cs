@@ -6,8 +6,8 @@ using App.Views;
 /// The launcher's own update. The build named by the server address is downloaded and started with
 /// the copy command and this build's path; once this copy has exited it copies itself over this
 /// build (CopyAndLaunch) and starts it with the reset command and its own path, and the restarted
-/// build deletes the download (DeleteFileAndReset). The address of the build in use is remembered,
-/// so the same address is not downloaded again.
+/// build deletes the download (DeleteFileAndReset). The address of the last downloaded build is
+/// remembered, so the same address is not downloaded again.
 /// </summary>
 internal static class SetupLauncher
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using System.Windows;
 
 /// <summary>
 /// One running launcher: the first start holds a named mutex and listens on a named event through
@@ -65,8 +64,8 @@ internal static class SingleInstance
 	}
 
 	/// <summary>
-	/// Called when another start woke this copy: if that start asked this copy to exit, the
-	/// shutdown is queued on the UI thread.
+	/// Called when another start woke this copy: if that start asked this copy to exit, it shuts
+	/// down through the dialog service, as App2 does.
 	/// </summary>
 	public static void ScheduleExitCheck()
 	{
@@ -76,7 +75,7 @@ internal static class SingleInstance
 		}
 
 		AppServices.GetLogger().Log("Another instance of launcher asked this one to exit", LogLevel.Info);
-		Application.Current.Dispatcher.BeginInvoke(new Action(() => Application.Current.Shutdown()));
+		AppServices.GetStore().CloseDialog();
 	}
 
 	private static string GetName(ConnectionType connectionType, string suffix)

@@ -22,7 +22,7 @@ public sealed class MasterServerClient
 {
     private static readonly HashSet<int> PurchasedIds = new HashSet<int>();
 
-    public static string GetCatalogPath()
+    private static string GetCatalogPath()
     {
         return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "catalog.xml");
     }
@@ -30,7 +30,7 @@ public sealed class MasterServerClient
     /// <summary>
     /// For tests only: from now on the item with this id answers IsPurchased = true.
     /// </summary>
-    public static void MarkPurchased(int id)
+    internal static void MarkPurchased(int id)
     {
         lock (PurchasedIds)
         {
