@@ -934,14 +934,16 @@ public static partial class GameInstallManager
     {
         // Picks the shortest name with exactly one slash, such as "root/" for a directory entry or
         // "root/a.txt" for a file, and takes its folder as the common root. If no name has exactly
-        // one slash, the root is empty and names are used unchanged.
+        // one slash, or some name does not sit under that folder, the root is empty and names are
+        // used unchanged.
         var rootEntry =
             entries
                 .Where(p => p.FileName.Split(new char[] { '/' }).Length == 2)
                 .OrderBy(p => p.FileName.Length)
                 .FirstOrDefault();
 
-        if (rootEntry == null)
+        if (rootEntry == null
+            || !entries.All(p => p.FileName.StartsWith(Path.GetDirectoryName(rootEntry.FileName) + "/", StringComparison.Ordinal)))
         {
             return string.Empty;
         }

@@ -30,6 +30,7 @@ internal static class TestGames
     {
         { "game.exe", "game body" },
         { "readme.txt", "read me" },
+        { "data/level1.dat", "level one" },
     };
 
     private static readonly string[] Tags = { "samplegame", "sampletool", "sampledlc" };
