@@ -78,6 +78,9 @@ public sealed class HomeViewModel : DependencyObject, IDisposable, INotifyProper
         // This subscription keeps the instance alive as long as the service holds it, until
         // Dispose removes it.
         LauncherSettingsService.Instance.AddSettingsChanged(new EventHandler(this.OnCurrentUserChanged));
+        // The download counters follow the queue and each of its jobs until Dispose.
+        this.OnDownloadsChanged(null, EventArgs.Empty);
+        TaskManager.GetInstance().GetTasks().AddChangedHandler(this.OnDownloadsChanged);
         // VersionText raises no change event, so this value must be set before the view binds to
         // it.
         this.VersionText = "1.1.0.0";
@@ -202,6 +205,11 @@ public sealed class HomeViewModel : DependencyObject, IDisposable, INotifyProper
         // A new delegate for the same target and method is equal to the one added earlier, so this
         // removes that subscription.
         LauncherSettingsService.Instance.RemoveSettingsChanged(new EventHandler(this.OnCurrentUserChanged));
+        TaskManager.GetInstance().GetTasks().RemoveChangedHandler(this.OnDownloadsChanged);
+        foreach (var job in TaskManager.GetInstance().GetTasks().GetJobs())
+        {
+            job.RemoveStatusHandler(this.OnDownloadStatusChanged);
+        }
     }
 
     protected void OnPropertyChanged(string propertyName)
@@ -226,6 +234,37 @@ public sealed class HomeViewModel : DependencyObject, IDisposable, INotifyProper
     private void OnCurrentUserChanged()
     {
         this.UserLogin = LauncherSettingsService.Instance.UserLogin;
+    }
+
+    /// <summary>
+    /// Runs on the UI side, as the queue raises its changes there. Removing the status handler
+    /// before adding it keeps it on each job once.
+    /// </summary>
+    private void OnDownloadsChanged(object sender, EventArgs e)
+    {
+        foreach (var job in TaskManager.GetInstance().GetTasks().GetJobs())
+        {
+            job.RemoveStatusHandler(this.OnDownloadStatusChanged);
+            job.AddStatusHandler(this.OnDownloadStatusChanged);
+        }
+
+        this.UpdateDownloadsCount();
+    }
+
+    /// <summary>
+    /// A job's status also changes on the download thread, so the counters are set on the UI side.
+    /// </summary>
+    private void OnDownloadStatusChanged(DownloadState status)
+    {
+        AppServices.GetNotifier().Unsubscribe(this.UpdateDownloadsCount);
+    }
+
+    private void UpdateDownloadsCount()
+    {
+        var tasks = TaskManager.GetInstance().GetTasks();
+        this.DownloadsCountActive = (ushort)tasks.CountActiveJobs();
+        this.DownloadsCountTotal = (ushort)tasks.GetJobs().Count;
+        this.DownloadsVisibility = this.DownloadsCountTotal > 0 ? Visibility.Visible : Visibility.Collapsed;
     }
 
     private void OpenUrl(string url)

@@ -23,7 +23,7 @@ namespace App.Views
 			NewsPanel.DataContext = newsListViewModel;
 			SettingsPanel.DataContext = new SettingsViewModel();
 			Loaded += OnLoaded;
-			// The home view model listens to the settings service until it is disposed.
+			// The home view model listens to the settings service and the download queue until it is disposed.
 			Unloaded += (sender, e) => homeViewModel.Dispose();
 		}
 
