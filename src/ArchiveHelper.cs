@@ -67,7 +67,7 @@ public sealed class ArchiveHelper
                 zip.AddFile(resource, string.Empty);
             }
 
-            FileSystemHelper.EnsureFreeSpace(resource, resource);
+            FileSystemHelper.EnsureFreeSpace(filenameArchive, resource);
 
             foreach (var zipEntry in zip)
             {

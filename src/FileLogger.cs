@@ -12,6 +12,8 @@ internal sealed class FileLogger : LoggerBase
 
     private bool disposed;
 
+    private bool recreating;
+
     private FileStream fileStream;
 
     private EventHandler fileStreamClosedHandlers;
@@ -93,15 +95,21 @@ internal sealed class FileLogger : LoggerBase
         }
         catch (Exception)
         {
-            var retried = this.TryRecreateFileStream();
-            if (!retried)
+            // A write that fails on the newly opened file too (a full disk, say) is dropped.
+            if (this.recreating)
             {
                 return;
             }
 
-            // Recursion ends because each retry first needs a successful CreateFile; if the new
-            // file also fails to write, this recurses again.
-            this.WriteEntry(message, messageDateTime, level);
+            this.recreating = true;
+            var retried = this.TryRecreateFileStream();
+            if (retried)
+            {
+                // The retry runs with recreating set, so a second failure ends the recursion.
+                this.WriteEntry(message, messageDateTime, level);
+            }
+
+            this.recreating = false;
         }
     }
 

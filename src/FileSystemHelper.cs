@@ -367,7 +367,7 @@ public static class FileSystemHelper
     }
 
     /// <summary>
-    ///     Moves a file, replacing the target if it already exists.
+    ///     Moves a file, replacing the target if it already exists and overwrite is set.
     /// </summary>
     public static void MoveFileSafe(string file, string targetFile, bool overwrite)
     {
@@ -379,10 +379,14 @@ public static class FileSystemHelper
         try
         {
             EnsureDirectory(Path.GetDirectoryName(targetFile));
-            // Both a file and a directory at the target are removed first, since File.Move fails
-            // when the target exists; overwrite is not consulted.
-            DeleteFileSafe(targetFile);
-            DeleteDirectoryTree(targetFile);
+            // With overwrite, both a file and a directory at the target are removed first, since
+            // File.Move fails when the target exists.
+            if (overwrite)
+            {
+                DeleteFileSafe(targetFile);
+                DeleteDirectoryTree(targetFile);
+            }
+
             File.Move(file, targetFile);
             return;
         }
@@ -397,8 +401,8 @@ public static class FileSystemHelper
                 return;
             }
 
-            // If the target still exists the failure is put to the user and rethrown; otherwise
-            // the move is retried.
+            // If the target still exists the failure is put to the user for the target, otherwise
+            // for the source, and rethrown.
             if (File.Exists(targetFile) || Directory.Exists(targetFile))
             {
                 // target exists but is readonly - strange, but let it be user fault
@@ -407,8 +411,8 @@ public static class FileSystemHelper
                 throw;
             }
 
-            // try again
-            MoveFileSafe(file, targetFile, overwrite);
+            AskBecauseAccessDeniedFor(file);
+            throw;
         }
         catch
         {
@@ -619,10 +623,12 @@ public static class FileSystemHelper
 
     /// <summary>
     ///     This method will ask a user to close or terminate all locking processes.
-    ///     Returns true when the file is not locked anymore and false when it doesn't exist.
+    ///     Returns true when the file was locked and is not locked anymore, and false when it
+    ///     doesn't exist or no process locked it.
     /// </summary>
     private static bool KillLockingProcessesFor(string criticalPath)
     {
+        var asked = false;
         while (true)
         {
             // False means the path is no file at all, so callers don't retry; a directory path
@@ -635,8 +641,9 @@ public static class FileSystemHelper
             var lockingProcessess = FileLockScanner.GetLockingProcesses(criticalPath);
             if (lockingProcessess.Count == 0)
             {
-                // file is not locked anymore
-                return true;
+                // file is not locked anymore; if it never was, the caller's failure has another
+                // cause and a retry would fail the same way
+                return asked;
             }
 
             // ask the user to close those processes and retry, or to terminate them
@@ -674,6 +681,7 @@ public static class FileSystemHelper
 
             // waits for the user to click the button
             requestCloseDepedantAppsEvent.WaitOne();
+            asked = true;
         }
     }
 }

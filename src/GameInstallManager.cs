@@ -354,6 +354,15 @@ public static partial class GameInstallManager
         using (game.AcquireLock(ResourceStrings.Get(-2135211158)))
         {
             RefreshStatus(game, false);
+            // A repair asked for while the game is downloading, installing or not installed is
+            // left alone; after this update's own download the status still reads Downloading.
+            if (!afterDownload
+                && game.Status != InstallState.Installed
+                && game.Status != InstallState.Corrupt)
+            {
+                return;
+            }
+
             // Returns early when validation passes. Only games whose check failed go on to repair
             // or update.
             if (!HasValidationErrors(game))

@@ -29,7 +29,7 @@ public sealed class SegmentStream : Stream
 
     public override bool CanSeek => false;
 
-    public override bool CanWrite => this.GetBaseStream().CanWrite;
+    public override bool CanWrite => false;
 
     public override long Length => this.length;
 

@@ -25,7 +25,7 @@ internal static class StreamReadHelpers
             if (num == 0)
             {
                 throw new EndOfStreamException(
-                    string.Format("Expected {0} more byte{1}", count - j, (count - j == 1) ? "s" : string.Empty));
+                    string.Format("Expected {0} more byte{1}", count - j, (count - j != 1) ? "s" : string.Empty));
             }
 
             j += num;

@@ -6,7 +6,7 @@ using Xunit;
 
 /// <summary>
 /// A purchased game's life through GameInstallManager: install from a downloaded package, verify,
-/// repair and uninstall; and the status and purchase rules these rest on.
+/// repair and uninstall; and the status, purchase and file rules these rest on.
 /// </summary>
 public sealed class InstallTests : IDisposable
 {
@@ -72,6 +72,17 @@ public sealed class InstallTests : IDisposable
     }
 
     [Fact]
+    public void ApplyUpdate_LeavesAGameThatIsDownloadingAsItIs()
+    {
+        var game = TestGames.InstallGame(this.server);
+        game.Status = InstallState.Downloading;
+
+        GameInstallManager.ApplyUpdate(game, false);
+
+        Assert.Equal(InstallState.Downloading, game.Status);
+    }
+
+    [Fact]
     public void ApplyUpdate_DownloadsThePackageAgainWhenTheCachedOneIsGone()
     {
         var game = TestGames.InstallGame(this.server);
@@ -119,6 +130,22 @@ public sealed class InstallTests : IDisposable
         Assert.DoesNotContain("3/1.0.0.zip", this.server.Requests);
         Assert.False(dlc.HasInstallMarker());
         Assert.Empty(TestEnvironment.Dialogs.Messages);
+    }
+
+    [Fact]
+    public void FileHelpers_RethrowAFailureNoLockCaused_AndAMoveWithoutOverwriteKeepsTheTarget()
+    {
+        var dir = Path.Combine(TestEnvironment.Root, "files-" + Guid.NewGuid().ToString("N"));
+        var source = Path.Combine(dir, "source.txt");
+        var target = Path.Combine(dir, "target.txt");
+        Directory.CreateDirectory(dir);
+        File.WriteAllText(source, "new");
+        File.WriteAllText(target, "kept");
+
+        Assert.Throws<IOException>(() => FileSystemHelper.OpenFileSafe(target, FileMode.CreateNew));
+        Assert.Throws<IOException>(() => FileSystemHelper.MoveFileSafe(source, target, false));
+        Assert.Equal("kept", File.ReadAllText(target));
+        Assert.Equal("new", File.ReadAllText(source));
     }
 
     [Fact]
