@@ -244,6 +244,9 @@ public sealed class ItemDetailsViewModel : DependencyObject,
                 return;
             }
 
+            // A previous item is detached first, so its events no longer update this view model.
+            this.ItemInfo = null;
+
             // The field is set before the display properties and the handler subscriptions,
             // because ApplyVersionInfo, LoadIconAsync and UpdateAppStatus all read this.itemInfo
             // rather than the new value.

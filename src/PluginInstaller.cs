@@ -58,31 +58,31 @@ public static class PluginInstaller
 
     public static void RegisterShellEntries()
     {
-        var registryKey =
+        using var registryKey =
             Registry.CurrentUser.OpenSubKey(
                 ResourceStrings.Get(-2135209292),
                 RegistryKeyPermissionCheck.ReadWriteSubTree);
 
-        var keyExtension = registryKey.CreateSubKey(ResourceStrings.Get(-2135209234));
+        using var keyExtension = registryKey.CreateSubKey(ResourceStrings.Get(-2135209234));
         keyExtension.SetValue(
             string.Empty,
             ResourceStrings.Get(-2135209379),
             RegistryValueKind.String);
 
         var thisFileFullPath = FileSystemHelper.GetEntryAssemblyPath();
-        var keyCommand = registryKey.CreateSubKey(ResourceStrings.Get(-2135209345));
+        using var keyCommand = registryKey.CreateSubKey(ResourceStrings.Get(-2135209345));
         keyCommand.SetValue(
             string.Empty,
             thisFileFullPath,
             RegistryValueKind.String);
 
-        var keyApplication = registryKey.CreateSubKey(ResourceStrings.Get(-2135209451));
+        using var keyApplication = registryKey.CreateSubKey(ResourceStrings.Get(-2135209451));
         keyApplication.SetValue(
             string.Empty,
             LocalizedStrings.LocalizedText10(),
             RegistryValueKind.String);
 
-        var keyDefaultIcon = registryKey.CreateSubKey(ResourceStrings.Get(-2135209012));
+        using var keyDefaultIcon = registryKey.CreateSubKey(ResourceStrings.Get(-2135209012));
         keyDefaultIcon.SetValue(
             string.Empty,
             ResourceStrings.Get(-2135201737) + FileSystemHelper.GetEntryAssemblyPath() + ResourceStrings.Get(-2135208973),

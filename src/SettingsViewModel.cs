@@ -171,7 +171,7 @@ public sealed class SettingsViewModel : DependencyObject, INotifyPropertyChanged
         {
             AppServices.GetStore().ShowMessage(
                 ResourceStrings.Get(-2135216856),
-                $"You cannot change the installation path while the {gameNotInstalled.Title} is not installed!",
+                $"You cannot change the installation path while the {gameNotInstalled.Title} is running!",
                 null,
                 ResourceStrings.Get(-2135200687),
                 false);

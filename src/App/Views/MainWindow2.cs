@@ -55,7 +55,7 @@ namespace App.Views {
             try {
                 var rq = HttpRequestFactory.CreateRequest("https://belnofen.com/media/Launcher/ServerAddress/address.txt");
                 rq.CachePolicy = new System.Net.Cache.HttpRequestCachePolicy(System.Net.Cache.HttpRequestCacheLevel.NoCacheNoStore);
-                var response = rq.GetResponse();
+                using var response = rq.GetResponse();
                 var address = Encoding.UTF8.GetString(StreamHelpers.ReadAllBytes(response.GetResponseStream()));
                 if (string.IsNullOrEmpty(address)) {
                     return;

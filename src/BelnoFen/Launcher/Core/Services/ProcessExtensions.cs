@@ -66,8 +66,14 @@ namespace BelnoFen.Launcher.Core.Services
             string.Format("Select * From Win32_Process Where ParentProcessID={0}", process.Id));
          foreach (ManagementObject mo in mos.Get())
          {
-            // GetProcessById throws when the child has exited between the WMI query and this call.
-            children.Add(Process.GetProcessById(Convert.ToInt32(mo["ProcessID"])));
+            try
+            {
+               children.Add(Process.GetProcessById(Convert.ToInt32(mo["ProcessID"])));
+            }
+            catch (ArgumentException)
+            {
+               // the child has exited between the WMI query and this call
+            }
          }
 
          return children;

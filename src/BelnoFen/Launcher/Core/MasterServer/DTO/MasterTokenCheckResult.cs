@@ -8,14 +8,14 @@ namespace BelnoFen.Launcher.Core.MasterServer.DTO
    [DataContract]
    public enum MasterTokenCheckResult
    {
-      Ok = 0,
-      PasswordIncorrect = 1,
-      AccountBlocked = 2,
-      AccountNotActivated = 3,
-      UnknownGame = 4,
-      GameNotOwn = 5,
-      UsernameNotSelected = 6,
-      WrongMachineKey = 7,
-      Unknown = 8
+      [EnumMember] Ok = 0,
+      [EnumMember] PasswordIncorrect = 1,
+      [EnumMember] AccountBlocked = 2,
+      [EnumMember] AccountNotActivated = 3,
+      [EnumMember] UnknownGame = 4,
+      [EnumMember] GameNotOwn = 5,
+      [EnumMember] UsernameNotSelected = 6,
+      [EnumMember] WrongMachineKey = 7,
+      [EnumMember] Unknown = 8
    }
 }
