@@ -70,7 +70,7 @@ public static partial class AccountLogin
 
                             // The new token is saved through the notifier, apart from the response
                             // handling.
-                            AppServices.GetNotifier().Unsubscribe(
+                            AppServices.GetDispatcher().InvokeOnUiThread(
                                 () => LauncherSettingsService.Instance.SetValue(newMasterToken));
 
                             result = LogonResult.Success;

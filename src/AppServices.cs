@@ -2,7 +2,7 @@ internal static class AppServices
 {
     private static ILogger loggerInstance;
 
-    private static IEventSubscriber notifierInstance;
+    private static IEventSubscriber dispatcherInstance;
 
     private static IDialogService storeInstance;
 
@@ -16,14 +16,14 @@ internal static class AppServices
         loggerInstance = value;
     }
 
-    public static IEventSubscriber GetNotifier()
+    public static IEventSubscriber GetDispatcher()
     {
-        return notifierInstance;
+        return dispatcherInstance;
     }
 
-    public static void SetNotifier(IEventSubscriber value)
+    public static void SetDispatcher(IEventSubscriber value)
     {
-        notifierInstance = value;
+        dispatcherInstance = value;
     }
 
     public static IDialogService GetStore()

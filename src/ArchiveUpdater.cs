@@ -92,7 +92,7 @@ public static class ArchiveUpdater
 			AppServices.GetLogger().LogException(ex, "Error building package");
 			// Reports the failure to the user through the notifier instead of throwing, and the
 			// caller gets false.
-			AppServices.GetNotifier().Unsubscribe(
+			AppServices.GetDispatcher().InvokeOnUiThread(
 				() => AppServices.GetStore().ShowMessage(
 					LocalizedStrings.LocalizedText90(),
 					LocalizedStrings.LocalizedText89() + ex.Message,

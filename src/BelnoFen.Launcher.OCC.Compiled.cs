@@ -411,7 +411,7 @@ public sealed class OverlayManager : IDialogService
   public void CloseDialog()
   {
     AppServices.GetLogger().Log(ResourceStrings.Get(-2135214031), LogLevel.Error);
-    AppServices.GetNotifier().Unsubscribe(() => Application.Current.Shutdown());
+    AppServices.GetDispatcher().InvokeOnUiThread(() => Application.Current.Shutdown());
   }
 
   public void ShowDialog(string a, object content, Action act, Action cancelAction, string textOk = null, string textCancel = null)

@@ -99,7 +99,7 @@ public sealed class DownloadQueue : IDisposable
 
     protected void OnQueueChanged()
     {
-        AppServices.GetNotifier().Unsubscribe(this.NotifyQueueSlotsChanged);
+        AppServices.GetDispatcher().InvokeOnUiThread(this.NotifyQueueSlotsChanged);
     }
 
     private void NotifyQueueSlotsChanged()
@@ -115,7 +115,7 @@ public sealed class DownloadQueue : IDisposable
 
     private void RunOnDispatcher(Action action)
     {
-        AppServices.GetNotifier().Unsubscribe(
+        AppServices.GetDispatcher().InvokeOnUiThread(
             () =>
             {
                 try

@@ -53,7 +53,7 @@ public static class FileSystemHelper
 
             var requestCleanupEvent = new ManualResetEvent(false);
 
-            AppServices.GetNotifier().Unsubscribe(
+            AppServices.GetDispatcher().InvokeOnUiThread(
                 () =>
                 {
                     AppServices.GetLogger().Log(
@@ -555,7 +555,7 @@ public static class FileSystemHelper
         // caller rethrows the original exception.
         var accessDeniedEvent = new ManualResetEvent(false);
 
-        AppServices.GetNotifier().Unsubscribe(
+        AppServices.GetDispatcher().InvokeOnUiThread(
             () =>
             {
                 AppServices.GetStore().ShowMessage(
@@ -649,7 +649,7 @@ public static class FileSystemHelper
             // ask the user to close those processes and retry, or to terminate them
             var requestCloseDepedantAppsEvent = new ManualResetEvent(false);
 
-            AppServices.GetNotifier().Unsubscribe(
+            AppServices.GetDispatcher().InvokeOnUiThread(
                 () =>
                 {
                     var lockingProcessNames = lockingProcessess.Select(p => p.ProcessName).ToList();

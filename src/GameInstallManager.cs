@@ -46,7 +46,7 @@ public static partial class GameInstallManager
 
             RefreshStatus(game, true);
 
-            AppServices.GetNotifier().Unsubscribe(
+            AppServices.GetDispatcher().InvokeOnUiThread(
                 () =>
                 {
                     if (hasErrors)
@@ -121,7 +121,7 @@ public static partial class GameInstallManager
             zip.Save();
         }
 
-        AppServices.GetNotifier().Unsubscribe(
+        AppServices.GetDispatcher().InvokeOnUiThread(
             () => Process.Start(
                 ResourceStrings.Get(-2135211678),
                 ResourceStrings.Get(-2135211657) + archivePath + ResourceStrings.Get(-2135201737)));
@@ -182,7 +182,7 @@ public static partial class GameInstallManager
             }
             catch (Exception)
             {
-                AppServices.GetNotifier().Unsubscribe(
+                AppServices.GetDispatcher().InvokeOnUiThread(
                     () => AppServices.GetStore().ShowMessage(
                         LocalizedStrings.LocalizedText57(),
                         isFlagged
@@ -229,7 +229,7 @@ public static partial class GameInstallManager
             // a dialog and nothing is downloaded.
             if (game.GetTargetVersion().Value == default(ReleaseVersion))
             {
-                AppServices.GetNotifier().Unsubscribe(
+                AppServices.GetDispatcher().InvokeOnUiThread(
                     () => AppServices.GetStore().ShowDialog(
                         ResourceStrings.Get(-2135211293) + game.Title,
                         ResourceStrings.Get(-2135211275),
@@ -269,7 +269,7 @@ public static partial class GameInstallManager
                         return;
                     }
 
-                    AppServices.GetNotifier().Unsubscribe(
+                    AppServices.GetDispatcher().InvokeOnUiThread(
                         () => AppServices.GetStore().ShowMessage(
                             LocalizedStrings.LocalizedText30(),
                             string.Format(LocalizedStrings.LocalizedText28(), game.Title),
@@ -393,7 +393,7 @@ public static partial class GameInstallManager
             if (ArchiveHelper.IsValidZipArchive(packagePath))
             {
                 // Repair is queued with Post rather than run inside the lock held by this method.
-                AppServices.GetNotifier().Subscribe(
+                AppServices.GetDispatcher().RunInBackground(
                     () =>
                     {
                         game.Status = InstallState.Repair;
@@ -413,7 +413,7 @@ public static partial class GameInstallManager
             // stops here instead of downloading again, which would otherwise loop.
             if (afterDownload)
             {
-                AppServices.GetNotifier().Unsubscribe(
+                AppServices.GetDispatcher().InvokeOnUiThread(
                     () => AppServices.GetStore().ShowMessage(
                         LocalizedStrings.LocalizedText40(),
                         string.Format(LocalizedStrings.LocalizedText39(), game.Title),
@@ -453,7 +453,7 @@ public static partial class GameInstallManager
                         return;
                     }
 
-                    AppServices.GetNotifier().Unsubscribe(
+                    AppServices.GetDispatcher().InvokeOnUiThread(
                         () => AppServices.GetStore().ShowMessage(
                             LocalizedStrings.LocalizedText30(),
                             string.Format(LocalizedStrings.LocalizedText28(), game.Title),
@@ -480,8 +480,8 @@ public static partial class GameInstallManager
                     return;
                 }
 
-                AppServices.GetNotifier().Subscribe(
-                    () => AppServices.GetNotifier().Unsubscribe(
+                AppServices.GetDispatcher().RunInBackground(
+                    () => AppServices.GetDispatcher().InvokeOnUiThread(
                         () => AppServices.GetStore().ShowDialog(
                             ResourceStrings.Get(-2135211914),
                             game.Title
@@ -512,7 +512,7 @@ public static partial class GameInstallManager
                     child => child.Status != InstallState.Installed
                              && child.Status != InstallState.NotInstalled))
             {
-                AppServices.GetNotifier().Unsubscribe(
+                AppServices.GetDispatcher().InvokeOnUiThread(
                     () => AppServices.GetStore().ShowMessage(
                         ResourceStrings.Get(-2135211782) + game.Title,
                         ResourceStrings.Get(-2135211896),
@@ -540,12 +540,12 @@ public static partial class GameInstallManager
                             return;
                         }
 
-                        AppServices.GetNotifier().Subscribe(
+                        AppServices.GetDispatcher().RunInBackground(
                             () =>
                             {
                                 // There is a short pause before the retry launch is scheduled.
                                 Thread.Sleep(150);
-                                AppServices.GetNotifier().Unsubscribe(() => LaunchGame(game, true));
+                                AppServices.GetDispatcher().InvokeOnUiThread(() => LaunchGame(game, true));
                             });
                     });
                 return;
@@ -558,7 +558,7 @@ public static partial class GameInstallManager
                 AppServices.GetLogger().Log(
                     ResourceStrings.Get(-2135211147) + game + ResourceStrings.Get(-2135211233),
                     LogLevel.Error);
-                AppServices.GetNotifier().Subscribe(() => InstallGame(game, true));
+                AppServices.GetDispatcher().RunInBackground(() => InstallGame(game, true));
                 return;
             }
 
@@ -712,8 +712,8 @@ public static partial class GameInstallManager
             // The patch file that failed is deleted, so the retry offered to the user downloads a
             // fresh one.
             FileSystemHelper.DeleteFileSafe(patchPath);
-            AppServices.GetNotifier().Unsubscribe(
-                () => AppServices.GetNotifier().Unsubscribe(
+            AppServices.GetDispatcher().InvokeOnUiThread(
+                () => AppServices.GetDispatcher().InvokeOnUiThread(
                     () => AppServices.GetStore().ShowDialog(
                         LocalizedStrings.LocalizedText30(),
                         string.Format(LocalizedStrings.LocalizedText27(), game.Title),
@@ -908,7 +908,7 @@ public static partial class GameInstallManager
                     return;
                 }
 
-                AppServices.GetNotifier().Unsubscribe(
+                AppServices.GetDispatcher().InvokeOnUiThread(
                     () => AppServices.GetStore().ShowDialog(
                         LocalizedStrings.LocalizedText30(),
                         string.Format(LocalizedStrings.LocalizedText27(), game.Title),
@@ -1048,7 +1048,7 @@ public static partial class GameInstallManager
             AppServices.GetLogger().LogException(
                 ex,
                 string.Format(ResourceStrings.Get(-2135210712), game.Title, version, ex));
-            AppServices.GetNotifier().Unsubscribe(
+            AppServices.GetDispatcher().InvokeOnUiThread(
                 () => AppServices.GetStore().ShowMessage(
                     LocalizedStrings.LocalizedText59(),
                     string.Format(LocalizedStrings.LocalizedText58(), game.Title, ex),
@@ -1118,7 +1118,7 @@ public static partial class GameInstallManager
             RefreshStatus(game, false);
             if (game.Status != InstallState.Installed)
             {
-                AppServices.GetNotifier().Unsubscribe(
+                AppServices.GetDispatcher().InvokeOnUiThread(
                     () => AppServices.GetStore().ShowMessage(
                         LocalizedStrings.LocalizedText48(),
                         string.Format(LocalizedStrings.LocalizedText47(), game.Title),
@@ -1137,7 +1137,7 @@ public static partial class GameInstallManager
             {
                 if (showUpToDate)
                 {
-                    AppServices.GetNotifier().Unsubscribe(
+                    AppServices.GetDispatcher().InvokeOnUiThread(
                         () => AppServices.GetStore().ShowMessage(
                             LocalizedStrings.LocalizedText88(),
                             string.Format(LocalizedStrings.LocalizedText87(), game.Title, installedVersion),

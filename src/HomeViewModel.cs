@@ -256,7 +256,7 @@ public sealed class HomeViewModel : DependencyObject, IDisposable, INotifyProper
     /// </summary>
     private void OnDownloadStatusChanged(DownloadState status)
     {
-        AppServices.GetNotifier().Unsubscribe(this.UpdateDownloadsCount);
+        AppServices.GetDispatcher().InvokeOnUiThread(this.UpdateDownloadsCount);
     }
 
     private void UpdateDownloadsCount()

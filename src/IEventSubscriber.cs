@@ -1,11 +1,11 @@
 using System;
 
 /// <summary>
-/// Subscribe and Unsubscribe both take the same Action type.
+/// Runs actions on a pool thread (RunInBackground) or on the UI thread, waiting for them (InvokeOnUiThread).
 /// </summary>
 internal interface IEventSubscriber
 {
-   void Subscribe(Action handler);
+   void RunInBackground(Action action);
 
-   void Unsubscribe(Action handler);
+   void InvokeOnUiThread(Action action);
 }

@@ -116,11 +116,11 @@ public static partial class ItemCatalog
                 if (gameDlcItem.HasInstallMarker()
                     && gameDlcItem.IsHidden())
                 {
-                    // The nested Subscribe/Unsubscribe/Subscribe chain defers the install past the
-                    // current notifier pass.
-                    AppServices.GetNotifier().Subscribe(
-                        () => AppServices.GetNotifier().Unsubscribe(
-                            () => AppServices.GetNotifier().Subscribe(
+                    // The nested background/UI-thread/background chain defers the install past the
+                    // current dispatcher pass.
+                    AppServices.GetDispatcher().RunInBackground(
+                        () => AppServices.GetDispatcher().InvokeOnUiThread(
+                            () => AppServices.GetDispatcher().RunInBackground(
                                 () => GameInstallManager.InstallGame(gameDlcItem, false))));
                 }
             }
@@ -137,9 +137,9 @@ public static partial class ItemCatalog
         // Entries that are not hidden and not ready to play get queued for removal.
         if (!gameDlcItem.IsHidden() && gameDlcItem.Status != App.Views.InstallState.Installed)
         {
-            AppServices.GetNotifier().Subscribe(
-                () => AppServices.GetNotifier().Unsubscribe(
-                    () => AppServices.GetNotifier().Subscribe(
+            AppServices.GetDispatcher().RunInBackground(
+                () => AppServices.GetDispatcher().InvokeOnUiThread(
+                    () => AppServices.GetDispatcher().RunInBackground(
                         () => GameInstallManager.RemoveGame(gameDlcItem))));
         }
 

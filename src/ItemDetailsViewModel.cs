@@ -192,7 +192,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
                 AppServices.GetStore().ShowDialog(
                     "DLC version",
                     "The version of this DLC will be changed to use the version of host game " + parent.Title + ".",
-                    () => AppServices.GetNotifier().Subscribe(() => parent.SetFlagged(value)),
+                    () => AppServices.GetDispatcher().RunInBackground(() => parent.SetFlagged(value)),
                     () => { },
                     LocalizedStrings.LocalizedText97(),
                     LocalizedStrings.LocalizedText13());
@@ -759,7 +759,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
         AppServices.GetStore().ShowDialog(
             title,
             message,
-            () => AppServices.GetNotifier().Subscribe(() => GameInstallManager.RemoveGame(item)),
+            () => AppServices.GetDispatcher().RunInBackground(() => GameInstallManager.RemoveGame(item)),
             () => { },
             LocalizedStrings.LocalizedText97(),
             LocalizedStrings.LocalizedText13());
@@ -798,7 +798,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
 
     private void ItemInfo_OnInvalidated(object sender, EventArgs e)
     {
-        AppServices.GetNotifier().Unsubscribe(this.ShowItemPopup);
+        AppServices.GetDispatcher().InvokeOnUiThread(this.ShowItemPopup);
     }
 
     private void ItemInfo_OnLatestExperimentalChanged(object sender, EventArgs e)
@@ -821,7 +821,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
     private void ItemInfo_OnRefreshed(object sender, EventArgs e)
     {
         this.UpdateAppStatus();
-        AppServices.GetNotifier().Unsubscribe(this.CheckInstalledVersion);
+        AppServices.GetDispatcher().InvokeOnUiThread(this.CheckInstalledVersion);
     }
 
     private void ItemInfo_OnStatusChanged(object sender, EventArgs eventArgs)

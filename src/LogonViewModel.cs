@@ -141,7 +141,7 @@ public sealed class LogonViewModel : DependencyObject, INotifyPropertyChanged
     /// </summary>
     private void UserLoginCallback(AccountLogin.LogonResult result)
     {
-        AppServices.GetNotifier().Unsubscribe(() =>
+        AppServices.GetDispatcher().InvokeOnUiThread(() =>
                                    {
                                        // The overlay is hidden before the switch, so it also goes
                                        // away on success and when an unknown result throws.

@@ -141,7 +141,7 @@ public static class PluginInstaller
                     try
                     {
                         var existingPlugin = ModPackageReader.ReadPackage(targetPath);
-                        AppServices.GetNotifier().Unsubscribe(
+                        AppServices.GetDispatcher().InvokeOnUiThread(
                             () =>
                                 {
                                     AppServices.GetStore().ShowDialog(
@@ -182,7 +182,7 @@ public static class PluginInstaller
                     LogLevel.Info);
             }
 
-            AppServices.GetNotifier().Unsubscribe(
+            AppServices.GetDispatcher().InvokeOnUiThread(
                 () =>
                     {
                         AppServices.GetStore().ShowDialog(
@@ -210,7 +210,7 @@ public static class PluginInstaller
         catch (Exception ex)
         {
             AppServices.GetLogger().LogException(ex, ResourceStrings.Get(-2135209199) + path);
-            AppServices.GetNotifier().Unsubscribe(
+            AppServices.GetDispatcher().InvokeOnUiThread(
                 () =>
                     {
                         AppServices.GetStore().ShowMessage(

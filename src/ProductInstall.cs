@@ -923,7 +923,7 @@ public partial class ProductInstall
         FileSystemHelper.DeleteFileSafe(text);
         FileSystemHelper.WriteAllBytesSafe(text, contentBytes);
         File.SetAttributes(text, FileAttributes.Hidden);
-        AppServices.GetNotifier().Unsubscribe(new Action(RaiseFinished));
+        AppServices.GetDispatcher().InvokeOnUiThread(new Action(RaiseFinished));
     }
 
     /// <summary>

@@ -28,7 +28,7 @@ public sealed class RelayCommand : ICommand
     {
         // The parameterised action wins when set; with the Action constructor, the parameter is
         // ignored.
-        AppServices.GetNotifier().Subscribe(() =>
+        AppServices.GetDispatcher().RunInBackground(() =>
                                             {
                                                 if (this.actionWithParameter != null)
                                                 {

@@ -245,7 +245,7 @@ public sealed class SettingsViewModel : DependencyObject, INotifyPropertyChanged
                 () =>
                 {
                     // The move is queued only after the user confirms. Cancelling does nothing.
-                    AppServices.GetNotifier().Unsubscribe(() => this.ChangeDataInstallationPath(folder));
+                    AppServices.GetDispatcher().InvokeOnUiThread(() => this.ChangeDataInstallationPath(folder));
                 },
                 () => { },
                 LocalizedStrings.LocalizedText97(),
@@ -306,7 +306,7 @@ public sealed class SettingsViewModel : DependencyObject, INotifyPropertyChanged
             // ToList takes a snapshot of the installed games before their reinstalls are queued.
             foreach (var game in LauncherSettingsService.Instance.GetGames().Where(a => a.VersionInstalled.HasValue).ToList())
             {
-                AppServices.GetNotifier().Subscribe(() => GameInstallManager.InstallGame(game, false));
+                AppServices.GetDispatcher().RunInBackground(() => GameInstallManager.InstallGame(game, false));
             }
 
             AppServices.GetStore().ShowMessage(

@@ -36,7 +36,7 @@ public sealed class UiDispatcher : IEventSubscriber
     /// <summary>
     ///     Executes <see cref="System.Action" /> on the thread pool and reports package errors to the user.
     /// </summary>
-    public void Subscribe(Action action)
+    public void RunInBackground(Action action)
     {
         var registeredCallback = action;
         // The action runs on a pool thread; only PackageException is caught, so any other
@@ -53,7 +53,7 @@ public sealed class UiDispatcher : IEventSubscriber
                         AppServices.GetLogger().LogException(ex, ResourceStrings.Get(-2135214040));
                         // The error dialog must be created on the UI thread, so it is sent through
                         // the dispatcher; the pool thread waits until it has been shown.
-                        this.Unsubscribe(
+                        this.InvokeOnUiThread(
                             () => AppServices.GetStore().ShowMessage(
                                 LocalizedStrings.LocalizedText19(),
                                 string.Format(
@@ -75,7 +75,7 @@ public sealed class UiDispatcher : IEventSubscriber
     ///     <see cref="System.Action" />
     ///     to be executed on <see cref="dispatcher" />
     /// </param>
-    public void Unsubscribe(Action action)
+    public void InvokeOnUiThread(Action action)
     {
         // Invoke is synchronous: the caller blocks until the action has run on the dispatcher's
         // thread, and calling it from that same thread runs the action directly.

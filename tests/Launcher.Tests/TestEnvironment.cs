@@ -19,7 +19,7 @@ internal static class TestEnvironment
     {
         // Read once by ResourceKeys.DataFolder, so it is set before the app's types are touched.
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "appdata"));
-        AppServices.SetNotifier(new ImmediateNotifier());
+        AppServices.SetDispatcher(new ImmediateDispatcher());
         AppServices.SetStore(Dialogs);
         AppServices.SetLogger(new FileLogger("Logs", LogLevel.Debug));
         LauncherSettingsService.SetDataFolderPath(Path.Combine(Root, "data"));
@@ -64,11 +64,11 @@ internal static class TestEnvironment
     }
 }
 
-internal sealed class ImmediateNotifier : IEventSubscriber
+internal sealed class ImmediateDispatcher : IEventSubscriber
 {
-    public void Subscribe(Action handler) => handler();
+    public void RunInBackground(Action action) => action();
 
-    public void Unsubscribe(Action handler) => handler();
+    public void InvokeOnUiThread(Action action) => action();
 }
 
 internal sealed class RecordingDialogs : IDialogService

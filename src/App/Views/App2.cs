@@ -21,7 +21,7 @@ namespace App.Views
         private void OnApplicationStartup(object sender, StartupEventArgs e)
         {
             AppServices.SetLogger(new FileLogger("Logs"));
-            AppServices.SetNotifier(new UiDispatcher(this.Dispatcher));
+            AppServices.SetDispatcher(new UiDispatcher(this.Dispatcher));
             AppServices.SetStore(new OverlayManager());
             AppDomain.CurrentDomain.AssemblyResolve += this.OnCurrentDomainDllLoad;
 

@@ -58,12 +58,12 @@ namespace App.Views
 
         public void ReportCacheCleared()
         {
-            AppServices.GetNotifier().Unsubscribe(PluginInstaller.InstallFromCommandLine);
+            AppServices.GetDispatcher().InvokeOnUiThread(PluginInstaller.InstallFromCommandLine);
         }
 
         public void ScheduleLoadItems()
         {
-            AppServices.GetNotifier().Subscribe(this.BeginUpdateInternal);
+            AppServices.GetDispatcher().RunInBackground(this.BeginUpdateInternal);
         }
 
         private void OnInfosChanged(object sender, NotifyCollectionChangedEventArgs e)
@@ -180,7 +180,7 @@ namespace App.Views
 
         private void ScheduleFilterUpdate()
         {
-            AppServices.GetNotifier().Unsubscribe(this.SetGameFolderFilters);
+            AppServices.GetDispatcher().InvokeOnUiThread(this.SetGameFolderFilters);
         }
 
         /// <summary>

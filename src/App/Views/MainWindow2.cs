@@ -27,7 +27,7 @@ namespace App.Views {
             }
             MouseDown += OnWindowMouseDown;
             LauncherSettingsService.Instance.AddSettingsChanged(OnSettingsChanged);
-            AppServices.GetNotifier().Subscribe(FetchServerAddress);
+            AppServices.GetDispatcher().RunInBackground(FetchServerAddress);
         }
 
         public static MainWindow2 GetInstance() {
@@ -61,7 +61,7 @@ namespace App.Views {
                     return;
                 }
                 if ("preview" != address) {
-                    AppServices.GetNotifier().Unsubscribe(() => {
+                    AppServices.GetDispatcher().InvokeOnUiThread(() => {
                         var job = SetupLauncher.StartDownload(address);
                         var notifier = new DownloadNotifier(address, new DownloadItem(job));
                         if (job.Status != DownloadState.Complete) {

@@ -14,12 +14,12 @@ namespace App.Views
 		{
 			// Loading is queued rather than run during Loaded so the view can finish appearing
 			// first.
-			AppServices.GetNotifier().Subscribe(LoadData);
+			AppServices.GetDispatcher().RunInBackground(LoadData);
 		}
 
 		private static void LoadData()
 		{
-			AppServices.GetNotifier().Unsubscribe(
+			AppServices.GetDispatcher().InvokeOnUiThread(
 				() =>
 				{
 					// A stored settings value leads to the dashboard, otherwise the login page is
