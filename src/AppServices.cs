@@ -4,7 +4,7 @@ internal static class AppServices
 
     private static IEventSubscriber dispatcherInstance;
 
-    private static IDialogService storeInstance;
+    private static IDialogService dialogsInstance;
 
     public static ILogger GetLogger()
     {
@@ -26,13 +26,13 @@ internal static class AppServices
         dispatcherInstance = value;
     }
 
-    public static IDialogService GetStore()
+    public static IDialogService GetDialogs()
     {
-        return storeInstance;
+        return dialogsInstance;
     }
 
-    public static void SetStore(IDialogService value)
+    public static void SetDialogs(IDialogService value)
     {
-        storeInstance = value;
+        dialogsInstance = value;
     }
 }

@@ -93,7 +93,7 @@ public static class ArchiveUpdater
 			// Reports the failure to the user through the notifier instead of throwing, and the
 			// caller gets false.
 			AppServices.GetDispatcher().InvokeOnUiThread(
-				() => AppServices.GetStore().ShowMessage(
+				() => AppServices.GetDialogs().ShowMessage(
 					LocalizedStrings.LocalizedText90(),
 					LocalizedStrings.LocalizedText89() + ex.Message,
 					null,

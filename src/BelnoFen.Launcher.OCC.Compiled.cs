@@ -408,7 +408,7 @@ public sealed class OverlayManager : IDialogService
     mainWindow.ViewModel.OverlayVisibility = a > 0 ? Visibility.Visible : Visibility.Collapsed;
   }
 
-  public void CloseDialog()
+  public void ShutdownApplication()
   {
     AppServices.GetLogger().Log(ResourceStrings.Get(-2135214031), LogLevel.Error);
     AppServices.GetDispatcher().InvokeOnUiThread(() => Application.Current.Shutdown());

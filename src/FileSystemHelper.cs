@@ -63,7 +63,7 @@ public static class FileSystemHelper
                             FileFormat.FormatByteSize(requiredFreeSpace)),
                         LogLevel.Important);
 
-                    AppServices.GetStore().ShowMessage(
+                    AppServices.GetDialogs().ShowMessage(
                         LocalizedStrings.LocalizedText42(),
                         string.Format(
                             LocalizedStrings.LocalizedText41(),
@@ -558,7 +558,7 @@ public static class FileSystemHelper
         AppServices.GetDispatcher().InvokeOnUiThread(
             () =>
             {
-                AppServices.GetStore().ShowMessage(
+                AppServices.GetDialogs().ShowMessage(
                     ResourceStrings.Get(-2135205286),
                     string.Format(
                         "We won't be able to proceed because we can't access this file:"
@@ -661,7 +661,7 @@ public static class FileSystemHelper
                             CollectionExtensions.JoinToString(lockingProcessNames, ", ")),
                         LogLevel.Important);
 
-                    AppServices.GetStore().ShowDialog(
+                    AppServices.GetDialogs().ShowDialog(
                         LocalizedStrings.LocalizedText37(),
                         string.Format(
                             LocalizedStrings.LocalizedText36(),

@@ -51,7 +51,7 @@ public static partial class GameInstallManager
                 {
                     if (hasErrors)
                     {
-                        AppServices.GetStore().ShowMessage(
+                        AppServices.GetDialogs().ShowMessage(
                             LocalizedStrings.LocalizedText44(),
                             string.Format(LocalizedStrings.LocalizedText43(), game.Title),
                             null,
@@ -62,7 +62,7 @@ public static partial class GameInstallManager
 
                     if (showResult)
                     {
-                        AppServices.GetStore().ShowMessage(
+                        AppServices.GetDialogs().ShowMessage(
                             LocalizedStrings.LocalizedText50(),
                             string.Format(LocalizedStrings.LocalizedText49(), game.Title),
                             null,
@@ -183,7 +183,7 @@ public static partial class GameInstallManager
             catch (Exception)
             {
                 AppServices.GetDispatcher().InvokeOnUiThread(
-                    () => AppServices.GetStore().ShowMessage(
+                    () => AppServices.GetDialogs().ShowMessage(
                         LocalizedStrings.LocalizedText57(),
                         isFlagged
                             ? string.Format(LocalizedStrings.LocalizedText55(), game.Title)
@@ -230,7 +230,7 @@ public static partial class GameInstallManager
             if (game.GetTargetVersion().Value == default(ReleaseVersion))
             {
                 AppServices.GetDispatcher().InvokeOnUiThread(
-                    () => AppServices.GetStore().ShowDialog(
+                    () => AppServices.GetDialogs().ShowDialog(
                         ResourceStrings.Get(-2135211293) + game.Title,
                         ResourceStrings.Get(-2135211275),
                         () => { },
@@ -270,7 +270,7 @@ public static partial class GameInstallManager
                     }
 
                     AppServices.GetDispatcher().InvokeOnUiThread(
-                        () => AppServices.GetStore().ShowMessage(
+                        () => AppServices.GetDialogs().ShowMessage(
                             LocalizedStrings.LocalizedText30(),
                             string.Format(LocalizedStrings.LocalizedText28(), game.Title),
                             null,
@@ -414,7 +414,7 @@ public static partial class GameInstallManager
             if (afterDownload)
             {
                 AppServices.GetDispatcher().InvokeOnUiThread(
-                    () => AppServices.GetStore().ShowMessage(
+                    () => AppServices.GetDialogs().ShowMessage(
                         LocalizedStrings.LocalizedText40(),
                         string.Format(LocalizedStrings.LocalizedText39(), game.Title),
                         null,
@@ -454,7 +454,7 @@ public static partial class GameInstallManager
                     }
 
                     AppServices.GetDispatcher().InvokeOnUiThread(
-                        () => AppServices.GetStore().ShowMessage(
+                        () => AppServices.GetDialogs().ShowMessage(
                             LocalizedStrings.LocalizedText30(),
                             string.Format(LocalizedStrings.LocalizedText28(), game.Title),
                             null,
@@ -482,7 +482,7 @@ public static partial class GameInstallManager
 
                 AppServices.GetDispatcher().RunInBackground(
                     () => AppServices.GetDispatcher().InvokeOnUiThread(
-                        () => AppServices.GetStore().ShowDialog(
+                        () => AppServices.GetDialogs().ShowDialog(
                             ResourceStrings.Get(-2135211914),
                             game.Title
                             + ResourceStrings.Get(-2135212008)
@@ -513,7 +513,7 @@ public static partial class GameInstallManager
                              && child.Status != InstallState.NotInstalled))
             {
                 AppServices.GetDispatcher().InvokeOnUiThread(
-                    () => AppServices.GetStore().ShowMessage(
+                    () => AppServices.GetDialogs().ShowMessage(
                         ResourceStrings.Get(-2135211782) + game.Title,
                         ResourceStrings.Get(-2135211896),
                         null,
@@ -593,7 +593,7 @@ public static partial class GameInstallManager
 
             if (LauncherSettingsService.IsAutoCloseWhenGameLaunch)
             {
-                AppServices.GetStore().CloseDialog();
+                AppServices.GetDialogs().ShutdownApplication();
             }
         }
     }
@@ -714,7 +714,7 @@ public static partial class GameInstallManager
             FileSystemHelper.DeleteFileSafe(patchPath);
             AppServices.GetDispatcher().InvokeOnUiThread(
                 () => AppServices.GetDispatcher().InvokeOnUiThread(
-                    () => AppServices.GetStore().ShowDialog(
+                    () => AppServices.GetDialogs().ShowDialog(
                         LocalizedStrings.LocalizedText30(),
                         string.Format(LocalizedStrings.LocalizedText27(), game.Title),
                         () =>
@@ -909,7 +909,7 @@ public static partial class GameInstallManager
                 }
 
                 AppServices.GetDispatcher().InvokeOnUiThread(
-                    () => AppServices.GetStore().ShowDialog(
+                    () => AppServices.GetDialogs().ShowDialog(
                         LocalizedStrings.LocalizedText30(),
                         string.Format(LocalizedStrings.LocalizedText27(), game.Title),
                         () => UpdateGame(game, game.IsFlagged(), false),
@@ -1049,7 +1049,7 @@ public static partial class GameInstallManager
                 ex,
                 string.Format(ResourceStrings.Get(-2135210712), game.Title, version, ex));
             AppServices.GetDispatcher().InvokeOnUiThread(
-                () => AppServices.GetStore().ShowMessage(
+                () => AppServices.GetDialogs().ShowMessage(
                     LocalizedStrings.LocalizedText59(),
                     string.Format(LocalizedStrings.LocalizedText58(), game.Title, ex),
                     null,
@@ -1119,7 +1119,7 @@ public static partial class GameInstallManager
             if (game.Status != InstallState.Installed)
             {
                 AppServices.GetDispatcher().InvokeOnUiThread(
-                    () => AppServices.GetStore().ShowMessage(
+                    () => AppServices.GetDialogs().ShowMessage(
                         LocalizedStrings.LocalizedText48(),
                         string.Format(LocalizedStrings.LocalizedText47(), game.Title),
                         null,
@@ -1138,7 +1138,7 @@ public static partial class GameInstallManager
                 if (showUpToDate)
                 {
                     AppServices.GetDispatcher().InvokeOnUiThread(
-                        () => AppServices.GetStore().ShowMessage(
+                        () => AppServices.GetDialogs().ShowMessage(
                             LocalizedStrings.LocalizedText88(),
                             string.Format(LocalizedStrings.LocalizedText87(), game.Title, installedVersion),
                             null,

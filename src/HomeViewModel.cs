@@ -64,7 +64,7 @@ public sealed class HomeViewModel : DependencyObject, IDisposable, INotifyProper
                                                                             Text = "/launcher"
                                                                         });
 
-                                                 AppServices.GetStore().ShowDialog(
+                                                 AppServices.GetDialogs().ShowDialog(
                                                                     LocalizedStrings.LocalizedText54(),
                                                                     wrapPanel,
                                                                     () => { },

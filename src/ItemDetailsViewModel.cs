@@ -189,7 +189,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
                 // This cast relies on isDlc being true only when itemInfo is a ChildEntry, which
                 // the ItemInfo setter guarantees by deriving IsDlc from that same type test.
                 var parent = ((ChildEntry)this.itemInfo).GetParent();
-                AppServices.GetStore().ShowDialog(
+                AppServices.GetDialogs().ShowDialog(
                     "DLC version",
                     "The version of this DLC will be changed to use the version of host game " + parent.Title + ".",
                     () => AppServices.GetDispatcher().RunInBackground(() => parent.SetFlagged(value)),
@@ -701,7 +701,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
         {
             if (item.IsFlagged())
             {
-                AppServices.GetStore().ShowMessage(
+                AppServices.GetDialogs().ShowMessage(
                     LocalizedStrings.LocalizedText85(),
                     string.Format(LocalizedStrings.LocalizedText84(),
                                   item.Title,
@@ -717,7 +717,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
 
         if (item.VersionInstalled > targetVersion)
         {
-            AppServices.GetStore().ShowDialog(
+            AppServices.GetDialogs().ShowDialog(
                 LocalizedStrings.LocalizedText96(),
                 string.Format(LocalizedStrings.LocalizedText95(), item.Title, targetVersion),
                 () => this.CommandUpdate.Execute(null),
@@ -727,7 +727,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
             return;
         }
 
-        AppServices.GetStore().ShowDialog(
+        AppServices.GetDialogs().ShowDialog(
             LocalizedStrings.LocalizedText94(),
             string.Format(LocalizedStrings.LocalizedText93(), item.Title, targetVersion),
             this.ExecuteUpdate,
@@ -756,7 +756,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
         string title = LocalizedStrings.LocalizedText92();
         string message = string.Format(LocalizedStrings.LocalizedText91(), item.Title);
 
-        AppServices.GetStore().ShowDialog(
+        AppServices.GetDialogs().ShowDialog(
             title,
             message,
             () => AppServices.GetDispatcher().RunInBackground(() => GameInstallManager.RemoveGame(item)),
@@ -895,7 +895,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
 
     private void ShowItemPopup()
     {
-        AppServices.GetStore().ShowDialog(new PopupWindow(new MainViewModel(this.itemInfo)));
+        AppServices.GetDialogs().ShowDialog(new PopupWindow(new MainViewModel(this.itemInfo)));
     }
 
     private void UpdateAppStatus()

@@ -193,7 +193,7 @@ public sealed class LogonViewModel : DependencyObject, INotifyPropertyChanged
 
                                        // Every failure shares one title and the tag "LoginError";
                                        // only the message text differs.
-                                       AppServices.GetStore().ShowMessage(
+                                       AppServices.GetDialogs().ShowMessage(
                                                           LocalizedStrings.LocalizedText65(),
                                                           message,
                                                           null,

@@ -144,7 +144,7 @@ public static class PluginInstaller
                         AppServices.GetDispatcher().InvokeOnUiThread(
                             () =>
                                 {
-                                    AppServices.GetStore().ShowDialog(
+                                    AppServices.GetDialogs().ShowDialog(
                                         LocalizedStrings.LocalizedText77(),
                                         string.Format(
                                             LocalizedStrings.LocalizedText76(),
@@ -185,7 +185,7 @@ public static class PluginInstaller
             AppServices.GetDispatcher().InvokeOnUiThread(
                 () =>
                     {
-                        AppServices.GetStore().ShowDialog(
+                        AppServices.GetDialogs().ShowDialog(
                             LocalizedStrings.LocalizedText79(),
                             string.Format(
                                 LocalizedStrings.LocalizedText78(),
@@ -213,7 +213,7 @@ public static class PluginInstaller
             AppServices.GetDispatcher().InvokeOnUiThread(
                 () =>
                     {
-                        AppServices.GetStore().ShowMessage(
+                        AppServices.GetDialogs().ShowMessage(
                             LocalizedStrings.LocalizedText81(),
                             string.Format(
                                 LocalizedStrings.LocalizedText80(),

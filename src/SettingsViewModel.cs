@@ -145,7 +145,7 @@ public sealed class SettingsViewModel : DependencyObject, INotifyPropertyChanged
     {
         if (TaskManager.GetInstance().GetTasks().CountActiveJobs() > 0)
         {
-            AppServices.GetStore().ShowMessage(
+            AppServices.GetDialogs().ShowMessage(
                 ResourceStrings.Get(-2135216695),
                 "You cannot change the installation path while the server is running!",
                 null,
@@ -157,7 +157,7 @@ public sealed class SettingsViewModel : DependencyObject, INotifyPropertyChanged
         var game = LauncherSettingsService.Instance.GetGames().FirstOrDefault(a => a.HasLockedChildren());
         if (game != null)
         {
-            AppServices.GetStore().ShowMessage(
+            AppServices.GetDialogs().ShowMessage(
                 ResourceStrings.Get(-2135216821),
                 $"You cannot change the installation path while the {game.Title} is running!",
                 null,
@@ -169,7 +169,7 @@ public sealed class SettingsViewModel : DependencyObject, INotifyPropertyChanged
         var gameNotInstalled = LauncherSettingsService.Instance.GetGames().FirstOrDefault(a => a.IsReadyToLaunch());
         if (gameNotInstalled != null)
         {
-            AppServices.GetStore().ShowMessage(
+            AppServices.GetDialogs().ShowMessage(
                 ResourceStrings.Get(-2135216856),
                 $"You cannot change the installation path while the {gameNotInstalled.Title} is running!",
                 null,
@@ -195,7 +195,7 @@ public sealed class SettingsViewModel : DependencyObject, INotifyPropertyChanged
             // anything under it is rejected here.
             if (folder.StartsWith(currentDataInstallationPath))
             {
-                AppServices.GetStore().ShowMessage(
+                AppServices.GetDialogs().ShowMessage(
                     ResourceStrings.Get(-2135216415),
                     "New installation path cannot be a subfolder of the existing installation folder!",
                     null,
@@ -209,7 +209,7 @@ public sealed class SettingsViewModel : DependencyObject, INotifyPropertyChanged
             folder = Path.Combine(folder, ResourceStrings.Get(-2135216454)) + Path.DirectorySeparatorChar;
             if (folder.Equals(currentDataInstallationPath))
             {
-                AppServices.GetStore().ShowMessage(
+                AppServices.GetDialogs().ShowMessage(
                     ResourceStrings.Get(-2135216415),
                     "Selected folder is already a default installation folder!",
                     null,
@@ -223,7 +223,7 @@ public sealed class SettingsViewModel : DependencyObject, INotifyPropertyChanged
             if (Directory.Exists(folder) && FileSystemHelper.GetRelativeFiles(folder, true).Any())
             {
                 // the target folder exists and not empty
-                AppServices.GetStore().ShowMessage(
+                AppServices.GetDialogs().ShowMessage(
                     ResourceStrings.Get(-2135216609),
                     $"The selected folder is not empty and cannot be used as the new installation folder.{Environment.NewLine}" +
                     $"Folder: {folder}",
@@ -233,7 +233,7 @@ public sealed class SettingsViewModel : DependencyObject, INotifyPropertyChanged
                 return;
             }
 
-            AppServices.GetStore().ShowDialog(
+            AppServices.GetDialogs().ShowDialog(
                 ResourceStrings.Get(-2135216150),
                 $"Are you sure you want to change data installation path to:{Environment.NewLine}{folder}?" +
                 Environment.NewLine                   +
@@ -309,7 +309,7 @@ public sealed class SettingsViewModel : DependencyObject, INotifyPropertyChanged
                 AppServices.GetDispatcher().RunInBackground(() => GameInstallManager.InstallGame(game, false));
             }
 
-            AppServices.GetStore().ShowMessage(
+            AppServices.GetDialogs().ShowMessage(
                 ResourceStrings.Get(-2135216199),
                 "The installation path was successfully changed. If you have any custom titles installed then you need to re-install GameApi for them (via the launcher title actions).",
                 null,
@@ -325,7 +325,7 @@ public sealed class SettingsViewModel : DependencyObject, INotifyPropertyChanged
             var message = ResourceStrings.Get(-2135216270);
             AppServices.GetLogger().LogException(ex, message);
 
-            AppServices.GetStore().ShowMessage(
+            AppServices.GetDialogs().ShowMessage(
                 message,
                 ResourceStrings.Get(-2135216363) + ex.Message,
                 () => { },

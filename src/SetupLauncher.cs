@@ -43,7 +43,7 @@ internal static class SetupLauncher
                 AppServices.GetLogger().Log("Launcher update downloaded: " + package.Title, LogLevel.Info);
                 FileSystemHelper.WriteAllTextSafe(addressFile, address);
                 Launch(package.Title, ResourceStrings.Get(-2135213785), FileSystemHelper.GetEntryAssemblyPath());
-                AppServices.GetStore().CloseDialog();
+                AppServices.GetDialogs().ShutdownApplication();
             },
             null,
             null);

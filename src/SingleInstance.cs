@@ -75,7 +75,7 @@ internal static class SingleInstance
 		}
 
 		AppServices.GetLogger().Log("Another instance of launcher asked this one to exit", LogLevel.Info);
-		AppServices.GetStore().CloseDialog();
+		AppServices.GetDialogs().ShutdownApplication();
 	}
 
 	private static string GetName(ConnectionType connectionType, string suffix)

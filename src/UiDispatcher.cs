@@ -54,7 +54,7 @@ public sealed class UiDispatcher : IEventSubscriber
                         // The error dialog must be created on the UI thread, so it is sent through
                         // the dispatcher; the pool thread waits until it has been shown.
                         this.InvokeOnUiThread(
-                            () => AppServices.GetStore().ShowMessage(
+                            () => AppServices.GetDialogs().ShowMessage(
                                 LocalizedStrings.LocalizedText19(),
                                 string.Format(
                                     LocalizedStrings.LocalizedText18(),

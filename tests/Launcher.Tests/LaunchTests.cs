@@ -96,11 +96,11 @@ public sealed class LaunchTests : IDisposable
     {
         this.GrantExecutable();
         LauncherSettingsService.IsAutoCloseWhenGameLaunch = true;
-        var closed = TestEnvironment.Dialogs.CloseCount;
+        var closed = TestEnvironment.Dialogs.ShutdownCount;
 
         GameInstallManager.LaunchGame(this.game, false);
 
-        Assert.Equal(closed + 1, TestEnvironment.Dialogs.CloseCount);
+        Assert.Equal(closed + 1, TestEnvironment.Dialogs.ShutdownCount);
     }
 
     /// <summary>Places what the licence would grant: the executable in the install directory.</summary>

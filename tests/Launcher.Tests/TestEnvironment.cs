@@ -20,7 +20,7 @@ internal static class TestEnvironment
         // Read once by ResourceKeys.DataFolder, so it is set before the app's types are touched.
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "appdata"));
         AppServices.SetDispatcher(new ImmediateDispatcher());
-        AppServices.SetStore(Dialogs);
+        AppServices.SetDialogs(Dialogs);
         AppServices.SetLogger(new FileLogger("Logs", LogLevel.Debug));
         LauncherSettingsService.SetDataFolderPath(Path.Combine(Root, "data"));
         // xunit runs the tests in a domain of its own, whose unload comes before the process exits (if that is seen at all).
@@ -78,9 +78,9 @@ internal sealed class RecordingDialogs : IDialogService
     /// <summary>Whether a shown dialog is answered by its confirm action (else by its cancel action).</summary>
     public bool Confirm = true;
 
-    public int CloseCount;
+    public int ShutdownCount;
 
-    public void CloseDialog() => CloseCount++;
+    public void ShutdownApplication() => ShutdownCount++;
 
     public void ShowDialog(string title, string text, Action onConfirm, Action onCancel, string confirmText, string cancelText)
     {
@@ -95,7 +95,7 @@ internal sealed class RecordingDialogs : IDialogService
 
     public void ShowDialog(object content) => Messages.Add(content?.ToString());
 
-    public void ShowMessage(string title, string text, Action onClose, string closeText, bool isModal)
+    public void ShowMessage(string title, string text, Action onClose, string closeText, bool isTextSelectable)
     {
         Messages.Add(title + ": " + text);
         onClose?.Invoke();

@@ -22,7 +22,7 @@ namespace App.Views
         {
             AppServices.SetLogger(new FileLogger("Logs"));
             AppServices.SetDispatcher(new UiDispatcher(this.Dispatcher));
-            AppServices.SetStore(new OverlayManager());
+            AppServices.SetDialogs(new OverlayManager());
             AppDomain.CurrentDomain.AssemblyResolve += this.OnCurrentDomainDllLoad;
 
             if (this.InterceptLauncherLink(e))
@@ -32,7 +32,7 @@ namespace App.Views
 
             if (!SingleInstance.Start())
             {
-                AppServices.GetStore().CloseDialog();
+                AppServices.GetDialogs().ShutdownApplication();
                 return;
             }
 
@@ -55,7 +55,7 @@ namespace App.Views
         /// </summary>
         private void OnDispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
-            var dialogs = AppServices.GetStore();
+            var dialogs = AppServices.GetDialogs();
             var message = LocalizedStrings.LocalizedText34()
                           + Environment.NewLine
                           + e.Exception?.ToString();
@@ -64,7 +64,7 @@ namespace App.Views
             // Marking the exception handled stops WPF from tearing the process down itself, so the
             // shutdown below runs through the store instead.
             e.Handled = true;
-            AppServices.GetStore().CloseDialog();
+            AppServices.GetDialogs().ShutdownApplication();
         }
 
         private System.Reflection.Assembly OnCurrentDomainDllLoad(object sender, ResolveEventArgs args)
@@ -97,7 +97,7 @@ namespace App.Views
                 if (!SingleInstance.WaitForExit(20000, ConnectionType.Local))
                 {
                     AppServices.GetLogger().Log(ResourceStrings.Get(-2135213722), LogLevel.Info);
-                    AppServices.GetStore().CloseDialog();
+                    AppServices.GetDialogs().ShutdownApplication();
                     return true;
                 }
 
@@ -110,7 +110,7 @@ namespace App.Views
                 if (!SingleInstance.WaitForExit(20000, ConnectionType.Local))
                 {
                     AppServices.GetLogger().Log(ResourceStrings.Get(-2135213722), LogLevel.Info);
-                    AppServices.GetStore().CloseDialog();
+                    AppServices.GetDialogs().ShutdownApplication();
                     return true;
                 }
 
@@ -118,7 +118,7 @@ namespace App.Views
                 // single-instance slot before it hands over and shuts down.
                 SingleInstance.Start();
                 SetupLauncher.CopyAndLaunch(e.Args[1]);
-                AppServices.GetStore().CloseDialog();
+                AppServices.GetDialogs().ShutdownApplication();
                 return true;
             }
 
@@ -127,7 +127,7 @@ namespace App.Views
                 if (!SingleInstance.WaitForExit(20000, ConnectionType.Local))
                 {
                     AppServices.GetLogger().Log(ResourceStrings.Get(-2135213722), LogLevel.Info);
-                    AppServices.GetStore().CloseDialog();
+                    AppServices.GetDialogs().ShutdownApplication();
                     return true;
                 }
 

@@ -67,7 +67,7 @@ namespace App.Views
             if (instance == null)
             {
                 instance = new DialogWindow(new MainViewModel2());
-                AppServices.GetStore().ShowDialog(instance);
+                AppServices.GetDialogs().ShowDialog(instance);
             }
             else
             {

@@ -105,7 +105,7 @@ namespace App.Views
                 AppServices.GetLogger().LogException(ex, "Update error");
                 // The error dialog offers a retry, which schedules a fresh load, or a dismiss that
                 // does nothing.
-                AppServices.GetStore().ShowDialog(
+                AppServices.GetDialogs().ShowDialog(
                     LocalizedStrings.LocalizedText26(),
                     LocalizedStrings.LocalizedText21() + Environment.NewLine
                     + LocalizedStrings.LocalizedText20(),

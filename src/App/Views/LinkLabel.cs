@@ -84,7 +84,7 @@ namespace App.Views
                 panel.Children.Add(new TextBlock { Text = "Can't open link - " + Environment.NewLine + "Your Default application for web -" });
                 panel.Children.Add(new TextBox { Text = this.Url });
 
-                AppServices.GetStore().ShowMessage("Can't open link", panel, null, ResourceStrings.Get(-2135200687));
+                AppServices.GetDialogs().ShowMessage("Can't open link", panel, null, ResourceStrings.Get(-2135200687));
             }
 
             // This runs whether or not the open succeeded. Button-up then returns the control to

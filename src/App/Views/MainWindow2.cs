@@ -65,7 +65,7 @@ namespace App.Views {
                         var job = SetupLauncher.StartDownload(address);
                         var notifier = new DownloadNotifier(address, new DownloadItem(job));
                         if (job.Status != DownloadState.Complete) {
-                            AppServices.GetStore().ShowDialog(new DraggableHostWindow(notifier));
+                            AppServices.GetDialogs().ShowDialog(new DraggableHostWindow(notifier));
                         }
                     });
                 }
