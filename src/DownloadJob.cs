@@ -4,9 +4,9 @@ using App.Views;
 
 public sealed class DownloadJob
 {
-    public readonly string sourceUrl;
+    public readonly string filePath;
 
-    public readonly string targetPath;
+    public readonly string tempPath;
 
     public readonly Action<PackageRef> onFinished;
 
@@ -14,7 +14,7 @@ public sealed class DownloadJob
 
     public readonly Action<bool> onActiveChanged;
 
-    public readonly string category;
+    public readonly string url;
 
     private bool isStarted;
 
@@ -46,9 +46,9 @@ public sealed class DownloadJob
 
     public DownloadJob(ProductInstall host,
                        string title,
-                       string category,
-                       string sourceUrl,
-                       string targetPath,
+                       string url,
+                       string filePath,
+                       string tempPath,
                        Action<PackageRef> onFinished,
                        Action<PackageRef> onCancelled,
                        Action<bool> onActiveChanged)
@@ -56,9 +56,9 @@ public sealed class DownloadJob
         this.SetHost(host);
 
         this.Title = title;
-        this.category = category;
-        this.sourceUrl = sourceUrl;
-        this.targetPath = targetPath;
+        this.url = url;
+        this.filePath = filePath;
+        this.tempPath = tempPath;
         this.onFinished = onFinished;
         this.onCancelled = onCancelled;
         this.onActiveChanged = onActiveChanged;
@@ -347,7 +347,7 @@ public sealed class DownloadJob
         Status = DownloadState.Cancelled;
 
         AppServices.GetLogger().Log(ResourceStrings.Get(-2135208467) + this, LogLevel.Info);
-        this.onCancelled?.Invoke(new PackageRef(this.sourceUrl, this.category, ResultState.Cancelled));
+        this.onCancelled?.Invoke(new PackageRef(this.filePath, this.url, ResultState.Cancelled));
     }
 
     public void Pause()
@@ -364,6 +364,6 @@ public sealed class DownloadJob
 
     public override string ToString()
     {
-        return string.Format(ResourceStrings.Get(-2135208625), Title, this.sourceUrl, this.category);
+        return string.Format(ResourceStrings.Get(-2135208625), Title, this.filePath, this.url);
     }
 }

@@ -131,7 +131,7 @@ public sealed class DownloadQueue : IDisposable
 
     private void Download(DownloadJob item)
     {
-        var file = item.targetPath;
+        var file = item.tempPath;
         item.Status = DownloadState.Preparing;
         item.Progress = 0;
         
@@ -145,7 +145,7 @@ public sealed class DownloadQueue : IDisposable
 
         var existed = File.Exists(file);
 
-        var request = HttpRequestFactory.CreateRequest(item.category);
+        var request = HttpRequestFactory.CreateRequest(item.url);
 
         long offset;
         if (existed)
@@ -281,7 +281,7 @@ public sealed class DownloadQueue : IDisposable
         }
 
         // recover original initial file name
-        var newFile = item.sourceUrl;
+        var newFile = item.filePath;
 
         var newFileDir = Path.GetDirectoryName(newFile);
         if (!Directory.Exists(newFileDir))
@@ -301,7 +301,7 @@ public sealed class DownloadQueue : IDisposable
             () =>
             {
                 item.Status = DownloadState.Complete;
-                item.onFinished(new PackageRef(newFile, item.category, ResultState.Success));
+                item.onFinished(new PackageRef(newFile, item.url, ResultState.Success));
             });
     }
 
@@ -345,8 +345,8 @@ public sealed class DownloadQueue : IDisposable
 
                             item.Status = DownloadState.Failed;
                             item.onCancelled?.Invoke(new PackageRef(
-                                                         item.sourceUrl,
-                                                         item.category,
+                                                         item.filePath,
+                                                         item.url,
                                                          ResultState.Failed));
                         });
                 }

@@ -40,17 +40,17 @@ public sealed class TaskManager : IDisposable
     /// </summary>
     public DownloadJob CreateTask(
         ProductInstall owner,
-        string category,
-        string source,
+        string title,
+        string url,
         string fileName,
         Action<byte> progressHandler,
         Action<PackageRef> onCompleted,
         Action<PackageRef> onFailed,
-        Action<bool> onFinished)
+        Action<bool> onActiveChanged)
     {
         var cacheFilePath = PathHelpers.GetCacheFilePath(fileName);
         var indexedCachePath = PathHelpers.GetIndexedCachePath(fileName);
-        var job = new DownloadJob(owner, category, source, cacheFilePath, indexedCachePath, onCompleted, onFailed, onFinished);
+        var job = new DownloadJob(owner, title, url, cacheFilePath, indexedCachePath, onCompleted, onFailed, onActiveChanged);
         job.AddProgressHandler(progressHandler);
         tasks.Enqueue(job);
         return job;
@@ -80,7 +80,7 @@ public sealed class TaskManager : IDisposable
     public bool HasTaskNamed(string name)
     {
         return tasks.GetJobs().Any(
-            job => job.category.Equals(name, StringComparison.Ordinal)
+            job => job.url.Equals(name, StringComparison.Ordinal)
                    && (job.Status == DownloadState.InProgress
                        || job.Status == DownloadState.Preparing
                        || job.Status == DownloadState.Pending));

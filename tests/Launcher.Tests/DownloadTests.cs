@@ -36,8 +36,8 @@ public sealed class DownloadTests : IDisposable
             // A job still running is cancelled, so the shared download thread is free again.
             this.job.SetStarted(true);
             TestWait.Until(() => this.job.Status != DownloadState.InProgress && this.job.Status != DownloadState.Preparing);
-            File.Delete(this.job.targetPath);
-            File.Delete(this.job.sourceUrl);
+            File.Delete(this.job.tempPath);
+            File.Delete(this.job.filePath);
         }
 
         this.server.Dispose();
@@ -63,10 +63,10 @@ public sealed class DownloadTests : IDisposable
         Assert.Equal(InstallState.Downloading, this.game.Status);
 
         this.job.SetStarted(true); // DownloadItem's cancel
-        Assert.True(TestWait.Until(() => this.game.Status == InstallState.NotInstalled && !File.Exists(this.job.sourceUrl)));
+        Assert.True(TestWait.Until(() => this.game.Status == InstallState.NotInstalled && !File.Exists(this.job.filePath)));
         Assert.Equal(DownloadState.Cancelled, this.job.Status);
         Assert.Equal(InstallState.NotInstalled, this.game.Status);
-        Assert.False(File.Exists(this.job.sourceUrl));
+        Assert.False(File.Exists(this.job.filePath));
     }
 
     [Fact]
@@ -86,8 +86,8 @@ public sealed class DownloadTests : IDisposable
         Assert.Equal(DownloadState.Complete, this.job.Status);
         Assert.Equal(ResultState.Success, finished.Value.Source);
         Assert.Equal("whole.bin bytes=" + (partial - 64 * 1024) + "-", this.server.Requests.Last());
-        Assert.Equal(this.content, File.ReadAllBytes(this.job.sourceUrl));
-        Assert.False(File.Exists(this.job.targetPath));
+        Assert.Equal(this.content, File.ReadAllBytes(this.job.filePath));
+        Assert.False(File.Exists(this.job.tempPath));
     }
 
     [Fact]
