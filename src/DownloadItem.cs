@@ -372,12 +372,12 @@ public sealed class DownloadItem : DependencyObject, IDisposable, INotifyPropert
 
     private void CommandCancelHandler()
     {
-        this.downloadTask.SetStarted(true);
+        this.downloadTask.SetCancelRequested(true);
     }
 
     private void CommandPauseHandler()
     {
-        this.downloadTask.SetCanResume(true);
+        this.downloadTask.SetPauseRequested(true);
     }
 
     private void CommandResumeHandler()

@@ -16,7 +16,7 @@ public sealed class DownloadJob
 
     public readonly string url;
 
-    private bool isStarted;
+    private bool cancelRequested;
 
     private byte progress;
 
@@ -40,7 +40,7 @@ public sealed class DownloadJob
 
     private ProductInstall host;
 
-    private bool canResume;
+    private bool pauseRequested;
 
     private string title;
 
@@ -204,36 +204,36 @@ public sealed class DownloadJob
         this.host = value;
     }
 
-    public bool IsStarted()
+    public bool IsCancelRequested()
     {
-        return this.isStarted;
+        return this.cancelRequested;
     }
 
-    public void SetStarted(bool value)
+    public void SetCancelRequested(bool value)
     {
-        if (this.isStarted == value)
+        if (this.cancelRequested == value)
         {
             return;
         }
 
-        this.isStarted = value;
-        if (this.isStarted)
+        this.cancelRequested = value;
+        if (this.cancelRequested)
         {
-            if (this.CanResume())
+            if (this.IsPauseRequested())
             {
                 this.Cancel();
             }
         }
     }
 
-    public bool CanResume()
+    public bool IsPauseRequested()
     {
-        return this.canResume;
+        return this.pauseRequested;
     }
 
-    public void SetCanResume(bool value)
+    public void SetPauseRequested(bool value)
     {
-        this.canResume = value;
+        this.pauseRequested = value;
     }
 
     public byte Progress
@@ -339,7 +339,7 @@ public sealed class DownloadJob
 
     public void Cancel()
     {
-        if (!this.IsStarted())
+        if (!this.IsCancelRequested())
         {
             throw new Exception(ResourceStrings.Get(-2135208497));
         }
@@ -352,7 +352,7 @@ public sealed class DownloadJob
 
     public void Pause()
     {
-        if (!this.CanResume())
+        if (!this.IsPauseRequested())
         {
             throw new Exception(ResourceStrings.Get(-2135208563));
         }

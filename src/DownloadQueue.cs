@@ -92,7 +92,7 @@ public sealed class DownloadQueue : IDisposable
 
         // The flag checked by the download loop is cleared before requeueing; otherwise the
         // resumed job would pause again after its first chunk.
-        item.SetCanResume(false);
+        item.SetPauseRequested(false);
 
         this.Enqueue(item);
     }
@@ -258,13 +258,13 @@ public sealed class DownloadQueue : IDisposable
 
                     // These checks run after each chunk is written, so a stop always leaves the
                     // partial file consistent for a later resume.
-                    if (item.IsStarted())
+                    if (item.IsCancelRequested())
                     {
                         this.RunOnDispatcher(item.Cancel);
                         return;
                     }
 
-                    if (item.CanResume())
+                    if (item.IsPauseRequested())
                     {
                         this.RunOnDispatcher(item.Pause);
                         return;

@@ -64,7 +64,7 @@ public sealed class TaskManager : IDisposable
     {
         foreach (var task in tasks.GetJobs().Where(job => job.GetHost() == owner))
         {
-            task.SetStarted(true);
+            task.SetCancelRequested(true);
         }
     }
 

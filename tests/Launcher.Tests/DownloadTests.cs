@@ -34,7 +34,7 @@ public sealed class DownloadTests : IDisposable
         if (this.job != null)
         {
             // A job still running is cancelled, so the shared download thread is free again.
-            this.job.SetStarted(true);
+            this.job.SetCancelRequested(true);
             TestWait.Until(() => this.job.Status != DownloadState.InProgress && this.job.Status != DownloadState.Preparing);
             File.Delete(this.job.tempPath);
             File.Delete(this.job.filePath);
@@ -53,7 +53,7 @@ public sealed class DownloadTests : IDisposable
         Assert.True(TestWait.Until(() => this.job.GetBytesDone() > 160 * 1024));
         Assert.Equal(InstallState.Downloading, this.game.Status);
 
-        this.job.SetCanResume(true); // DownloadItem's pause
+        this.job.SetPauseRequested(true); // DownloadItem's pause
         // The job's status is stored before its callbacks set the game's: wait for both.
         Assert.True(TestWait.Until(() => this.job.Status == DownloadState.Paused && this.game.Status == InstallState.DownloadingPaused));
         Assert.Equal(InstallState.DownloadingPaused, this.game.Status);
@@ -62,7 +62,7 @@ public sealed class DownloadTests : IDisposable
         Assert.True(TestWait.Until(() => this.job.Status == DownloadState.InProgress && this.game.Status == InstallState.Downloading));
         Assert.Equal(InstallState.Downloading, this.game.Status);
 
-        this.job.SetStarted(true); // DownloadItem's cancel
+        this.job.SetCancelRequested(true); // DownloadItem's cancel
         Assert.True(TestWait.Until(() => this.game.Status == InstallState.NotInstalled && !File.Exists(this.job.filePath)));
         Assert.Equal(DownloadState.Cancelled, this.job.Status);
         Assert.Equal(InstallState.NotInstalled, this.game.Status);
@@ -75,7 +75,7 @@ public sealed class DownloadTests : IDisposable
         PackageRef? finished = null;
         this.job = this.CreateTask(this.server.Add("whole.bin", this.content), p => finished = p, null);
         Assert.True(TestWait.Until(() => this.job.GetBytesDone() > 300 * 1024));
-        this.job.SetCanResume(true);
+        this.job.SetPauseRequested(true);
         Assert.True(TestWait.Until(() => this.job.Status == DownloadState.Paused));
         var partial = this.job.GetBytesDone();
 
@@ -98,9 +98,9 @@ public sealed class DownloadTests : IDisposable
         Assert.True(TestWait.Until(() => this.job.Status == DownloadState.InProgress));
         Assert.Throws<Exception>(() => TaskManager.GetInstance().RemoveTask(this.job));
 
-        this.job.SetCanResume(true);
+        this.job.SetPauseRequested(true);
         Assert.True(TestWait.Until(() => this.job.Status == DownloadState.Paused));
-        this.job.SetStarted(true);
+        this.job.SetCancelRequested(true);
 
         Assert.Equal(DownloadState.Cancelled, this.job.Status);
         Assert.Equal(ResultState.Cancelled, cancelled.Value.Source);
