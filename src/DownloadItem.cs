@@ -382,7 +382,7 @@ public sealed class DownloadItem : DependencyObject, IDisposable, INotifyPropert
 
     private void CommandResumeHandler()
     {
-        TaskManager.GetInstance().RemoveTask(this.downloadTask);
+        TaskManager.GetInstance().ResumeTask(this.downloadTask);
     }
 
     private void Handler_DownloadTaskChangedDownloadedBytes(long bytes)

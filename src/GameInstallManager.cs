@@ -1098,7 +1098,7 @@ public static partial class GameInstallManager
 
     private static void Uninstall(ProductInstall game)
     {
-        TaskManager.GetInstance().FlagTasksOf(game);
+        TaskManager.GetInstance().CancelTasksOf(game);
         // The version is cleared before the files are deleted, so a later RefreshStatus reports
         // NotInstalled even if deletion fails partway.
         game.VersionInstalled = null;

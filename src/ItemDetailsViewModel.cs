@@ -870,7 +870,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
         url = url.Replace(@"\", @"/");
         // A task for the same URL already running means a second request is skipped. The icon
         // arrives later through ItemInfo_OnFinished.
-        if (TaskManager.GetInstance().HasTaskNamed(url))
+        if (TaskManager.GetInstance().HasTaskForUrl(url))
         {
             return;
         }

@@ -57,10 +57,10 @@ public sealed class TaskManager : IDisposable
     }
 
     /// <summary>
-    /// Marks as started every queued job whose host matches owner by ==. Jobs with other hosts are
+    /// Asks every queued job whose host matches owner by == to cancel. Jobs with other hosts are
     /// left untouched.
     /// </summary>
-    public void FlagTasksOf(ProductInstall owner)
+    public void CancelTasksOf(ProductInstall owner)
     {
         foreach (var task in tasks.GetJobs().Where(job => job.GetHost() == owner))
         {
@@ -75,18 +75,18 @@ public sealed class TaskManager : IDisposable
 
     /// <summary>
     /// Matching is ordinal and case-sensitive. Only Pending, Preparing and InProgress jobs count,
-    /// so finished or failed jobs with the same category give false.
+    /// so finished or failed jobs with the same url give false.
     /// </summary>
-    public bool HasTaskNamed(string name)
+    public bool HasTaskForUrl(string url)
     {
         return tasks.GetJobs().Any(
-            job => job.url.Equals(name, StringComparison.Ordinal)
+            job => job.url.Equals(url, StringComparison.Ordinal)
                    && (job.Status == DownloadState.InProgress
                        || job.Status == DownloadState.Preparing
                        || job.Status == DownloadState.Pending));
     }
 
-    public void RemoveTask(DownloadJob job)
+    public void ResumeTask(DownloadJob job)
     {
         this.tasks.ResumeJob(job);
     }

@@ -58,7 +58,7 @@ public sealed class DownloadTests : IDisposable
         Assert.True(TestWait.Until(() => this.job.Status == DownloadState.Paused && this.game.Status == InstallState.DownloadingPaused));
         Assert.Equal(InstallState.DownloadingPaused, this.game.Status);
 
-        TaskManager.GetInstance().RemoveTask(this.job); // DownloadItem's resume
+        TaskManager.GetInstance().ResumeTask(this.job); // DownloadItem's resume
         Assert.True(TestWait.Until(() => this.job.Status == DownloadState.InProgress && this.game.Status == InstallState.Downloading));
         Assert.Equal(InstallState.Downloading, this.game.Status);
 
@@ -80,7 +80,7 @@ public sealed class DownloadTests : IDisposable
         var partial = this.job.GetBytesDone();
 
         this.server.ChunkDelayMs = 0;
-        TaskManager.GetInstance().RemoveTask(this.job);
+        TaskManager.GetInstance().ResumeTask(this.job);
 
         Assert.True(TestWait.Until(() => finished.HasValue));
         Assert.Equal(DownloadState.Complete, this.job.Status);
@@ -96,7 +96,7 @@ public sealed class DownloadTests : IDisposable
         PackageRef? cancelled = null;
         this.job = this.CreateTask(this.server.Add("paused.bin", this.content), null, p => cancelled = p);
         Assert.True(TestWait.Until(() => this.job.Status == DownloadState.InProgress));
-        Assert.Throws<Exception>(() => TaskManager.GetInstance().RemoveTask(this.job));
+        Assert.Throws<Exception>(() => TaskManager.GetInstance().ResumeTask(this.job));
 
         this.job.SetPauseRequested(true);
         Assert.True(TestWait.Until(() => this.job.Status == DownloadState.Paused));
