@@ -262,9 +262,9 @@ public static partial class GameInstallManager
                 {
                     AppServices.GetLogger().Log(ResourceStrings.Get(-2135211809) + package, LogLevel.Info);
                     game.Status = InstallState.NotInstalled;
-                    // A failure notice is shown only for failures whose Source is 0; other sources
+                    // A failure notice is shown only for failures whose Result is 0; other sources
                     // fail without a message.
-                    if (package.Source != 0)
+                    if (package.Result != 0)
                     {
                         return;
                     }
@@ -448,7 +448,7 @@ public static partial class GameInstallManager
                     AppServices.GetLogger().Log(ResourceStrings.Get(-2135211809) + package, LogLevel.Info);
                     game.SetInstallMarker(true);
                     RefreshStatus(game, true);
-                    if (package.Source != 0)
+                    if (package.Result != 0)
                     {
                         return;
                     }
@@ -903,7 +903,7 @@ public static partial class GameInstallManager
             {
                 AppServices.GetLogger().Log(ResourceStrings.Get(-2135211595) + package, LogLevel.Info);
                 RefreshStatus(game, true);
-                if (package.Source != 0)
+                if (package.Result != 0)
                 {
                     return;
                 }

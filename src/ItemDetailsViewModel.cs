@@ -885,9 +885,9 @@ public sealed class ItemDetailsViewModel : DependencyObject,
                                                  // The downloaded file is read, handed to the item,
                                                  // and then deleted. If InstallArchive throws, the
                                                  // file is not deleted.
-                                                 var data = File.ReadAllBytes(file.Title);
+                                                 var data = File.ReadAllBytes(file.FilePath);
                                                  item.InstallArchive(data);
-                                                 File.Delete(file.Title);
+                                                 File.Delete(file.FilePath);
                                              },
                                              null,
                                              null);

@@ -6,38 +6,38 @@ using System;
 public struct PackageRef
 {
     /// <summary>
-    /// The title.
+    /// The downloaded file's path.
     /// </summary>
-    public readonly string Title;
+    public readonly string FilePath;
 
     /// <summary>
-    /// The version.
+    /// The address it was downloaded from.
     /// </summary>
-    public readonly string Version;
+    public readonly string Url;
 
     /// <summary>
-    /// The source.
+    /// How the download ended.
     /// </summary>
-    public readonly ResultState Source;
+    public readonly ResultState Result;
 
     /// <summary>
     /// Initializes a new instance of the <see cref="PackageRef"/> struct.
     /// </summary>
-    /// <param name="title">
-    /// The title.
+    /// <param name="filePath">
+    /// The downloaded file's path.
     /// </param>
-    /// <param name="version">
-    /// The version.
+    /// <param name="url">
+    /// The address it was downloaded from.
     /// </param>
-    /// <param name="source">
-    /// The source.
+    /// <param name="result">
+    /// How the download ended.
     /// </param>
-    public PackageRef(string title, string version, ResultState source)
+    public PackageRef(string filePath, string url, ResultState result)
         : this()
     {
-        this.Title = title;
-        this.Version = version;
-        this.Source = source;
+        this.FilePath = filePath;
+        this.Url = url;
+        this.Result = result;
     }
 
     /// <summary>
@@ -48,6 +48,6 @@ public struct PackageRef
     /// </returns>
     public override string ToString()
     {
-        return string.Format(ResourceStrings.Get(-2135208579), this.Title, this.Version, this.Source);
+        return string.Format(ResourceStrings.Get(-2135208579), this.FilePath, this.Url, this.Result);
     }
 }

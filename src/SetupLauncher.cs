@@ -40,9 +40,9 @@ internal static class SetupLauncher
             null,
             package =>
             {
-                AppServices.GetLogger().Log("Launcher update downloaded: " + package.Title, LogLevel.Info);
+                AppServices.GetLogger().Log("Launcher update downloaded: " + package.FilePath, LogLevel.Info);
                 FileSystemHelper.WriteAllTextSafe(addressFile, address);
-                Launch(package.Title, ResourceStrings.Get(-2135213785), FileSystemHelper.GetEntryAssemblyPath());
+                Launch(package.FilePath, ResourceStrings.Get(-2135213785), FileSystemHelper.GetEntryAssemblyPath());
                 AppServices.GetDialogs().ShutdownApplication();
             },
             null,

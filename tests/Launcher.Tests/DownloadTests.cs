@@ -84,7 +84,7 @@ public sealed class DownloadTests : IDisposable
 
         Assert.True(TestWait.Until(() => finished.HasValue));
         Assert.Equal(DownloadState.Complete, this.job.Status);
-        Assert.Equal(ResultState.Success, finished.Value.Source);
+        Assert.Equal(ResultState.Success, finished.Value.Result);
         Assert.Equal("whole.bin bytes=" + (partial - 64 * 1024) + "-", this.server.Requests.Last());
         Assert.Equal(this.content, File.ReadAllBytes(this.job.filePath));
         Assert.False(File.Exists(this.job.tempPath));
@@ -103,7 +103,7 @@ public sealed class DownloadTests : IDisposable
         this.job.SetCancelRequested(true);
 
         Assert.Equal(DownloadState.Cancelled, this.job.Status);
-        Assert.Equal(ResultState.Cancelled, cancelled.Value.Source);
+        Assert.Equal(ResultState.Cancelled, cancelled.Value.Result);
     }
 
     [Fact]
