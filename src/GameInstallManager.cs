@@ -262,9 +262,9 @@ public static partial class GameInstallManager
                 {
                     AppServices.GetLogger().Log(ResourceStrings.Get(-2135211809) + package, LogLevel.Info);
                     game.Status = InstallState.NotInstalled;
-                    // A failure notice is shown only for failures whose Result is 0; other sources
-                    // fail without a message.
-                    if (package.Result != 0)
+                    // A failure notice is shown only when the download failed; a cancelled one
+                    // ends without a message.
+                    if (package.Result != ResultState.Failed)
                     {
                         return;
                     }
@@ -448,7 +448,7 @@ public static partial class GameInstallManager
                     AppServices.GetLogger().Log(ResourceStrings.Get(-2135211809) + package, LogLevel.Info);
                     game.SetInstallMarker(true);
                     RefreshStatus(game, true);
-                    if (package.Result != 0)
+                    if (package.Result != ResultState.Failed)
                     {
                         return;
                     }
@@ -903,7 +903,7 @@ public static partial class GameInstallManager
             {
                 AppServices.GetLogger().Log(ResourceStrings.Get(-2135211595) + package, LogLevel.Info);
                 RefreshStatus(game, true);
-                if (package.Result != 0)
+                if (package.Result != ResultState.Failed)
                 {
                     return;
                 }
