@@ -250,7 +250,7 @@ public static partial class GameInstallManager
             TaskManager.GetInstance().CreateTask(
                 game,
                 status,
-                UrlFactory.BuildLocalizedUrl(game.GetRevision(), (downloadVersion ?? game.VersionLatestStable).Value),
+                UrlFactory.BuildPackageUrl(game.GetRevision(), (downloadVersion ?? game.VersionLatestStable).Value),
                 Path.GetFileName(packagePath),
                 progress => game.Progress = progress,
                 package =>
@@ -435,7 +435,7 @@ public static partial class GameInstallManager
             TaskManager.GetInstance().CreateTask(
                 game,
                 status,
-                UrlFactory.BuildLocalizedUrl(game.GetRevision(), (downloadVersion ?? game.VersionLatestStable).Value),
+                UrlFactory.BuildPackageUrl(game.GetRevision(), (downloadVersion ?? game.VersionLatestStable).Value),
                 Path.GetFileName(packagePath),
                 progress => game.Progress = progress,
                 package =>
@@ -891,7 +891,7 @@ public static partial class GameInstallManager
         TaskManager.GetInstance().CreateTask(
             game,
             status,
-            UrlFactory.BuildRequestUrl(game.GetRevision(), fromVersion.ToString(), toVersion.ToString()),
+            UrlFactory.BuildPatchUrl(game.GetRevision(), fromVersion.ToString(), toVersion.ToString()),
             Path.GetFileName(patchPath),
             progress => game.Progress = progress,
             package =>

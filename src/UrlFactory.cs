@@ -10,7 +10,7 @@ internal static class UrlFactory
     /// <summary>
     /// The package of one version of the game with the given revision (its catalog id).
     /// </summary>
-    public static string BuildLocalizedUrl(int revision, ReleaseVersion version)
+    public static string BuildPackageUrl(int revision, ReleaseVersion version)
     {
         return GetBaseUrl() + revision + "/" + version.ToString() + ".zip";
     }
@@ -18,7 +18,7 @@ internal static class UrlFactory
     /// <summary>
     /// The patch that takes the game with the given revision from one version to another.
     /// </summary>
-    public static string BuildRequestUrl(int revision, string fromVersion, string toVersion)
+    public static string BuildPatchUrl(int revision, string fromVersion, string toVersion)
     {
         return GetBaseUrl() + revision + "/" + fromVersion + "_" + toVersion + ".patch";
     }
