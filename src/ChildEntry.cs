@@ -1,12 +1,12 @@
 /// <summary>
-/// An add-on (DLC) entry. Its index is the revision of the game it belongs to; the parent is set
-/// when that game takes it into its children.
+/// An add-on (DLC) entry. Its parent item id is the revision of the game it belongs to; the parent
+/// is set when that game takes it into its children.
 /// </summary>
 public class ChildEntry : ProductInstall
 {
     private ProductInstall parent;
 
-    private int index;
+    private int parentItemId;
 
     public ProductInstall GetParent()
     {
@@ -18,13 +18,13 @@ public class ChildEntry : ProductInstall
         parent = value;
     }
 
-    public int GetIndex()
+    public int GetParentItemId()
     {
-        return index;
+        return parentItemId;
     }
 
-    public void SetIndex(int value)
+    public void SetParentItemId(int value)
     {
-        index = value;
+        parentItemId = value;
     }
 }

@@ -6,8 +6,8 @@ using BelnoFen.Launcher.Core.MasterServer.DTO;
 public static partial class ItemCatalog
 {
     /// <summary>
-    /// Rebuilds every top-level game's children from the entries whose index equals that game's
-    /// revision; child entries themselves are skipped.
+    /// Rebuilds every top-level game's children from the entries whose parent item id equals that
+    /// game's revision; child entries themselves are skipped.
     /// </summary>
     public static void AttachDlcsToGames()
     {
@@ -22,7 +22,7 @@ public static partial class ItemCatalog
                 continue;
             }
 
-            game.UpdateChildren(gameDlcList.Where(dlcGame => dlcGame.GetIndex() == game.GetRevision()).ToList());
+            game.UpdateChildren(gameDlcList.Where(dlcGame => dlcGame.GetParentItemId() == game.GetRevision()).ToList());
         }
     }
 
@@ -203,6 +203,6 @@ public static partial class ItemCatalog
             return;
         }
 
-        dlc.SetIndex(((DlcDTO)dto).ParentItemId);
+        dlc.SetParentItemId(((DlcDTO)dto).ParentItemId);
     }
 }
