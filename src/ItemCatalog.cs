@@ -146,7 +146,7 @@ public static partial class ItemCatalog
         return gameDlcItem;
     }
 
-    public static void HideItemFolder(ProductInstall gameItem)
+    public static void WriteItemInfoFile(ProductInstall gameItem)
     {
         // The old file is deleted first because a hidden file cannot be opened for overwrite,
         // which would make the write fail.
@@ -159,7 +159,7 @@ public static partial class ItemCatalog
         File.SetAttributes(itemInfoFilePath, FileAttributes.Hidden);
     }
 
-    public static void DeleteDirectoriesByPrefix(string path)
+    public static void DeleteStagingDirectories(string path)
     {
         if (!Directory.Exists(path))
         {

@@ -67,7 +67,7 @@ internal static class TestGames
         ItemCatalog.AttachDlcsToGames();
         foreach (var item in items)
         {
-            ItemCatalog.HideItemFolder(ItemCatalog.FindItem(item));
+            ItemCatalog.WriteItemInfoFile(ItemCatalog.FindItem(item));
         }
     }
 

@@ -97,7 +97,7 @@ namespace App.Views
                 ItemCatalog.AttachDlcsToGames();
                 foreach (var item in items)
                 {
-                    ItemCatalog.HideItemFolder(ItemCatalog.FindItem(item));
+                    ItemCatalog.WriteItemInfoFile(ItemCatalog.FindItem(item));
                 }
             }
             catch (Exception ex)
@@ -161,7 +161,7 @@ namespace App.Views
             // entirely.
             foreach (var directory in Directory.GetDirectories(folder))
             {
-                ItemCatalog.DeleteDirectoriesByPrefix(directory);
+                ItemCatalog.DeleteStagingDirectories(directory);
             }
 
             ItemCatalog.AttachDlcsToGames();
