@@ -38,13 +38,11 @@ public static partial class ItemCatalog
     /// </summary>
     public static ProductInstall SyncItem(ItemDTO dto)
     {
-        ProductInstall gameDlcItem;
-
-        var exitsting = FindItem(dto);
+        ProductInstall gameDlcItem = FindItem(dto);
         bool isNewGame;
-        if (exitsting == null)
+        if (gameDlcItem == null)
         {
-            exitsting = GenerateNewGameItem(dto);
+            gameDlcItem = GenerateNewGameItem(dto);
             isNewGame = true;
         }
         else
@@ -54,9 +52,7 @@ public static partial class ItemCatalog
 
         // Must run only when the entry is a ChildEntry, which GenerateNewGameItem creates only for
         // a DlcDTO; that cast would fail for an existing ChildEntry matched to another DTO type.
-        SetParentIdForDlc(exitsting, dto);
-
-        gameDlcItem = exitsting;
+        SetParentIdForDlc(gameDlcItem, dto);
 
         gameDlcItem.SetItemInfo(dto);
         gameDlcItem.SetRevision(dto.Id);
@@ -104,8 +100,7 @@ public static partial class ItemCatalog
 
         if (isNewGame)
         {
-            var gameVersionInstalled = gameDlcItem.VersionInstalled;
-            if (gameVersionInstalled != null)
+            if (gameDlcItem.VersionInstalled != null)
             {
                 if (LauncherSettingsService.GetRecheckingRequired())
                 {
