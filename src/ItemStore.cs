@@ -14,7 +14,7 @@ public static class ItemStore
     /// list follow in the given order and keep their default state; listed ids with no mod are
     /// skipped. Without a file the mods are returned as given.
     /// </summary>
-    public static List<ModInfo> LoadItems(ProductInstall install, List<ModInfo> mods)
+    public static List<ModInfo> LoadModOrder(ProductInstall install, List<ModInfo> mods)
     {
         string path = GetFilePath(install);
         if (!File.Exists(path))
@@ -50,7 +50,7 @@ public static class ItemStore
     /// <summary>
     /// Writes the mods in the given order, replacing the previous file.
     /// </summary>
-    public static void SaveEnabledNames(ProductInstall install, IEnumerable<ModInfo> mods)
+    public static void SaveModOrder(ProductInstall install, IEnumerable<ModInfo> mods)
     {
         FileSystemHelper.WriteAllTextSafe(
             GetFilePath(install),

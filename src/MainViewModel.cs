@@ -212,7 +212,7 @@ public sealed class MainViewModel : DependencyObject, INotifyPropertyChanged
     /// </summary>
     private void ExecuteCommandSave()
     {
-        ItemStore.SaveEnabledNames(this.game, this.modEntryCollection.Select(entry => entry.Mod));
+        ItemStore.SaveModOrder(this.game, this.modEntryCollection.Select(entry => entry.Mod));
         this.CommandClose.Execute(null);
     }
 

@@ -39,7 +39,7 @@ public static class PluginInstaller
             }
         }
 
-        result = ItemStore.LoadItems(install, result);
+        result = ItemStore.LoadModOrder(install, result);
 
         return result;
     }
@@ -99,7 +99,7 @@ public static class PluginInstaller
             plugin.IsEnabled = isEnabled;
         }
 
-        ItemStore.SaveEnabledNames(install, plugins);
+        ItemStore.SaveModOrder(install, plugins);
     }
 
     private static void ValidatePluginFile(string path)

@@ -36,7 +36,7 @@ public sealed class ModTests : IDisposable
     public void ReadListReorderDisable_SavedOrderAndEnabledSetComeBackOnNextLoad()
     {
         var files = new[] { "alpha", "beta", "gamma" }.Select(id => this.Package(id)).ToList();
-        var mods = ItemStore.LoadItems(this.game, files.Select(ModPackageReader.ReadPackage).ToList());
+        var mods = ItemStore.LoadModOrder(this.game, files.Select(ModPackageReader.ReadPackage).ToList());
         Assert.Equal(new[] { "alpha", "beta", "gamma" }, mods.Select(m => m.GetId()));
         Assert.Equal("Title alpha", mods[0].Title);
         Assert.Equal(this.game.GetInstallTag(), mods[0].GetPath());
@@ -47,9 +47,9 @@ public sealed class ModTests : IDisposable
         var shown = new List<ModInfo> { mods[2], mods[0], mods[1] };
         shown[0].IsEnabled = true;
         shown[1].IsEnabled = true;
-        ItemStore.SaveEnabledNames(this.game, shown);
+        ItemStore.SaveModOrder(this.game, shown);
 
-        var reloaded = ItemStore.LoadItems(this.game, files.Select(ModPackageReader.ReadPackage).ToList());
+        var reloaded = ItemStore.LoadModOrder(this.game, files.Select(ModPackageReader.ReadPackage).ToList());
         Assert.Equal(new[] { "gamma", "alpha", "beta" }, reloaded.Select(m => m.GetId()));
         Assert.Equal(new[] { true, true, false }, reloaded.Select(m => m.IsEnabled));
     }
