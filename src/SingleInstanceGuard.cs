@@ -42,7 +42,7 @@ internal sealed class SingleInstanceGuard
 			try
 			{
 				Application.Current.MainWindow.Activate();
-				ItemsView.GetCurrent().ReportCacheCleared();
+				ItemsView.GetCurrent().InstallFromCommandLine();
 			}
 			catch
 			{

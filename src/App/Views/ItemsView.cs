@@ -56,7 +56,7 @@ namespace App.Views
             ItemsView.instance = instance;
         }
 
-        public void ReportCacheCleared()
+        public void InstallFromCommandLine()
         {
             AppServices.GetDispatcher().InvokeOnUiThread(PluginInstaller.InstallFromCommandLine);
         }
@@ -165,7 +165,7 @@ namespace App.Views
             }
 
             ItemCatalog.AttachDlcsToGames();
-            this.ReportCacheCleared();
+            this.InstallFromCommandLine();
         }
 
         private void OnLoaded(object sender, RoutedEventArgs e)
