@@ -1004,9 +1004,9 @@ public sealed class ItemDetailsViewModel : DependencyObject,
 
                 this.VisibilityStatusMarkCross = BoolToVisibility(isCorrupted);
                 this.VisibilityStatusMarkTick =
-                    BoolToVisibility(!isCorrupted && itemInfo.IsUpdateAvailable());
+                    BoolToVisibility(!isCorrupted && itemInfo.IsUpToDate());
                 this.VisibilityStatusMarkUpdate =
-                    BoolToVisibility(!isCorrupted && !itemInfo.IsUpdateAvailable());
+                    BoolToVisibility(!isCorrupted && !itemInfo.IsUpToDate());
                 break;
         }
 

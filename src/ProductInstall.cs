@@ -536,7 +536,7 @@ public partial class ProductInstall
         }
     }
 
-    public bool IsUpdateAvailable()
+    public bool IsUpToDate()
     {
         ReleaseVersion? targetVersion = GetTargetVersion();
         if (VersionInstalled == targetVersion)
@@ -628,7 +628,7 @@ public partial class ProductInstall
         }
     }
 
-    public bool IsReadyToLaunch()
+    public bool IsRunning()
     {
         return VersionInstalled.HasValue && FileSystemHelper.HasProcessesLocking(GetExecutablePath());
     }

@@ -138,7 +138,7 @@ public sealed class SettingsViewModel : DependencyObject, INotifyPropertyChanged
 
     /// <summary>
     /// The checks run in order and stop at the first one that fails: running tasks, then a game
-    /// with locked children, then the readiness check. Only after all of them pass is the folder
+    /// with locked children, then a running game. Only after all of them pass is the folder
     /// picker shown.
     /// </summary>
     private void ExecuteCommandDataInstallationPathChangeChange()
@@ -166,12 +166,12 @@ public sealed class SettingsViewModel : DependencyObject, INotifyPropertyChanged
             return;
         }
 
-        var gameNotInstalled = LauncherSettingsService.Instance.GetGames().FirstOrDefault(a => a.IsReadyToLaunch());
-        if (gameNotInstalled != null)
+        var runningGame = LauncherSettingsService.Instance.GetGames().FirstOrDefault(a => a.IsRunning());
+        if (runningGame != null)
         {
             AppServices.GetDialogs().ShowMessage(
                 ResourceStrings.Get(-2135216856),
-                $"You cannot change the installation path while the {gameNotInstalled.Title} is running!",
+                $"You cannot change the installation path while the {runningGame.Title} is running!",
                 null,
                 ResourceStrings.Get(-2135200687),
                 false);
