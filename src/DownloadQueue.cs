@@ -138,7 +138,7 @@ public sealed class DownloadQueue : IDisposable
         AppServices.GetLogger().Log("Downloading: " + item, LogLevel.Info);
 
         var stats = item.GetHost();
-        stats?.SetOwner(item);
+        stats?.SetCurrentDownload(item);
 
         var dirTemp = Path.GetDirectoryName(file);
         FileSystemHelper.EnsureDirectory(dirTemp);

@@ -231,7 +231,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
                     this.itemInfo.RemoveHiddenChanged(this.ItemInfo_OnStatusChanged);
                     this.itemInfo.RemoveStatusChanged(this.ItemInfo_OnStatusChanged);
                     this.itemInfo.RemoveProgressChanged(this.ItemInfo_OnProgress);
-                    this.itemInfo.RemoveOwnerChanged(this.ItemInfo_OnCurrentDownloadingDownloadChanged);
+                    this.itemInfo.RemoveCurrentDownloadChanged(this.ItemInfo_OnCurrentDownloadingDownloadChanged);
                     this.itemInfo.RemoveRefreshed(this.ItemInfo_OnRefreshed);
                     this.itemInfo.RemoveInstalledVersionChanged(this.ItemInfo_OnInstalledVersionChanged);
                     this.itemInfo.RemoveLatestExperimentalChanged(this.ItemInfo_OnLatestExperimentalChanged);
@@ -266,9 +266,9 @@ public sealed class ItemDetailsViewModel : DependencyObject,
 
             // Only an item that already has an owner gets a download view model here. After that,
             // ItemInfo_OnCurrentDownloadingDownloadChanged keeps it in step with the owner.
-            if (this.itemInfo.GetOwner() is not null)
+            if (this.itemInfo.GetCurrentDownload() is not null)
             {
-                this.CurrentDownloadingViewModel = new(this.itemInfo.GetOwner());
+                this.CurrentDownloadingViewModel = new(this.itemInfo.GetCurrentDownload());
             }
 
             // The handlers are attached only after the initial values have been copied, so a
@@ -276,7 +276,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
             this.itemInfo.AddHiddenChanged(this.ItemInfo_OnStatusChanged);
             this.itemInfo.AddStatusChanged(this.ItemInfo_OnStatusChanged);
             this.itemInfo.AddProgressChanged(this.ItemInfo_OnProgress);
-            this.itemInfo.AddOwnerChanged(this.ItemInfo_OnCurrentDownloadingDownloadChanged);
+            this.itemInfo.AddCurrentDownloadChanged(this.ItemInfo_OnCurrentDownloadingDownloadChanged);
             this.itemInfo.AddRefreshed(this.ItemInfo_OnRefreshed);
             this.itemInfo.AddInstalledVersionChanged(this.ItemInfo_OnInstalledVersionChanged);
             this.itemInfo.AddLatestExperimentalChanged(this.ItemInfo_OnLatestExperimentalChanged);
@@ -776,9 +776,9 @@ public sealed class ItemDetailsViewModel : DependencyObject,
     /// </summary>
     private void ItemInfo_OnCurrentDownloadingDownloadChanged(object sender, EventArgs e)
     {
-        this.CurrentDownloadingViewModel = this.itemInfo.GetOwner() is null
+        this.CurrentDownloadingViewModel = this.itemInfo.GetCurrentDownload() is null
                                                ? null
-                                               : new(this.itemInfo.GetOwner());
+                                               : new(this.itemInfo.GetCurrentDownload());
     }
 
     private void ItemInfo_OnFinished()

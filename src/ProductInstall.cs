@@ -15,7 +15,7 @@ public partial class ProductInstall
     /// </summary>
     protected string title;
 
-    private DownloadJob owner;
+    private DownloadJob currentDownload;
 
     /// <summary>
     /// Non-null while an operation holds this install through AcquireLock; cleared by ReleaseLock.
@@ -32,7 +32,7 @@ public partial class ProductInstall
 
     private ReleaseVersion? versionLatestStable;
 
-    private EventHandler eventOwnerChanged;
+    private EventHandler eventCurrentDownloadChanged;
 
     private EventHandler eventChildrenChanged;
 
@@ -86,15 +86,15 @@ public partial class ProductInstall
     /// the fresh value, so no concurrent subscription is lost. All the Add and Remove pairs below
     /// follow the same pattern.
     /// </summary>
-    public void AddOwnerChanged(EventHandler value)
+    public void AddCurrentDownloadChanged(EventHandler value)
     {
-        EventHandler eventHandler = this.eventOwnerChanged;
+        EventHandler eventHandler = this.eventCurrentDownloadChanged;
         EventHandler eventHandler2;
         do
         {
             eventHandler2 = eventHandler;
             EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-            eventHandler = Interlocked.CompareExchange(ref this.eventOwnerChanged, value2, eventHandler2);
+            eventHandler = Interlocked.CompareExchange(ref this.eventCurrentDownloadChanged, value2, eventHandler2);
         }
         while ((object)eventHandler != eventHandler2);
     }
@@ -103,15 +103,15 @@ public partial class ProductInstall
     /// Same retry loop with Delegate.Remove. Removing a handler that was never added leaves the
     /// field unchanged.
     /// </summary>
-    public void RemoveOwnerChanged(EventHandler value)
+    public void RemoveCurrentDownloadChanged(EventHandler value)
     {
-        EventHandler eventHandler = this.eventOwnerChanged;
+        EventHandler eventHandler = this.eventCurrentDownloadChanged;
         EventHandler eventHandler2;
         do
         {
             eventHandler2 = eventHandler;
             EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-            eventHandler = Interlocked.CompareExchange(ref this.eventOwnerChanged, value2, eventHandler2);
+            eventHandler = Interlocked.CompareExchange(ref this.eventCurrentDownloadChanged, value2, eventHandler2);
         }
         while ((object)eventHandler != eventHandler2);
     }
@@ -376,22 +376,22 @@ public partial class ProductInstall
         while ((object)eventHandler != eventHandler2);
     }
 
-    public DownloadJob GetOwner()
+    public DownloadJob GetCurrentDownload()
     {
-        return owner;
+        return currentDownload;
     }
 
     /// <summary>
-    /// Reference comparison, so assigning the current job again raises no OwnerChanged.
+    /// Reference comparison, so assigning the current job again raises no CurrentDownloadChanged.
     /// </summary>
-    public void SetOwner(DownloadJob value)
+    public void SetCurrentDownload(DownloadJob value)
     {
-        if (value == owner)
+        if (value == currentDownload)
         {
             return;
         }
-        owner = value;
-        EventHandler eventHandler = this.eventOwnerChanged;
+        currentDownload = value;
+        EventHandler eventHandler = this.eventCurrentDownloadChanged;
         if (eventHandler != null)
         {
             eventHandler(this, EventArgs.Empty);
