@@ -59,7 +59,7 @@ public static partial class ItemCatalog
         gameDlcItem.Initialize(dto.Title, dto.ItemEditionTitle);
         gameDlcItem.SetInstallTag(dto.ItemStringId);
         gameDlcItem.Description = dto.Description;
-        gameDlcItem.SetDataRoot(dto.ImageIconUrl);
+        gameDlcItem.SetIconUrl(dto.ImageIconUrl);
         gameDlcItem.SetHidden(dto.IsPurchased);
 
         // An empty or unparsable version clears the stored value instead of keeping the old one,

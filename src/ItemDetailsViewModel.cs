@@ -237,7 +237,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
                     this.itemInfo.RemoveLatestExperimentalChanged(this.ItemInfo_OnLatestExperimentalChanged);
                     this.itemInfo.RemoveLatestStableChanged(this.ItemInfo_OnLatestStableChanged);
                     this.itemInfo.RemoveInvalidated(this.ItemInfo_OnInvalidated);
-                    this.itemInfo.RemoveFinished(this.ItemInfo_OnFinished);
+                    this.itemInfo.RemoveIconChanged(this.ItemInfo_OnIconChanged);
                 }
 
                 this.itemInfo = null;
@@ -282,7 +282,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
             this.itemInfo.AddLatestExperimentalChanged(this.ItemInfo_OnLatestExperimentalChanged);
             this.itemInfo.AddLatestStableChanged(this.ItemInfo_OnLatestStableChanged);
             this.itemInfo.AddInvalidated(this.ItemInfo_OnInvalidated);
-            this.itemInfo.AddFinished(this.ItemInfo_OnFinished);
+            this.itemInfo.AddIconChanged(this.ItemInfo_OnIconChanged);
 
             // Each command captures the value passed to this setter, not the field. A command
             // built here keeps acting on that item even after ItemInfo is set to another one.
@@ -781,7 +781,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
                                                : new(this.itemInfo.GetCurrentDownload());
     }
 
-    private void ItemInfo_OnFinished()
+    private void ItemInfo_OnIconChanged()
     {
         this.LoadIconAsync();
     }
@@ -831,12 +831,12 @@ public sealed class ItemDetailsViewModel : DependencyObject,
 
     /// <summary>
     /// Despite the name, a local icon is decoded on the calling thread. Only the fetch from
-    /// GetDataRoot is handed to TaskManager.
+    /// GetIconUrl is handed to TaskManager.
     /// </summary>
     private void LoadIconAsync()
     {
         var item = this.itemInfo;
-        var iconPath = item.FindArchive();
+        var iconPath = item.FindIcon();
         if (!string.IsNullOrEmpty(iconPath))
         {
             // load application's icon
@@ -859,7 +859,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
         // never shows the previous item's icon.
         this.IconImageBrush.ImageSource = null;
 
-        var url = item.GetDataRoot();
+        var url = item.GetIconUrl();
         if (string.IsNullOrEmpty(url))
         {
             return;
@@ -869,7 +869,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
         // the created task use the same key. Example: "a\b" becomes "a/b".
         url = url.Replace(@"\", @"/");
         // A task for the same URL already running means a second request is skipped. The icon
-        // arrives later through ItemInfo_OnFinished.
+        // arrives later through ItemInfo_OnIconChanged.
         if (TaskManager.GetInstance().HasTaskForUrl(url))
         {
             return;
@@ -883,10 +883,10 @@ public sealed class ItemDetailsViewModel : DependencyObject,
                                              file =>
                                              {
                                                  // The downloaded file is read, handed to the item,
-                                                 // and then deleted. If InstallArchive throws, the
+                                                 // and then deleted. If SaveIcon throws, the
                                                  // file is not deleted.
                                                  var data = File.ReadAllBytes(file.FilePath);
-                                                 item.InstallArchive(data);
+                                                 item.SaveIcon(data);
                                                  File.Delete(file.FilePath);
                                              },
                                              null,

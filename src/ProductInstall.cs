@@ -36,7 +36,7 @@ public partial class ProductInstall
 
     private EventHandler eventChildrenChanged;
 
-    private Action eventFinished;
+    private Action eventIconChanged;
 
     private EventHandler eventHiddenChanged;
 
@@ -60,7 +60,7 @@ public partial class ProductInstall
 
     private string installRoot;
 
-    private string dataRoot;
+    private string iconUrl;
 
     private int revision;
 
@@ -142,28 +142,28 @@ public partial class ProductInstall
         while ((object)eventHandler != eventHandler2);
     }
 
-    public void AddFinished(Action value)
+    public void AddIconChanged(Action value)
     {
-        Action action = this.eventFinished;
+        Action action = this.eventIconChanged;
         Action action2;
         do
         {
             action2 = action;
             Action value2 = (Action)Delegate.Combine(action2, value);
-            action = Interlocked.CompareExchange(ref this.eventFinished, value2, action2);
+            action = Interlocked.CompareExchange(ref this.eventIconChanged, value2, action2);
         }
         while ((object)action != action2);
     }
 
-    public void RemoveFinished(Action value)
+    public void RemoveIconChanged(Action value)
     {
-        Action action = this.eventFinished;
+        Action action = this.eventIconChanged;
         Action action2;
         do
         {
             action2 = action;
             Action value2 = (Action)Delegate.Remove(action2, value);
-            action = Interlocked.CompareExchange(ref this.eventFinished, value2, action2);
+            action = Interlocked.CompareExchange(ref this.eventIconChanged, value2, action2);
         }
         while ((object)action != action2);
     }
@@ -456,11 +456,11 @@ public partial class ProductInstall
     }
 
     /// <summary>
-    /// Null means no archive file is present. Building the path also creates the install folder.
+    /// Null means no icon file is present. Building the path also creates the install folder.
     /// </summary>
-    public string FindArchive()
+    public string FindIcon()
     {
-        string text = GetArchivePath();
+        string text = GetIconPath();
         if (!File.Exists(text))
         {
             return null;
@@ -468,14 +468,14 @@ public partial class ProductInstall
         return text;
     }
 
-    public string GetDataRoot()
+    public string GetIconUrl()
     {
-        return dataRoot;
+        return iconUrl;
     }
 
-    public void SetDataRoot(string value)
+    public void SetIconUrl(string value)
     {
-        dataRoot = value;
+        iconUrl = value;
     }
 
     public int GetRevision()
@@ -913,17 +913,17 @@ public partial class ProductInstall
     }
 
     /// <summary>
-    /// Replaces any previous archive. The old file is deleted first because the archive is stored
-    /// hidden, and writing over a hidden file fails. Finished is raised through the notifier only
+    /// Replaces any previous icon. The old file is deleted first because the icon is stored
+    /// hidden, and writing over a hidden file fails. IconChanged is raised on the UI thread only
     /// after the file is written and hidden.
     /// </summary>
-    public void InstallArchive(byte[] contentBytes)
+    public void SaveIcon(byte[] contentBytes)
     {
-        string text = GetArchivePath();
+        string text = GetIconPath();
         FileSystemHelper.DeleteFileSafe(text);
         FileSystemHelper.WriteAllBytesSafe(text, contentBytes);
         File.SetAttributes(text, FileAttributes.Hidden);
-        AppServices.GetDispatcher().InvokeOnUiThread(new Action(RaiseFinished));
+        AppServices.GetDispatcher().InvokeOnUiThread(new Action(RaiseIconChanged));
     }
 
     /// <summary>
@@ -956,7 +956,7 @@ public partial class ProductInstall
         return EnsureInstallDirectory() + ResourceStrings.Get(-2135205429);
     }
 
-    private string GetArchivePath()
+    private string GetIconPath()
     {
         return EnsureInstallDirectory() + ResourceStrings.Get(-2135205436);
     }
@@ -986,9 +986,9 @@ public partial class ProductInstall
     /// Handlers are copied to a local first, so an unsubscribe between the null check and the call
     /// cannot cause a null invocation.
     /// </summary>
-    private void RaiseFinished()
+    private void RaiseIconChanged()
     {
-        Action action = this.eventFinished;
+        Action action = this.eventIconChanged;
         action?.Invoke();
     }
 }
