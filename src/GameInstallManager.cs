@@ -127,9 +127,9 @@ public static partial class GameInstallManager
                 ResourceStrings.Get(-2135211657) + archivePath + ResourceStrings.Get(-2135201737)));
     }
 
-    public static void ResetGame(ProductInstall game)
+    public static void ShowModList(ProductInstall game)
     {
-        game.RaiseInvalidated();
+        game.RaiseModListRequested();
     }
 
     public static void UpdateGame(ProductInstall game, bool isFlagged, bool allowPatch)

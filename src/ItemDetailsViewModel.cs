@@ -236,7 +236,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
                     this.itemInfo.RemoveInstalledVersionChanged(this.ItemInfo_OnInstalledVersionChanged);
                     this.itemInfo.RemoveLatestExperimentalChanged(this.ItemInfo_OnLatestExperimentalChanged);
                     this.itemInfo.RemoveLatestStableChanged(this.ItemInfo_OnLatestStableChanged);
-                    this.itemInfo.RemoveInvalidated(this.ItemInfo_OnInvalidated);
+                    this.itemInfo.RemoveModListRequested(this.ItemInfo_OnModListRequested);
                     this.itemInfo.RemoveIconChanged(this.ItemInfo_OnIconChanged);
                 }
 
@@ -281,7 +281,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
             this.itemInfo.AddInstalledVersionChanged(this.ItemInfo_OnInstalledVersionChanged);
             this.itemInfo.AddLatestExperimentalChanged(this.ItemInfo_OnLatestExperimentalChanged);
             this.itemInfo.AddLatestStableChanged(this.ItemInfo_OnLatestStableChanged);
-            this.itemInfo.AddInvalidated(this.ItemInfo_OnInvalidated);
+            this.itemInfo.AddModListRequested(this.ItemInfo_OnModListRequested);
             this.itemInfo.AddIconChanged(this.ItemInfo_OnIconChanged);
 
             // Each command captures the value passed to this setter, not the field. A command
@@ -338,7 +338,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
 
             this.CommandEditMods =
                 new RelayCommand(
-                    () => GameInstallManager.ResetGame(value));
+                    () => GameInstallManager.ShowModList(value));
 
             this.CommandCreateDebugDump =
                 new RelayCommand(
@@ -796,7 +796,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
         this.ItemInfo_OnStatusChanged(sender, e);
     }
 
-    private void ItemInfo_OnInvalidated(object sender, EventArgs e)
+    private void ItemInfo_OnModListRequested(object sender, EventArgs e)
     {
         AppServices.GetDispatcher().InvokeOnUiThread(this.ShowItemPopup);
     }

@@ -196,12 +196,12 @@ public static class PluginInstaller
                             () =>
                                 {
                                     SetPluginEnabled(host, targetPath, true);
-                                    GameInstallManager.ResetGame(host);
+                                    GameInstallManager.ShowModList(host);
                                 },
                             () =>
                                 {
                                     SetPluginEnabled(host, targetPath, false);
-                                    GameInstallManager.ResetGame(host);
+                                    GameInstallManager.ShowModList(host);
                                 },
                             LocalizedStrings.LocalizedText97(),
                             LocalizedStrings.LocalizedText13());

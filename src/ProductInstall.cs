@@ -42,7 +42,7 @@ public partial class ProductInstall
 
     private EventHandler eventRefreshed;
 
-    private EventHandler eventInvalidated;
+    private EventHandler eventModListRequested;
 
     private Action<byte> eventProgressChanged;
 
@@ -220,28 +220,28 @@ public partial class ProductInstall
         while ((object)eventHandler != eventHandler2);
     }
 
-    public void AddInvalidated(EventHandler value)
+    public void AddModListRequested(EventHandler value)
     {
-        EventHandler eventHandler = this.eventInvalidated;
+        EventHandler eventHandler = this.eventModListRequested;
         EventHandler eventHandler2;
         do
         {
             eventHandler2 = eventHandler;
             EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-            eventHandler = Interlocked.CompareExchange(ref this.eventInvalidated, value2, eventHandler2);
+            eventHandler = Interlocked.CompareExchange(ref this.eventModListRequested, value2, eventHandler2);
         }
         while ((object)eventHandler != eventHandler2);
     }
 
-    public void RemoveInvalidated(EventHandler value)
+    public void RemoveModListRequested(EventHandler value)
     {
-        EventHandler eventHandler = this.eventInvalidated;
+        EventHandler eventHandler = this.eventModListRequested;
         EventHandler eventHandler2;
         do
         {
             eventHandler2 = eventHandler;
             EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-            eventHandler = Interlocked.CompareExchange(ref this.eventInvalidated, value2, eventHandler2);
+            eventHandler = Interlocked.CompareExchange(ref this.eventModListRequested, value2, eventHandler2);
         }
         while ((object)eventHandler != eventHandler2);
     }
@@ -852,9 +852,9 @@ public partial class ProductInstall
         return EnsureInstallDirectory() + ResourceStrings.Get(-2135205863);
     }
 
-    public void RaiseInvalidated()
+    public void RaiseModListRequested()
     {
-        EventHandler eventHandler = this.eventInvalidated;
+        EventHandler eventHandler = this.eventModListRequested;
         if (eventHandler != null)
         {
             eventHandler(this, EventArgs.Empty);

@@ -59,8 +59,8 @@ public sealed class ModTests : IDisposable
     {
         var package = this.Package("cmdmod");
         LauncherSettingsService.Instance.GetGames().Add(this.game);
-        var invalidated = 0;
-        this.game.AddInvalidated((s, e) => invalidated++);
+        var modListRequests = 0;
+        this.game.AddModListRequested((s, e) => modListRequests++);
         var argsFile = (string)typeof(LaunchArguments)
             .GetMethod("GetCommandLineFilePath", BindingFlags.NonPublic | BindingFlags.Static)
             .Invoke(null, null);
@@ -77,7 +77,7 @@ public sealed class ModTests : IDisposable
         Assert.Equal(File.ReadAllBytes(package), File.ReadAllBytes(installed));
         Assert.False(File.Exists(argsFile));
         Assert.Contains(TestEnvironment.Dialogs.Messages, m => m.StartsWith(LocalizedStrings.LocalizedText79()));
-        Assert.Equal(1, invalidated);
+        Assert.Equal(1, modListRequests);
     }
 
     /// <summary>A mod package for this test's game: a zip holding the manifest.</summary>
