@@ -15,7 +15,7 @@ public static partial class GameInstallManager
     /// Returns true when validation found errors. It only proceeds for hidden games whose status is
     /// Installed or Corrupt.
     /// </summary>
-    public static bool InstallGame(ProductInstall game, bool showResult)
+    public static bool CheckGameFiles(ProductInstall game, bool showResult)
     {
         if (!game.IsHidden())
         {
@@ -75,7 +75,7 @@ public static partial class GameInstallManager
         }
     }
 
-    public static void BackupSettings(ProductInstall game)
+    public static void CreateDebugDump(ProductInstall game)
     {
         string archivePath =
             Path.Combine(
@@ -290,12 +290,12 @@ public static partial class GameInstallManager
         }
     }
 
-    public static void OpenSettingsFolder(ProductInstall game)
+    public static void OpenLogsFolder(ProductInstall game)
     {
         OpenSubfolder(game, game.GetInstallDirectory(), ResourceStrings.Get(-2135211459));
     }
 
-    public static void OpenLogsFolder(ProductInstall game)
+    public static void OpenModsFolder(ProductInstall game)
     {
         OpenSubfolder(game, game.GetInstallDirectory(), ResourceStrings.Get(-2135209329));
     }
@@ -305,7 +305,7 @@ public static partial class GameInstallManager
         OpenSubfolder(game, game.GetInstallDirectory(), ResourceStrings.Get(-2135211116));
     }
 
-    public static void OpenDocsFolder(ProductInstall game)
+    public static void OpenScreenshotsFolder(ProductInstall game)
     {
         OpenSubfolder(game, game.GetInstallDirectory(), ResourceStrings.Get(-2135211104));
     }
@@ -344,7 +344,7 @@ public static partial class GameInstallManager
         game.Status = InstallState.NotInstalled;
     }
 
-    public static void ApplyUpdate(ProductInstall game, bool afterDownload)
+    public static void RepairGame(ProductInstall game, bool afterDownload)
     {
         if (!game.IsHidden())
         {
@@ -441,7 +441,7 @@ public static partial class GameInstallManager
                 package =>
                 {
                     AppServices.GetLogger().Log(ResourceStrings.Get(-2135208134) + package, LogLevel.Info);
-                    ApplyUpdate(game, true);
+                    RepairGame(game, true);
                 },
                 package =>
                 {
@@ -558,7 +558,7 @@ public static partial class GameInstallManager
                 AppServices.GetLogger().Log(
                     ResourceStrings.Get(-2135211147) + game + ResourceStrings.Get(-2135211233),
                     LogLevel.Error);
-                AppServices.GetDispatcher().RunInBackground(() => InstallGame(game, true));
+                AppServices.GetDispatcher().RunInBackground(() => CheckGameFiles(game, true));
                 return;
             }
 
@@ -620,7 +620,7 @@ public static partial class GameInstallManager
         }
     }
 
-    public static void MarkActiveVersion(ProductInstall game)
+    public static void CheckForUpdates(ProductInstall game)
     {
         if (!game.IsHidden())
         {

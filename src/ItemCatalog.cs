@@ -116,7 +116,7 @@ public static partial class ItemCatalog
                     AppServices.GetDispatcher().RunInBackground(
                         () => AppServices.GetDispatcher().InvokeOnUiThread(
                             () => AppServices.GetDispatcher().RunInBackground(
-                                () => GameInstallManager.InstallGame(gameDlcItem, false))));
+                                () => GameInstallManager.CheckGameFiles(gameDlcItem, false))));
                 }
             }
         }

@@ -297,28 +297,28 @@ public sealed class ItemDetailsViewModel : DependencyObject,
                     () => GameInstallManager.LaunchGame(value, false));
 
             this.CommandCheck =
-                new RelayCommand(() => GameInstallManager.InstallGame(value, true));
+                new RelayCommand(() => GameInstallManager.CheckGameFiles(value, true));
 
             this.CommandUninstall =
                 new RelayCommand(
                     () => GameInstallManager.RemoveGame(value));
 
             this.CommandUpdate =
-                new RelayCommand(() => GameInstallManager.MarkActiveVersion(value));
+                new RelayCommand(() => GameInstallManager.CheckForUpdates(value));
 
             this.CommandPurchase =
                 new RelayCommand(() => GameInstallManager.OpenStorePage(value));
 
             this.CommandRepair =
                 new RelayCommand(
-                    () => GameInstallManager.ApplyUpdate(value, false));
+                    () => GameInstallManager.RepairGame(value, false));
 
             this.CommandRefreshFromServer =
                 new RelayCommand(() => ItemsView.GetCurrent().ScheduleLoadItems());
 
             this.CommandOpenFolderMods =
                 new RelayCommand(
-                    () => GameInstallManager.OpenLogsFolder(value));
+                    () => GameInstallManager.OpenModsFolder(value));
 
             this.CommandOpenFolderSaves =
                 new RelayCommand(
@@ -326,11 +326,11 @@ public sealed class ItemDetailsViewModel : DependencyObject,
 
             this.CommandOpenFolderLogs =
                 new RelayCommand(
-                    () => GameInstallManager.OpenSettingsFolder(value));
+                    () => GameInstallManager.OpenLogsFolder(value));
 
             this.CommandOpenFolderScreenshots =
                 new RelayCommand(
-                    () => GameInstallManager.OpenDocsFolder(value));
+                    () => GameInstallManager.OpenScreenshotsFolder(value));
 
             this.CommandOpenFolderInstallation =
                 new RelayCommand(
@@ -342,7 +342,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
 
             this.CommandCreateDebugDump =
                 new RelayCommand(
-                    () => GameInstallManager.BackupSettings(value));
+                    () => GameInstallManager.CreateDebugDump(value));
 
             this.CommandUninstall = new Microsoft.Expression.Interactivity.Core.ActionCommand(() => this.CommandUninstallHandler(value));
 

@@ -306,7 +306,7 @@ public sealed class SettingsViewModel : DependencyObject, INotifyPropertyChanged
             // ToList takes a snapshot of the installed games before their reinstalls are queued.
             foreach (var game in LauncherSettingsService.Instance.GetGames().Where(a => a.VersionInstalled.HasValue).ToList())
             {
-                AppServices.GetDispatcher().RunInBackground(() => GameInstallManager.InstallGame(game, false));
+                AppServices.GetDispatcher().RunInBackground(() => GameInstallManager.CheckGameFiles(game, false));
             }
 
             AppServices.GetDialogs().ShowMessage(

@@ -42,29 +42,29 @@ public sealed class InstallTests : IDisposable
     }
 
     [Fact]
-    public void InstallGame_FindsNoErrorsOnIntactFiles_MarksCorruptOnDamagedFile()
+    public void CheckGameFiles_FindsNoErrorsOnIntactFiles_MarksCorruptOnDamagedFile()
     {
         var game = TestGames.InstallGame(this.server);
 
-        Assert.False(GameInstallManager.InstallGame(game, false));
+        Assert.False(GameInstallManager.CheckGameFiles(game, false));
         Assert.Equal(InstallState.Installed, game.Status);
         Assert.Empty(TestEnvironment.Dialogs.Messages);
 
         File.WriteAllText(game.GetNormalizedInstallName() + "readme.txt", "damaged");
 
-        Assert.True(GameInstallManager.InstallGame(game, false));
+        Assert.True(GameInstallManager.CheckGameFiles(game, false));
         Assert.Equal(InstallState.Corrupt, game.Status);
         Assert.Single(TestEnvironment.Dialogs.Messages);
     }
 
     [Fact]
-    public void ApplyUpdate_RestoresTheDamagedFile()
+    public void RepairGame_RestoresTheDamagedFile()
     {
         var game = TestGames.InstallGame(this.server);
         var readme = game.GetNormalizedInstallName() + "readme.txt";
         File.WriteAllText(readme, "damaged");
 
-        GameInstallManager.ApplyUpdate(game, false);
+        GameInstallManager.RepairGame(game, false);
 
         Assert.Equal("read me", File.ReadAllText(readme));
         Assert.Equal(InstallState.Installed, game.Status);
@@ -72,18 +72,18 @@ public sealed class InstallTests : IDisposable
     }
 
     [Fact]
-    public void ApplyUpdate_LeavesAGameThatIsDownloadingAsItIs()
+    public void RepairGame_LeavesAGameThatIsDownloadingAsItIs()
     {
         var game = TestGames.InstallGame(this.server);
         game.Status = InstallState.Downloading;
 
-        GameInstallManager.ApplyUpdate(game, false);
+        GameInstallManager.RepairGame(game, false);
 
         Assert.Equal(InstallState.Downloading, game.Status);
     }
 
     [Fact]
-    public void ApplyUpdate_DownloadsThePackageAgainWhenTheCachedOneIsGone()
+    public void RepairGame_DownloadsThePackageAgainWhenTheCachedOneIsGone()
     {
         var game = TestGames.InstallGame(this.server);
         var readme = game.GetNormalizedInstallName() + "readme.txt";
@@ -93,7 +93,7 @@ public sealed class InstallTests : IDisposable
             File.Delete(cached);
         }
 
-        GameInstallManager.ApplyUpdate(game, false);
+        GameInstallManager.RepairGame(game, false);
         TestGames.DrainDownloads(this.server);
 
         Assert.Equal(2, this.server.Requests.Count(r => r == "1/1.0.0.zip"));
@@ -124,8 +124,8 @@ public sealed class InstallTests : IDisposable
         TestGames.DrainDownloads(this.server);
         dlc.VersionInstalled = ReleaseVersion.Parse("1.0.0");
 
-        Assert.False(GameInstallManager.InstallGame(dlc, true));
-        GameInstallManager.ApplyUpdate(dlc, false);
+        Assert.False(GameInstallManager.CheckGameFiles(dlc, true));
+        GameInstallManager.RepairGame(dlc, false);
 
         Assert.DoesNotContain("3/1.0.0.zip", this.server.Requests);
         Assert.False(dlc.HasInstallMarker());
