@@ -11,7 +11,7 @@ namespace App.Views
         /// Kept as a field so the resolve handler below can hand back the entry assembly without
         /// looking it up on every request.
         /// </summary>
-        private readonly System.Reflection.Assembly callingAssembly = System.Reflection.Assembly.GetEntryAssembly();
+        private readonly System.Reflection.Assembly entryAssembly = System.Reflection.Assembly.GetEntryAssembly();
 
         /// <summary>
         /// Sets up the services, handles the update commands, keeps to one running copy (a second
@@ -76,7 +76,7 @@ namespace App.Views
                 return null;
             }
 
-            return this.callingAssembly;
+            return this.entryAssembly;
         }
 
         /// <summary>
