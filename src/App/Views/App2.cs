@@ -23,7 +23,7 @@ namespace App.Views
             AppServices.SetLogger(new FileLogger("Logs"));
             AppServices.SetDispatcher(new UiDispatcher(this.Dispatcher));
             AppServices.SetDialogs(new OverlayManager());
-            AppDomain.CurrentDomain.AssemblyResolve += this.OnCurrentDomainDllLoad;
+            AppDomain.CurrentDomain.AssemblyResolve += this.OnCurrentDomainAssemblyResolve;
 
             if (this.InterceptLauncherLink(e))
             {
@@ -67,7 +67,7 @@ namespace App.Views
             AppServices.GetDialogs().ShutdownApplication();
         }
 
-        private System.Reflection.Assembly OnCurrentDomainDllLoad(object sender, ResolveEventArgs args)
+        private System.Reflection.Assembly OnCurrentDomainAssemblyResolve(object sender, ResolveEventArgs args)
         {
             // Ordinal match anywhere in the requested full name. These requests get null
             // (unresolved), and every other failed load is answered with the entry assembly.
