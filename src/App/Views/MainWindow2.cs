@@ -53,9 +53,9 @@ namespace App.Views {
 
         private void FetchServerAddress() {
             try {
-                var rq = HttpRequestFactory.CreateRequest("https://belnofen.com/media/Launcher/ServerAddress/address.txt");
-                rq.CachePolicy = new System.Net.Cache.HttpRequestCachePolicy(System.Net.Cache.HttpRequestCacheLevel.NoCacheNoStore);
-                using var response = rq.GetResponse();
+                var request = HttpRequestFactory.CreateRequest("https://belnofen.com/media/Launcher/ServerAddress/address.txt");
+                request.CachePolicy = new System.Net.Cache.HttpRequestCachePolicy(System.Net.Cache.HttpRequestCacheLevel.NoCacheNoStore);
+                using var response = request.GetResponse();
                 var address = Encoding.UTF8.GetString(StreamHelpers.ReadAllBytes(response.GetResponseStream()));
                 if (string.IsNullOrEmpty(address)) {
                     return;
