@@ -23,7 +23,7 @@ namespace App.Views
 
             // Registered after SetViewModel so the handler attaches to the model that was just
             // assigned.
-            this.GetViewModel().AddCloseRequested(this.OnSubmitCompleted);
+            this.GetViewModel().AddCloseRequested(this.OnCloseRequested);
 
             // add a window drag handler (drag the window by clicking and holding the mouse button on it's near-empty surface)
             this.MouseDown += this.OnMouseDown;
@@ -93,7 +93,7 @@ namespace App.Views
 
         // Event Handlers
 
-        private void OnSubmitCompleted(object sender, EventArgs e)
+        private void OnCloseRequested(object sender, EventArgs e)
         {
             this.Close();
         }
