@@ -26,7 +26,7 @@ namespace App.Views
             this.GetViewModel().AddCloseRequested(this.OnCloseRequested);
 
             // add a window drag handler (drag the window by clicking and holding the mouse button on it's near-empty surface)
-            this.MouseDown += this.OnMouseDown;
+            this.MouseDown += this.OnWindowMouseDown;
             WindowExtensions.CenterOnMainWindow(this);
             this.Loaded += this.OnLoaded;
         }
@@ -98,7 +98,7 @@ namespace App.Views
             this.Close();
         }
 
-        private void OnMouseDown(object sender, MouseButtonEventArgs e)
+        private void OnWindowMouseDown(object sender, MouseButtonEventArgs e)
         {
             // Only the left button starts a drag. DragMove needs the left button held down.
             if (e.ChangedButton == MouseButton.Left)
