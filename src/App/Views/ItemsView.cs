@@ -138,13 +138,13 @@ namespace App.Views
         /// The completion may arrive off the UI thread, so the catalog update goes through
         /// Dispatcher.Invoke. On failure only the loading indicator is cleared.
         /// </summary>
-        private void GetApplicationListCompletedOperationDispatchedTask(ApiResponse<ItemDTO[]> task)
+        private void GetApplicationListCompletedOperationDispatchedTask(ApiResponse<ItemDTO[]> response)
         {
             this.viewModel.IsLoadingVisible = false;
 
-            if (task.HasValue)
+            if (response.HasValue)
             {
-                this.Dispatcher.Invoke(() => this.ApplyUpdatesInternal(task.Value));
+                this.Dispatcher.Invoke(() => this.ApplyUpdatesInternal(response.Value));
             }
         }
 
