@@ -190,15 +190,15 @@ namespace App.Views
         private void SetGameFolderFilters()
         {
             var itemInfosFiltered = this.viewModel.ItemsInfosObservableCollection;
-            var collection = LauncherSettingsService.Instance.GetGames();
-            AppServices.GetLogger().Log("SetGameFolderFilters:  " + collection.Count, LogLevel.Debug);
+            var games = LauncherSettingsService.Instance.GetGames();
+            AppServices.GetLogger().Log("SetGameFolderFilters:  " + games.Count, LogLevel.Debug);
             foreach (var itemViewModel in itemInfosFiltered)
             {
                 itemViewModel.Dispose();
             }
 
             itemInfosFiltered.Clear();
-            foreach (var itemInfo in collection.OrderBy(game => game.GetInstallTag()))
+            foreach (var itemInfo in games.OrderBy(game => game.GetInstallTag()))
             {
                 itemInfosFiltered.Add(new ItemDetailsViewModel(itemInfo));
             }
