@@ -42,7 +42,7 @@ namespace App.Views
             // this view.
             this.Unloaded += (s, e) =>
             {
-                LauncherSettingsService.Instance.GetGames().CollectionChanged -= this.OnInfosChanged;
+                LauncherSettingsService.Instance.GetGames().CollectionChanged -= this.OnGamesChanged;
             };
         }
 
@@ -66,7 +66,7 @@ namespace App.Views
             AppServices.GetDispatcher().RunInBackground(this.BeginUpdateInternal);
         }
 
-        private void OnInfosChanged(object sender, NotifyCollectionChangedEventArgs e)
+        private void OnGamesChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             // Collection events are ignored while items are being synced. The finally block in
             // ApplyUpdatesInternal schedules one refresh afterwards instead.
@@ -171,9 +171,9 @@ namespace App.Views
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
             // Cleanup runs before the subscription below, so collection changes it makes do not
-            // reach OnInfosChanged.
+            // reach OnGamesChanged.
             this.InstallationFolderCleanup();
-            LauncherSettingsService.Instance.GetGames().CollectionChanged += this.OnInfosChanged;
+            LauncherSettingsService.Instance.GetGames().CollectionChanged += this.OnGamesChanged;
             this.ScheduleFilterUpdate();
             this.ScheduleLoadItems();
         }
