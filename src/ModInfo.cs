@@ -9,13 +9,13 @@ public sealed class ModInfo
 
     private readonly string description;
 
-    private readonly string path;
+    private readonly string gameTag;
 
     private readonly string id;
 
     private readonly bool enabledByDefault;
 
-    private readonly string checksum;
+    private readonly string filePath;
 
     private readonly ModKind source;
 
@@ -30,7 +30,7 @@ public sealed class ModInfo
 
     public ModInfo(
         string id,
-        string path,
+        string gameTag,
         string title,
         string version,
         ModKind source,
@@ -39,10 +39,10 @@ public sealed class ModInfo
         string description,
         long size,
         bool enabledByDefault,
-        string checksum)
+        string filePath)
     {
         this.id = id;
-        this.path = path;
+        this.gameTag = gameTag;
         this.title = title;
         this.version = version;
         this.source = source;
@@ -51,7 +51,7 @@ public sealed class ModInfo
         this.description = description;
         this.size = size;
         this.enabledByDefault = enabledByDefault;
-        this.checksum = checksum;
+        this.filePath = filePath;
         // Only the starting value comes from the default; after that IsEnabled can be changed
         // freely and does not alter GetEnabledByDefault.
         this.IsEnabled = this.GetEnabledByDefault();
@@ -63,9 +63,9 @@ public sealed class ModInfo
 
     public string Description => this.description;
 
-    public string GetPath()
+    public string GetGameTag()
     {
-        return this.path;
+        return this.gameTag;
     }
 
     public string GetId()
@@ -80,9 +80,9 @@ public sealed class ModInfo
 
     public bool IsEnabled { get; set; }
 
-    public string GetChecksum()
+    public string GetFilePath()
     {
-        return this.checksum;
+        return this.filePath;
     }
 
     public ModKind GetSource()

@@ -47,7 +47,7 @@ public sealed class ModListItem : DependencyObject, INotifyPropertyChanged
 
     public string Description => this.mod.Description;
 
-    public string FileName => Path.GetFileName(this.mod.GetChecksum());
+    public string FileName => Path.GetFileName(this.mod.GetFilePath());
 
     public bool IsEnabled
     {

@@ -89,11 +89,11 @@ public static class PluginInstaller
             RegistryValueKind.String);
     }
 
-    public static void SetPluginEnabled(ProductInstall install, string name, bool isEnabled)
+    public static void SetPluginEnabled(ProductInstall install, string filePath, bool isEnabled)
     {
         var plugins = LoadPlugins(install);
         var plugin = plugins.FirstOrDefault(
-            p => string.Equals(p.GetChecksum(), name, StringComparison.OrdinalIgnoreCase));
+            p => string.Equals(p.GetFilePath(), filePath, StringComparison.OrdinalIgnoreCase));
         if (plugin != null)
         {
             plugin.IsEnabled = isEnabled;
@@ -123,7 +123,7 @@ public static class PluginInstaller
             var plugin = ModPackageReader.ReadPackage(path);
 
             var host = LauncherSettingsService.Instance.GetGames()
-                                              .FirstOrDefault(g => g.GetInstallTag() == plugin.GetPath());
+                                              .FirstOrDefault(g => g.GetInstallTag() == plugin.GetGameTag());
             if (host == null)
             {
                 throw new Exception(string.Format(LocalizedStrings.LocalizedText82(), plugin.Title));
@@ -168,16 +168,16 @@ public static class PluginInstaller
 
                 FileSystemHelper.CopyFileSafe(path, targetPath, true);
                 AppServices.GetLogger().Log(
-                    ResourceStrings.Get(-2135209141) + plugin.GetPath() + ResourceStrings.Get(-2135209152)
-                    + plugin.Version + ResourceStrings.Get(-2135209121) + plugin.GetPath()
+                    ResourceStrings.Get(-2135209141) + plugin.GetGameTag() + ResourceStrings.Get(-2135209152)
+                    + plugin.Version + ResourceStrings.Get(-2135209121) + plugin.GetGameTag()
                     + ResourceStrings.Get(-2135209109),
                     LogLevel.Info);
             }
             else
             {
                 AppServices.GetLogger().Log(
-                    ResourceStrings.Get(-2135209141) + plugin.GetPath() + ResourceStrings.Get(-2135209152)
-                    + plugin.Version + ResourceStrings.Get(-2135209121) + plugin.GetPath()
+                    ResourceStrings.Get(-2135209141) + plugin.GetGameTag() + ResourceStrings.Get(-2135209152)
+                    + plugin.Version + ResourceStrings.Get(-2135209121) + plugin.GetGameTag()
                     + ResourceStrings.Get(-2135209099),
                     LogLevel.Info);
             }

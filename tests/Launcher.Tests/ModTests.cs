@@ -39,8 +39,8 @@ public sealed class ModTests : IDisposable
         var mods = ItemStore.LoadModOrder(this.game, files.Select(ModPackageReader.ReadPackage).ToList());
         Assert.Equal(new[] { "alpha", "beta", "gamma" }, mods.Select(m => m.GetId()));
         Assert.Equal("Title alpha", mods[0].Title);
-        Assert.Equal(this.game.GetInstallTag(), mods[0].GetPath());
-        Assert.Equal(files[0], mods[0].GetChecksum());
+        Assert.Equal(this.game.GetInstallTag(), mods[0].GetGameTag());
+        Assert.Equal(files[0], mods[0].GetFilePath());
         Assert.True(mods.All(m => !m.IsEnabled));
 
         // The list's order is the order the mods window saves: gamma moved to the top, beta left off.
