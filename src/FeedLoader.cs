@@ -117,15 +117,15 @@ public static class FeedLoader
     public struct FeedItem
     {
         public readonly DateTime published;
-        public readonly string summary;
+        public readonly string title;
         public readonly string id;
-        public readonly string link;
+        public readonly string summary;
 
-        public FeedItem(string id, string summary, string link, DateTime published)
+        public FeedItem(string id, string title, string summary, DateTime published)
         {
             this.id = id;
+            this.title = title;
             this.summary = summary;
-            this.link = link;
             this.published = published;
         }
     }

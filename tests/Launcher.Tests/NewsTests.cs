@@ -36,8 +36,8 @@ public sealed class NewsTests : IDisposable
         Assert.False(this.failed);
         Assert.Equal(2, this.items.Count);
         Assert.Equal("1", this.items[0].id);
-        Assert.Equal("Patch & notes", this.items[0].summary);
-        Assert.Equal("Fixes", this.items[0].link);
+        Assert.Equal("Patch & notes", this.items[0].title);
+        Assert.Equal("Fixes", this.items[0].summary);
         Assert.Equal(new DateTime(2024, 1, 31, 9, 5, 7), this.items[0].published);
         Assert.Equal("2", this.items[1].id);
     }

@@ -41,7 +41,7 @@ namespace App.Views
 			// holds the entry's name and its link field the entry's summary; the id is the entry's
 			// address.
 			newsListViewModel.NewsList = new ObservableCollection<NewsItem>(
-				items.Select(item => new NewsItem(item.summary, item.link, item.id, item.published.ToShortDateString())));
+				items.Select(item => new NewsItem(item.title, item.summary, item.id, item.published.ToShortDateString())));
 		}
 	}
 }
