@@ -10,7 +10,7 @@ public sealed class DownloadJob
 
     public readonly Action<PackageRef> onFinished;
 
-    public readonly Action<PackageRef> onCancelled;
+    public readonly Action<PackageRef> onFailed;
 
     public readonly Action<bool> onActiveChanged;
 
@@ -50,7 +50,7 @@ public sealed class DownloadJob
                        string filePath,
                        string tempPath,
                        Action<PackageRef> onFinished,
-                       Action<PackageRef> onCancelled,
+                       Action<PackageRef> onFailed,
                        Action<bool> onActiveChanged)
     {
         this.SetHost(host);
@@ -60,7 +60,7 @@ public sealed class DownloadJob
         this.filePath = filePath;
         this.tempPath = tempPath;
         this.onFinished = onFinished;
-        this.onCancelled = onCancelled;
+        this.onFailed = onFailed;
         this.onActiveChanged = onActiveChanged;
 
         this.Status = DownloadState.Pending;
@@ -347,7 +347,7 @@ public sealed class DownloadJob
         Status = DownloadState.Cancelled;
 
         AppServices.GetLogger().Log(ResourceStrings.Get(-2135208467) + this, LogLevel.Info);
-        this.onCancelled?.Invoke(new PackageRef(this.filePath, this.url, ResultState.Cancelled));
+        this.onFailed?.Invoke(new PackageRef(this.filePath, this.url, ResultState.Cancelled));
     }
 
     public void Pause()

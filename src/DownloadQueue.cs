@@ -344,7 +344,7 @@ public sealed class DownloadQueue : IDisposable
                                 + item);
 
                             item.Status = DownloadState.Failed;
-                            item.onCancelled?.Invoke(new PackageRef(
+                            item.onFailed?.Invoke(new PackageRef(
                                                          item.filePath,
                                                          item.url,
                                                          ResultState.Failed));
