@@ -42,9 +42,9 @@ public sealed class DownloadItem : DependencyObject, IDisposable, INotifyPropert
 
     private string title = @"Untitled bundle";
 
-    public DownloadItem(DownloadJob t)
+    public DownloadItem(DownloadJob job)
     {
-        this.DownloadTask = t;
+        this.DownloadTask = job;
 
         this.CommandCancel = new ActionCommand(this.CommandCancelHandler);
         this.CommandPause = new ActionCommand(this.CommandPauseHandler);

@@ -137,8 +137,8 @@ public sealed class DownloadQueue : IDisposable
         
         AppServices.GetLogger().Log("Downloading: " + item, LogLevel.Info);
 
-        var stats = item.GetHost();
-        stats?.SetCurrentDownload(item);
+        var game = item.GetHost();
+        game?.SetCurrentDownload(item);
 
         var dirTemp = Path.GetDirectoryName(file);
         FileSystemHelper.EnsureDirectory(dirTemp);

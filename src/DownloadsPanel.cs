@@ -91,17 +91,17 @@ public sealed class DownloadsPanel : DependencyObject, IDisposable, INotifyPrope
         // models are recreated each time.
         this.DownloadsList.Clear();
 
-        var downloadsList = TaskManager.GetInstance().GetTasks().GetJobs();
+        var jobs = TaskManager.GetInstance().GetTasks().GetJobs();
 
         // Jobs are shown newest first; the queue's list keeps them in the order they were added.
-        foreach (var downloadItem in downloadsList.Reverse())
+        foreach (var job in jobs.Reverse())
         {
-            this.DownloadsList.Add(new DownloadItem(downloadItem));
+            this.DownloadsList.Add(new DownloadItem(job));
         }
 
         // Exactly one of the two visibilities is Visible: the list when there is at least one job,
         // the empty placeholder otherwise.
-        var hasAny = downloadsList.Any();
+        var hasAny = jobs.Any();
         this.VisibilityDownloadsList = hasAny ? Visibility.Visible : Visibility.Collapsed;
         this.VisibilityDownloadsListEmpty = hasAny ? Visibility.Collapsed : Visibility.Visible;
     }
