@@ -203,7 +203,7 @@ public sealed class DownloadQueue : IDisposable
                 var totalBytesReceivedCount = offset;
                 item.SetBytesDone(totalBytesReceivedCount);
 
-                // this is the approximate size of our 100%
+                // this is the approximate size of 1%
                 var tasksize1Perc = Math.Max(1, (int)(size / 100));
 
                 byte percPrevious = 0;
