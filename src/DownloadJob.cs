@@ -68,130 +68,130 @@ public sealed class DownloadJob
 
     public void AddProgressHandler(Action<byte> handler)
     {
-        Action<byte> oldProgress;
-        Action<byte> temp;
+        Action<byte> oldHandlers;
+        Action<byte> newHandlers;
         do
         {
-            oldProgress = this.onProgressChanged;
-            temp = (Action<byte>)Delegate.Combine(oldProgress, handler);
-        } while (Interlocked.CompareExchange(ref this.onProgressChanged, temp, oldProgress) != oldProgress);
+            oldHandlers = this.onProgressChanged;
+            newHandlers = (Action<byte>)Delegate.Combine(oldHandlers, handler);
+        } while (Interlocked.CompareExchange(ref this.onProgressChanged, newHandlers, oldHandlers) != oldHandlers);
     }
 
     public void RemoveProgressHandler(Action<byte> handler)
     {
-        Action<byte> oldProgress;
-        Action<byte> temp;
+        Action<byte> oldHandlers;
+        Action<byte> newHandlers;
         do
         {
-            oldProgress = this.onProgressChanged;
-            temp = (Action<byte>)Delegate.Remove(oldProgress, handler);
-        } while (Interlocked.CompareExchange(ref this.onProgressChanged, temp, oldProgress) != oldProgress);
+            oldHandlers = this.onProgressChanged;
+            newHandlers = (Action<byte>)Delegate.Remove(oldHandlers, handler);
+        } while (Interlocked.CompareExchange(ref this.onProgressChanged, newHandlers, oldHandlers) != oldHandlers);
     }
 
     public void AddBytesDoneHandler(Action<long> handler)
     {
-        Action<long> oldProgress;
-        Action<long> temp;
+        Action<long> oldHandlers;
+        Action<long> newHandlers;
         do
         {
-            oldProgress = this.onBytesDoneChanged;
-            temp = (Action<long>)Delegate.Combine(oldProgress, handler);
+            oldHandlers = this.onBytesDoneChanged;
+            newHandlers = (Action<long>)Delegate.Combine(oldHandlers, handler);
         } while (Interlocked.CompareExchange(ref this.onBytesDoneChanged,
-                                             temp,
-                                             oldProgress)
-                 != oldProgress);
+                                             newHandlers,
+                                             oldHandlers)
+                 != oldHandlers);
     }
 
     public void RemoveBytesDoneHandler(Action<long> handler)
     {
-        Action<long> oldProgress;
-        Action<long> temp;
+        Action<long> oldHandlers;
+        Action<long> newHandlers;
         do
         {
-            oldProgress = this.onBytesDoneChanged;
-            temp = (Action<long>)Delegate.Remove(oldProgress, handler);
+            oldHandlers = this.onBytesDoneChanged;
+            newHandlers = (Action<long>)Delegate.Remove(oldHandlers, handler);
         } while (Interlocked.CompareExchange(ref this.onBytesDoneChanged,
-                                             temp,
-                                             oldProgress)
-                 != oldProgress);
+                                             newHandlers,
+                                             oldHandlers)
+                 != oldHandlers);
     }
 
     public void AddBytesTotalHandler(Action<long> handler)
     {
-        Action<long> oldProgress;
-        Action<long> temp;
+        Action<long> oldHandlers;
+        Action<long> newHandlers;
         do
         {
-            oldProgress = this.onBytesTotalChanged;
-            temp = (Action<long>)Delegate.Combine(oldProgress, handler);
+            oldHandlers = this.onBytesTotalChanged;
+            newHandlers = (Action<long>)Delegate.Combine(oldHandlers, handler);
         } while (Interlocked.CompareExchange(ref this.onBytesTotalChanged,
-                                             temp,
-                                             oldProgress)
-                 != oldProgress);
+                                             newHandlers,
+                                             oldHandlers)
+                 != oldHandlers);
     }
 
     public void RemoveBytesTotalHandler(Action<long> handler)
     {
-        Action<long> oldProgress;
-        Action<long> temp;
+        Action<long> oldHandlers;
+        Action<long> newHandlers;
         do
         {
-            oldProgress = this.onBytesTotalChanged;
-            temp = (Action<long>)Delegate.Remove(oldProgress, handler);
+            oldHandlers = this.onBytesTotalChanged;
+            newHandlers = (Action<long>)Delegate.Remove(oldHandlers, handler);
         } while (Interlocked.CompareExchange(ref this.onBytesTotalChanged,
-                                             temp,
-                                             oldProgress)
-                 != oldProgress);
+                                             newHandlers,
+                                             oldHandlers)
+                 != oldHandlers);
     }
 
     public void AddSpeedHandler(Action<long> handler)
     {
-        Action<long> oldProgress;
-        Action<long> temp;
+        Action<long> oldHandlers;
+        Action<long> newHandlers;
         do
         {
-            oldProgress = this.onSpeedChanged;
-            temp = (Action<long>)Delegate.Combine(oldProgress, handler);
+            oldHandlers = this.onSpeedChanged;
+            newHandlers = (Action<long>)Delegate.Combine(oldHandlers, handler);
         } while (Interlocked.CompareExchange(ref this.onSpeedChanged,
-                                             temp,
-                                             oldProgress)
-                 != oldProgress);
+                                             newHandlers,
+                                             oldHandlers)
+                 != oldHandlers);
     }
 
     public void RemoveSpeedHandler(Action<long> handler)
     {
-        Action<long> oldProgress;
-        Action<long> temp;
+        Action<long> oldHandlers;
+        Action<long> newHandlers;
         do
         {
-            oldProgress = this.onSpeedChanged;
-            temp = (Action<long>)Delegate.Remove(oldProgress, handler);
+            oldHandlers = this.onSpeedChanged;
+            newHandlers = (Action<long>)Delegate.Remove(oldHandlers, handler);
         } while (Interlocked.CompareExchange(ref this.onSpeedChanged,
-                                             temp,
-                                             oldProgress)
-                 != oldProgress);
+                                             newHandlers,
+                                             oldHandlers)
+                 != oldHandlers);
     }
 
     public void AddStatusHandler(Action<DownloadState> handler)
     {
-        Action<DownloadState> oldProgress;
-        Action<DownloadState> temp;
+        Action<DownloadState> oldHandlers;
+        Action<DownloadState> newHandlers;
         do
         {
-            oldProgress = this.onStatusChanged;
-            temp = (Action<DownloadState>)Delegate.Combine(oldProgress, handler);
-        } while (Interlocked.CompareExchange(ref this.onStatusChanged, temp, oldProgress) != oldProgress);
+            oldHandlers = this.onStatusChanged;
+            newHandlers = (Action<DownloadState>)Delegate.Combine(oldHandlers, handler);
+        } while (Interlocked.CompareExchange(ref this.onStatusChanged, newHandlers, oldHandlers) != oldHandlers);
     }
 
     public void RemoveStatusHandler(Action<DownloadState> handler)
     {
-        Action<DownloadState> oldProgress;
-        Action<DownloadState> temp;
+        Action<DownloadState> oldHandlers;
+        Action<DownloadState> newHandlers;
         do
         {
-            oldProgress = this.onStatusChanged;
-            temp = (Action<DownloadState>)Delegate.Remove(oldProgress, handler);
-        } while (Interlocked.CompareExchange(ref this.onStatusChanged, temp, oldProgress) != oldProgress);
+            oldHandlers = this.onStatusChanged;
+            newHandlers = (Action<DownloadState>)Delegate.Remove(oldHandlers, handler);
+        } while (Interlocked.CompareExchange(ref this.onStatusChanged, newHandlers, oldHandlers) != oldHandlers);
     }
 
     public ProductInstall GetHost()
