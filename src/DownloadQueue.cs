@@ -27,7 +27,7 @@ public sealed class DownloadQueue : IDisposable
 
     private readonly Thread thread;
 
-    private EventHandler queueSlotsChanged;
+    private EventHandler queueChanged;
 
     public DownloadQueue()
     {
@@ -37,12 +37,12 @@ public sealed class DownloadQueue : IDisposable
 
     public void AddChangedHandler(EventHandler eventHandler)
     {
-        this.queueSlotsChanged += eventHandler;
+        this.queueChanged += eventHandler;
     }
 
     public void RemoveChangedHandler(EventHandler eventHandler)
     {
-        this.queueSlotsChanged -= eventHandler;
+        this.queueChanged -= eventHandler;
     }
 
     public ReadOnlyCollection<DownloadJob> GetJobs()
@@ -99,12 +99,12 @@ public sealed class DownloadQueue : IDisposable
 
     protected void OnQueueChanged()
     {
-        AppServices.GetDispatcher().InvokeOnUiThread(this.NotifyQueueSlotsChanged);
+        AppServices.GetDispatcher().InvokeOnUiThread(this.NotifyQueueChanged);
     }
 
-    private void NotifyQueueSlotsChanged()
+    private void NotifyQueueChanged()
     {
-        var handler = this.queueSlotsChanged;
+        var handler = this.queueChanged;
         if (handler == null)
         {
             return;

@@ -21,7 +21,7 @@ public sealed class DownloadsPanel : DependencyObject, IDisposable, INotifyPrope
         this.DownloadsList = new ObservableCollection<DownloadItem>();
         this.BuildList();
 
-        TaskManager.GetInstance().GetTasks().AddChangedHandler(this.OnQueueSlotsChanged);
+        TaskManager.GetInstance().GetTasks().AddChangedHandler(this.OnQueueChanged);
     }
 
     public event PropertyChangedEventHandler PropertyChanged;
@@ -66,7 +66,7 @@ public sealed class DownloadsPanel : DependencyObject, IDisposable, INotifyPrope
         }
 
         this.disposed = true;
-        TaskManager.GetInstance().GetTasks().RemoveChangedHandler(this.OnQueueSlotsChanged);
+        TaskManager.GetInstance().GetTasks().RemoveChangedHandler(this.OnQueueChanged);
     }
 
     protected void OnPropertyChanged(string name)
@@ -80,7 +80,7 @@ public sealed class DownloadsPanel : DependencyObject, IDisposable, INotifyPrope
         handler(this, new PropertyChangedEventArgs(name));
     }
 
-    private void OnQueueSlotsChanged(object sender, EventArgs e)
+    private void OnQueueChanged(object sender, EventArgs e)
     {
         this.BuildList();
     }
