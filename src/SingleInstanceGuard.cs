@@ -5,19 +5,19 @@ using App.Views;
 
 internal sealed class SingleInstanceGuard
 {
-	private EventWaitHandle mutex;
+	private EventWaitHandle wakeEvent;
 	private string name;
 
-	public SingleInstanceGuard(string guid)
+	public SingleInstanceGuard(string eventName)
 	{
-		name = guid;
+		name = eventName;
 
 		bool createdNew;
 		// A named, system-wide event: a later copy opens the same handle, and signalling it wakes
 		// this copy.
-		mutex = new EventWaitHandle(false,
+		wakeEvent = new EventWaitHandle(false,
 									EventResetMode.AutoReset,
-									guid,
+									eventName,
 									out createdNew);
 
 		// Not new means another copy already owns the name; it is logged and startup continues.
@@ -28,7 +28,7 @@ internal sealed class SingleInstanceGuard
 
 		// A timeout of -1 waits forever, and false keeps the wait registered, so each new start
 		// triggers the callback again.
-		ThreadPool.RegisterWaitForSingleObject(mutex, WaitOrTimerCallback, null, -1, false);
+		ThreadPool.RegisterWaitForSingleObject(wakeEvent, WaitOrTimerCallback, null, Timeout.Infinite, false);
 	}
 
 	private static void WaitOrTimerCallback(object state, bool timedOut)

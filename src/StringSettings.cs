@@ -4,15 +4,15 @@ internal static class StringSettings
 	/// <summary>
 	/// Shared by the whole process with no locking; the last call to SetCurrentValue wins.
 	/// </summary>
-	private static string lang = DefaultValue;
+	private static string dataFolderPath = DefaultValue;
 
 	public static string GetCurrentValue()
 	{
-		return lang;
+		return dataFolderPath;
 	}
 
-	public static void SetCurrentValue(string languageCode)
+	public static void SetCurrentValue(string path)
 	{
-		lang = languageCode;
+		dataFolderPath = path;
 	}
 }
