@@ -67,7 +67,7 @@ internal static class SingleInstance
 	/// Called when another start woke this copy: if that start asked this copy to exit, it shuts
 	/// down through the dialog service, as App2 does.
 	/// </summary>
-	public static void ScheduleExitCheck()
+	public static void ExitIfRequested()
 	{
 		if (exitRequest == null || !exitRequest.WaitOne(0))
 		{

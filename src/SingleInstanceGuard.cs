@@ -34,7 +34,7 @@ internal sealed class SingleInstanceGuard
 	private static void WaitOrTimerCallback(object state, bool timedOut)
 	{
 		AppServices.GetLogger().Log("Event triggered, another instance of launcher has started", LogLevel.Info);
-		SingleInstance.ScheduleExitCheck();
+		SingleInstance.ExitIfRequested();
 
 		// Runs on a pool thread, so the UI is touched only through the dispatcher.
 		Application.Current.Dispatcher.BeginInvoke(new Action(delegate
