@@ -77,7 +77,7 @@ public sealed class HomeViewModel : DependencyObject, IDisposable, INotifyProper
         this.OnCurrentUserChanged();
         // This subscription keeps the instance alive as long as the service holds it, until
         // Dispose removes it.
-        LauncherSettingsService.Instance.AddSettingsChanged(new EventHandler(this.OnCurrentUserChanged));
+        LauncherSettingsService.Instance.AddSignInChanged(new EventHandler(this.OnCurrentUserChanged));
         // The download counters follow the queue and each of its jobs until Dispose.
         this.OnDownloadsChanged(null, EventArgs.Empty);
         TaskManager.GetInstance().GetTasks().AddChangedHandler(this.OnDownloadsChanged);
@@ -204,7 +204,7 @@ public sealed class HomeViewModel : DependencyObject, IDisposable, INotifyProper
 
         // A new delegate for the same target and method is equal to the one added earlier, so this
         // removes that subscription.
-        LauncherSettingsService.Instance.RemoveSettingsChanged(new EventHandler(this.OnCurrentUserChanged));
+        LauncherSettingsService.Instance.RemoveSignInChanged(new EventHandler(this.OnCurrentUserChanged));
         TaskManager.GetInstance().GetTasks().RemoveChangedHandler(this.OnDownloadsChanged);
         foreach (var job in TaskManager.GetInstance().GetTasks().GetJobs())
         {

@@ -23,7 +23,7 @@ public sealed class LauncherSettingsService : IOptionalHolder
 
     private FileRecord? masterToken;
 
-    private EventHandler eventSettingsChanged;
+    private EventHandler eventSignInChanged;
 
     private LauncherSettingsService()
     {
@@ -97,7 +97,7 @@ public sealed class LauncherSettingsService : IOptionalHolder
     }
 
     /// <summary>
-    /// SettingsChanged is raised only when the record actually changes.
+    /// SignInChanged is raised only when the record actually changes.
     /// </summary>
     public void SetValue(FileRecord? value)
     {
@@ -107,35 +107,35 @@ public sealed class LauncherSettingsService : IOptionalHolder
         }
 
         masterToken = value;
-        EventHandler eventHandler = this.eventSettingsChanged;
+        EventHandler eventHandler = this.eventSignInChanged;
         if (eventHandler != null)
         {
             eventHandler(this, EventArgs.Empty);
         }
     }
 
-    public void AddSettingsChanged(EventHandler value)
+    public void AddSignInChanged(EventHandler value)
     {
-        EventHandler eventHandler = this.eventSettingsChanged;
+        EventHandler eventHandler = this.eventSignInChanged;
         EventHandler eventHandler2;
         do
         {
             eventHandler2 = eventHandler;
             EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-            eventHandler = Interlocked.CompareExchange(ref this.eventSettingsChanged, value2, eventHandler2);
+            eventHandler = Interlocked.CompareExchange(ref this.eventSignInChanged, value2, eventHandler2);
         }
         while ((object)eventHandler != eventHandler2);
     }
 
-    public void RemoveSettingsChanged(EventHandler value)
+    public void RemoveSignInChanged(EventHandler value)
     {
-        EventHandler eventHandler = this.eventSettingsChanged;
+        EventHandler eventHandler = this.eventSignInChanged;
         EventHandler eventHandler2;
         do
         {
             eventHandler2 = eventHandler;
             EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-            eventHandler = Interlocked.CompareExchange(ref this.eventSettingsChanged, value2, eventHandler2);
+            eventHandler = Interlocked.CompareExchange(ref this.eventSignInChanged, value2, eventHandler2);
         }
         while ((object)eventHandler != eventHandler2);
     }

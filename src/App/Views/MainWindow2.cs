@@ -26,7 +26,7 @@ namespace App.Views {
                 SetContent(new LoginPage());
             }
             MouseDown += OnWindowMouseDown;
-            LauncherSettingsService.Instance.AddSettingsChanged(OnSettingsChanged);
+            LauncherSettingsService.Instance.AddSignInChanged(OnSettingsChanged);
             AppServices.GetDispatcher().RunInBackground(FetchServerAddress);
         }
 
