@@ -38,7 +38,6 @@ public sealed class UiDispatcher : IEventSubscriber
     /// </summary>
     public void RunInBackground(Action action)
     {
-        var registeredCallback = action;
         // The action runs on a pool thread; only PackageException is caught, so any other
         // exception escapes the work item.
         System.Threading.ThreadPool.QueueUserWorkItem(
@@ -46,7 +45,7 @@ public sealed class UiDispatcher : IEventSubscriber
                 {
                     try
                     {
-                        registeredCallback();
+                        action();
                     }
                     catch (PackageException ex)
                     {
