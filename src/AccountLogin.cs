@@ -68,7 +68,7 @@ public static partial class AccountLogin
                                 "The stored token has been verified successfully",
                                 LogLevel.Important);
 
-                            // The new token is saved through the notifier, apart from the response
+                            // The new token is saved on the UI thread, apart from the response
                             // handling.
                             AppServices.GetDispatcher().InvokeOnUiThread(
                                 () => LauncherSettingsService.Instance.SetValue(newMasterToken));
