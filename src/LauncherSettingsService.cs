@@ -117,27 +117,27 @@ public sealed class LauncherSettingsService : IOptionalHolder
     public void AddSignInChanged(EventHandler value)
     {
         EventHandler eventHandler = this.eventSignInChanged;
-        EventHandler eventHandler2;
+        EventHandler previous;
         do
         {
-            eventHandler2 = eventHandler;
-            EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-            eventHandler = Interlocked.CompareExchange(ref this.eventSignInChanged, value2, eventHandler2);
+            previous = eventHandler;
+            EventHandler changed = (EventHandler)Delegate.Combine(previous, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventSignInChanged, changed, previous);
         }
-        while ((object)eventHandler != eventHandler2);
+        while ((object)eventHandler != previous);
     }
 
     public void RemoveSignInChanged(EventHandler value)
     {
         EventHandler eventHandler = this.eventSignInChanged;
-        EventHandler eventHandler2;
+        EventHandler previous;
         do
         {
-            eventHandler2 = eventHandler;
-            EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-            eventHandler = Interlocked.CompareExchange(ref this.eventSignInChanged, value2, eventHandler2);
+            previous = eventHandler;
+            EventHandler changed = (EventHandler)Delegate.Remove(previous, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventSignInChanged, changed, previous);
         }
-        while ((object)eventHandler != eventHandler2);
+        while ((object)eventHandler != previous);
     }
 
     private static string GetSettingsFilePath()
