@@ -121,15 +121,15 @@ public sealed class StreamMerger
       expectedChecksum = checksumBytes[0] << 24 | checksumBytes[1] << 16 | checksumBytes[2] << 8 | checksumBytes[3];
     }
     // The three sections follow in a fixed order: data, instructions, addresses.
-    byte[] buffer1 = StreamReadHelpers.ReadExactBytes(this.delta, dataLength);
-    byte[] buffer2 = StreamReadHelpers.ReadExactBytes(this.delta, instructionsLength);
-    byte[] buffer3 = StreamReadHelpers.ReadExactBytes(this.delta, addressesLength);
+    byte[] data = StreamReadHelpers.ReadExactBytes(this.delta, dataLength);
+    byte[] instructions = StreamReadHelpers.ReadExactBytes(this.delta, instructionsLength);
+    byte[] addresses = StreamReadHelpers.ReadExactBytes(this.delta, addressesLength);
     int dataPosition = 0;
-    MemoryStream memoryStream1 = new MemoryStream(buffer2, false);
-    this.addressCache.SetInput(buffer3);
+    MemoryStream instructionStream = new MemoryStream(instructions, false);
+    this.addressCache.SetInput(addresses);
     while (true)
     {
-      int opcode = memoryStream1.ReadByte();
+      int opcode = instructionStream.ReadByte();
       if (opcode == -1)
         break;
       // Each opcode yields two table entries, run in order. Either may be NoOp.
@@ -139,7 +139,7 @@ public sealed class StreamMerger
         int size = instruction.GetMajor();
         // A size of 0 in the table means the real size follows in the instruction stream.
         if (size == 0 && instruction.GetTag() != EntryKind.NoOp)
-          size = StreamReadHelpers.Read7BitEncodedInt(memoryStream1);
+          size = StreamReadHelpers.Read7BitEncodedInt(instructionStream);
         if (instruction.GetTag() != EntryKind.NoOp)
           StreamMerger.CheckRange((int) memoryStream.Position, size, targetLength);
         switch (instruction.GetTag())
@@ -147,8 +147,8 @@ public sealed class StreamMerger
           case EntryKind.NoOp:
             break;
           case EntryKind.Add:
-            StreamMerger.CheckRange(dataPosition, size, buffer1.Length);
-            memoryStream.Write(buffer1, dataPosition, size);
+            StreamMerger.CheckRange(dataPosition, size, data.Length);
+            memoryStream.Write(data, dataPosition, size);
             dataPosition += size;
             break;
           case EntryKind.Copy:
@@ -188,9 +188,9 @@ public sealed class StreamMerger
             }
             break;
           case EntryKind.Run:
-            StreamMerger.CheckRange(dataPosition, 1, buffer1.Length);
+            StreamMerger.CheckRange(dataPosition, 1, data.Length);
             // A run consumes one byte from the data section and repeats it size times.
-            byte value = buffer1[dataPosition++];
+            byte value = data[dataPosition++];
             for (int index1 = 0; index1 < size; ++index1)
               memoryStream.WriteByte(value);
             break;
@@ -225,19 +225,19 @@ public sealed class StreamMerger
       throw new PatchException("Delta code table length is out of range.");
     int nearSize = StreamReadHelpers.ReadSingleByte(this.delta);
     int sameSize = StreamReadHelpers.ReadSingleByte(this.delta);
-    byte[] buffer = StreamReadHelpers.ReadExactBytes(this.delta, length);
-    MemoryStream memoryStream1 = new MemoryStream(EntryTable.Default.ToBytes(), false);
-    MemoryStream memoryStream2 = new MemoryStream(buffer, false);
-    byte[] numArray = new byte[1536];
-    MemoryStream memoryStream3 = new MemoryStream(numArray, true);
+    byte[] tableDelta = StreamReadHelpers.ReadExactBytes(this.delta, length);
+    MemoryStream defaultTableStream = new MemoryStream(EntryTable.Default.ToBytes(), false);
+    MemoryStream tableDeltaStream = new MemoryStream(tableDelta, false);
+    byte[] tableBytes = new byte[1536];
+    MemoryStream tableStream = new MemoryStream(tableBytes, true);
     // The custom table is itself a delta against the default table's bytes. It is decoded by a
     // nested merger that uses the default table.
-    StreamMerger.Apply((Stream) memoryStream1, (Stream) memoryStream2, (Stream) memoryStream3);
+    StreamMerger.Apply((Stream) defaultTableStream, (Stream) tableDeltaStream, (Stream) tableStream);
     // The output must fill the 1536-byte buffer exactly. Shorter output is rejected here, and
     // longer output cannot fit the fixed buffer.
-    if (memoryStream3.Position != 1536L)
+    if (tableStream.Position != 1536L)
       throw new PatchException(ResourceStrings.Get(-2135206909));
-    this.codeTable = new EntryTable(numArray);
+    this.codeTable = new EntryTable(tableBytes);
     // Cache sizes from the delta replace the defaults of 4 and 3 for all later windows.
     this.addressCache = new LzDistanceDecoder(nearSize, sameSize);
   }
