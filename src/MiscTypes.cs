@@ -92,12 +92,12 @@ public sealed class StreamMerger
       int sourcePosition = StreamReadHelpers.Read7BitEncodedInt(this.delta);
       // The check is written as position > Length − length so that position + length cannot
       // overflow. Both sides are compared as long.
-      if (sourceLength < 0 || sourcePosition < 0 || (long) sourcePosition > sourceStream.Length - (long) sourceLength)
+      if (sourceLength < 0 || sourcePosition < 0 || sourcePosition > sourceStream.Length - sourceLength)
         throw new PatchException("Delta window source segment is out of range.");
-      sourceStream.Position = (long) sourcePosition;
+      sourceStream.Position = sourcePosition;
       sourceData = StreamReadHelpers.ReadExactBytes(sourceStream, sourceLength);
       if (restorePosition != -1)
-        sourceStream.Position = (long) restorePosition;
+        sourceStream.Position = restorePosition;
     }
     // This value is read only to move past it.
     StreamReadHelpers.Read7BitEncodedInt(this.delta);
@@ -232,7 +232,7 @@ public sealed class StreamMerger
     MemoryStream tableStream = new MemoryStream(tableBytes, true);
     // The custom table is itself a delta against the default table's bytes. It is decoded by a
     // nested merger that uses the default table.
-    StreamMerger.Apply((Stream) defaultTableStream, (Stream) tableDeltaStream, (Stream) tableStream);
+    StreamMerger.Apply(defaultTableStream, tableDeltaStream, tableStream);
     // The output must fill the 1536-byte buffer exactly. Shorter output is rejected here, and
     // longer output cannot fit the fixed buffer.
     if (tableStream.Position != 1536L)
@@ -246,17 +246,17 @@ public sealed class StreamMerger
   {
     byte[] data = StreamReadHelpers.ReadExactBytes(this.delta, 4);
     // The first three bytes must match a fixed signature and the fourth must be zero.
-    if ((int) data[0] != 214 || (int) data[1] != 195 || (int) data[2] != 196)
+    if (data[0] != 214 || data[1] != 195 || data[2] != 196)
       throw new PatchException(ResourceStrings.Get(-2135206852));
-    if ((int) data[3] != 0)
+    if (data[3] != 0)
       throw new PatchException(ResourceStrings.Get(-2135206424));
     byte flags = StreamReadHelpers.ReadSingleByte(this.delta);
-    if (((int) flags & 1) != 0)
+    if ((flags & 1) != 0)
       throw new PatchException(ResourceStrings.Get(-2135206485));
-    bool hasCodeTable = ((int) flags & 2) != 0;
-    bool hasApplicationData = ((int) flags & 4) != 0;
+    bool hasCodeTable = (flags & 2) != 0;
+    bool hasApplicationData = (flags & 4) != 0;
     // Any of the upper five flag bits set is rejected, as is bit 1 above.
-    if (((int) flags & 248) != 0)
+    if ((flags & 248) != 0)
       throw new PatchException(ResourceStrings.Get(-2135206554));
     if (hasCodeTable)
       this.ReadCustomCodeTable();
