@@ -41,8 +41,7 @@ public sealed class StreamMerger
       throw new ArgumentNullException(ResourceStrings.Get(-2135206938));
     if (!target.CanWrite || !target.CanRead || !target.CanSeek)
       throw new ArgumentException(ResourceStrings.Get(-2135206925), ResourceStrings.Get(-2135206977));
-    StreamMerger merger = new StreamMerger(source, delta, target);
-    merger.Run();
+    new StreamMerger(source, delta, target).Run();
   }
 
   private void Run()
