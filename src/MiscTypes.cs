@@ -135,13 +135,13 @@ public sealed class StreamMerger
       for (int index = 0; index < 2; ++index)
       {
         TaggedValue instruction = this.codeTable[opcode, index];
-        int size = instruction.GetMajor();
+        int size = instruction.GetSize();
         // A size of 0 in the table means the real size follows in the instruction stream.
-        if (size == 0 && instruction.GetTag() != EntryKind.NoOp)
+        if (size == 0 && instruction.GetKind() != EntryKind.NoOp)
           size = StreamReadHelpers.Read7BitEncodedInt(instructionStream);
-        if (instruction.GetTag() != EntryKind.NoOp)
+        if (instruction.GetKind() != EntryKind.NoOp)
           StreamMerger.CheckRange((int) memoryStream.Position, size, targetLength);
-        switch (instruction.GetTag())
+        switch (instruction.GetKind())
         {
           case EntryKind.NoOp:
             break;
@@ -154,7 +154,7 @@ public sealed class StreamMerger
             // Copy addresses span one combined space. The source segment occupies [0,
             // sourceLength) and target bytes of this window follow it, so the "here" value is the
             // current target offset plus sourceLength.
-            int address = this.addressCache.DecodeDistance((int) memoryStream.Position + sourceLength, instruction.GetMinor());
+            int address = this.addressCache.DecodeDistance((int) memoryStream.Position + sourceLength, instruction.GetMode());
             if (address < 0)
               throw new PatchException("Delta copy address is out of range.");
             // An address inside the source segment copies from it. CheckRange then rejects a copy

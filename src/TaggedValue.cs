@@ -1,41 +1,41 @@
 #pragma warning disable
 
 /// <summary>
-/// An immutable triple: a tag plus two byte values. Each byte field can only hold 0 to 255.
+/// An immutable triple: an instruction kind plus its size and mode. Each byte field can only hold 0 to 255.
 /// </summary>
 internal struct TaggedValue
 {
-    private readonly byte percentSpeedActual;
+    private readonly byte mode;
 
-    private readonly byte percentTotal;
+    private readonly byte size;
 
-    private readonly EntryKind resultType;
+    private readonly EntryKind kind;
 
     internal TaggedValue(
-        EntryKind resultType, 
-        byte           percentTotal, 
-        byte           percentSpeedActual)
+        EntryKind kind, 
+        byte           size, 
+        byte           mode)
     {
-        this.resultType = resultType;
-        this.percentTotal = percentTotal;
-        this.percentSpeedActual = percentSpeedActual;
+        this.kind = kind;
+        this.size = size;
+        this.mode = mode;
     }
 
     /// <summary>
     /// Returns the third constructor argument, not the second; argument order matters.
     /// </summary>
-    internal byte GetMinor()
+    internal byte GetMode()
     {
-        return this.percentSpeedActual;
+        return this.mode;
     }
 
-    internal byte GetMajor()
+    internal byte GetSize()
     {
-        return this.percentTotal;
+        return this.size;
     }
 
-    internal EntryKind GetTag()
+    internal EntryKind GetKind()
     {
-        return this.resultType;
+        return this.kind;
     }
 }
