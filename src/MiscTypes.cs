@@ -300,7 +300,7 @@ public static class ElevationLauncher
 {
   public static bool RestartElevated()
   {
-    bool flag = false;
+    bool started = false;
     ProcessStartInfo processStartInfo = new ProcessStartInfo();
     processStartInfo.FileName = FileSystemHelper.GetEntryAssemblyPath();
     // Shell execution must be on for the verb to take effect.
@@ -313,13 +313,13 @@ public static class ElevationLauncher
     {
       // Any failure to start, including a thrown exception, yields false. The current process
       // keeps running either way.
-      flag = Process.Start(processStartInfo) != null;
+      started = Process.Start(processStartInfo) != null;
     }
     catch (Exception)
     {
-      flag = false;
+      started = false;
     }
-    return flag;
+    return started;
   }
 }
 
@@ -346,14 +346,14 @@ public sealed class ModListViewModel : DependencyObject, INotifyPropertyChanged
     }
   }
 
-  protected void OnPropertyChanged(string a)
+  protected void OnPropertyChanged(string propertyName)
   {
     // The handler is copied first so that unsubscription between the check and the call cannot
     // cause a null call.
     PropertyChangedEventHandler changedEventHandler = this.PropertyChanged;
     if (changedEventHandler == null)
       return;
-    changedEventHandler((object) this, new PropertyChangedEventArgs(a));
+    changedEventHandler((object) this, new PropertyChangedEventArgs(propertyName));
   }
 }
 
@@ -370,9 +370,9 @@ public sealed class ApiResponse<T>
   public readonly bool HasValue;
   public readonly T Value;
 
-  public ApiResponse(T t)
+  public ApiResponse(T value)
   {
-    this.Value = t;
+    this.Value = value;
     this.HasValue = true;
   }
 
@@ -394,17 +394,17 @@ public sealed class OverlayManager : IDialogService
     return this.depth;
   }
 
-  public void SetDepth(int a)
+  public void SetDepth(int depth)
   {
     // An unchanged depth is ignored. Without a main window the count is still kept but no overlay
     // is toggled.
-    if (this.depth == a)
+    if (this.depth == depth)
       return;
-    this.depth = a;
+    this.depth = depth;
     MainWindow2 mainWindow = MainWindow2.GetInstance();
     if (mainWindow == null)
       return;
-    mainWindow.ViewModel.OverlayVisibility = a > 0 ? Visibility.Visible : Visibility.Collapsed;
+    mainWindow.ViewModel.OverlayVisibility = depth > 0 ? Visibility.Visible : Visibility.Collapsed;
   }
 
   public void ShutdownApplication()
@@ -413,13 +413,13 @@ public sealed class OverlayManager : IDialogService
     AppServices.GetDispatcher().InvokeOnUiThread(() => Application.Current.Shutdown());
   }
 
-  public void ShowDialog(string a, object content, Action act, Action cancelAction, string textOk = null, string textCancel = null)
+  public void ShowDialog(string title, object content, Action act, Action cancelAction, string textOk = null, string textCancel = null)
   {
     if (textOk == null)
       textOk = LocalizedStrings.LocalizedText14();
     if (textCancel == null)
       textCancel = LocalizedStrings.LocalizedText09();
-    DialogViewModel viewModel = new DialogViewModel(a, (FrameworkElement) content, act, cancelAction)
+    DialogViewModel viewModel = new DialogViewModel(title, (FrameworkElement) content, act, cancelAction)
     {
       TextOk = textOk,
       TextCancel = textCancel
@@ -428,22 +428,22 @@ public sealed class OverlayManager : IDialogService
     this.ShowDialog((object) messageWindow);
   }
 
-  public void ShowDialog(object a)
+  public void ShowDialog(object content)
   {
-    Window window1 = (Window) a;
+    Window window = (Window) content;
     // Depth counts nested modal dialogs, and the overlay stays visible while it is above zero. It
     // is decremented only after the blocking ShowDialog returns.
     int currentDepth = this.GetDepth();
     this.SetDepth(currentDepth + 1);
-    window1.Owner = (Window) MainWindow2.GetInstance();
-    window1.ShowDialog();
+    window.Owner = (Window) MainWindow2.GetInstance();
+    window.ShowDialog();
     int num2 = this.GetDepth();
     this.SetDepth(num2 - 1);
   }
 
-  public void ShowDialog(string a, string text, Action act, Action cancelAction, string textOk = null, string textCancel = null)
+  public void ShowDialog(string title, string text, Action act, Action cancelAction, string textOk = null, string textCancel = null)
   {
-    this.ShowDialog(a, (object) new TextBlock()
+    this.ShowDialog(title, (object) new TextBlock()
     {
       Text = text,
       MaxWidth = 350.0,
@@ -455,17 +455,17 @@ public sealed class OverlayManager : IDialogService
   /// The localized fallback applies only when null is passed explicitly, because omitting the
   /// argument gives "Ok".
   /// </summary>
-  public void ShowMessage(string a, object content, Action act = null, string textOk = "Ok")
+  public void ShowMessage(string title, object content, Action act = null, string textOk = "Ok")
   {
     if (textOk == null)
       textOk = LocalizedStrings.LocalizedText14();
-    DialogViewModel viewModel = new DialogViewModel(a, (FrameworkElement) content, act, (Action) null);
+    DialogViewModel viewModel = new DialogViewModel(title, (FrameworkElement) content, act, (Action) null);
     viewModel.TextOk = textOk;
     MessageWindow messageWindow = new MessageWindow(viewModel);
     this.ShowDialog((object) messageWindow);
   }
 
-  public void ShowMessage(string a, string text, Action act = null, string textOk = null, bool isTextSelectable = false)
+  public void ShowMessage(string title, string text, Action act = null, string textOk = null, bool isTextSelectable = false)
   {
     textOk = textOk ?? LocalizedStrings.LocalizedText14();
     FrameworkElement frameworkElement;
@@ -483,7 +483,7 @@ public sealed class OverlayManager : IDialogService
         TextWrapping = TextWrapping.Wrap
       };
     frameworkElement.MaxWidth = 350.0;
-    DialogViewModel viewModel = new DialogViewModel(a, frameworkElement, act, (Action) null);
+    DialogViewModel viewModel = new DialogViewModel(title, frameworkElement, act, (Action) null);
     viewModel.TextOk = textOk;
     MessageWindow messageWindow = new MessageWindow(viewModel);
     this.ShowDialog((object) messageWindow);
@@ -492,33 +492,33 @@ public sealed class OverlayManager : IDialogService
 
 internal static class StreamHelpers
 {
-  public static void CopyBytes(Stream a, Stream s, uint f)
+  public static void CopyBytes(Stream source, Stream destination, uint length)
   {
-    // Copies up to f bytes from the current position, stopping early at end of stream, so a must
-    // be seekable. With f = 10000 the chunks are 4096, 4096 and 1808.
-    long num1 = a.Position + (long) f;
+    // Copies up to length bytes from the current position, stopping early at end of stream, so source must
+    // be seekable. With length = 10000 the chunks are 4096, 4096 and 1808.
+    long end = source.Position + (long) length;
     byte[] buffer = new byte[4096];
-    while (a.Position < num1)
+    while (source.Position < end)
     {
-      int count = (int) Math.Min(4096L, num1 - a.Position);
-      int read = a.Read(buffer, 0, count);
+      int count = (int) Math.Min(4096L, end - source.Position);
+      int read = source.Read(buffer, 0, count);
       if (read <= 0)
         break;
-      s.Write(buffer, 0, read);
+      destination.Write(buffer, 0, read);
     }
   }
 
   /// <summary>
   /// Reads from the current position until Read returns 0.
   /// </summary>
-  public static byte[] ReadAllBytes(this BinaryReader a)
+  public static byte[] ReadAllBytes(this BinaryReader reader)
   {
     MemoryStream memoryStream = new MemoryStream();
     try
     {
       byte[] buffer = new byte[4096];
       int count;
-      while ((count = a.Read(buffer, 0, 4096)) != 0)
+      while ((count = reader.Read(buffer, 0, 4096)) != 0)
         memoryStream.Write(buffer, 0, count);
       return memoryStream.ToArray();
     }
@@ -528,14 +528,14 @@ internal static class StreamHelpers
     }
   }
 
-  public static byte[] ReadAllBytes(this Stream a)
+  public static byte[] ReadAllBytes(this Stream stream)
   {
     MemoryStream memoryStream = new MemoryStream();
     try
     {
       byte[] buffer = new byte[4096];
       int count;
-      while ((count = a.Read(buffer, 0, 4096)) != 0)
+      while ((count = stream.Read(buffer, 0, 4096)) != 0)
         memoryStream.Write(buffer, 0, count);
       return memoryStream.ToArray();
     }
@@ -550,19 +550,19 @@ internal static class StreamHelpers
 [DebuggerNonUserCode]
 internal sealed class ConsoleLogger : LoggerBase
 {
-  public ConsoleLogger(LogLevel a = LogLevel.Info)
+  public ConsoleLogger(LogLevel level = LogLevel.Info)
   {
-    this.level = a;
+    this.level = level;
   }
 
   public override void Dispose()
   {
   }
 
-  protected override void WriteEntry(string a, DateTime? d = null, LogLevel logLevel = LogLevel.Info)
+  protected override void WriteEntry(string message, DateTime? timestamp = null, LogLevel logLevel = LogLevel.Info)
   {
     // Without a timestamp, local time now is used.
-    DateTime dateTime1 = d ?? DateTime.Now;
+    DateTime dateTime1 = timestamp ?? DateTime.Now;
     string str = dateTime1.ToString(ResourceStrings.Get(-2135201511));
     // The previous console colour is saved and restored after the line.
     ConsoleColor foregroundColor = Console.ForegroundColor;
@@ -585,7 +585,7 @@ internal sealed class ConsoleLogger : LoggerBase
         Console.ForegroundColor = ConsoleColor.White;
         break;
     }
-    Console.WriteLine(a);
+    Console.WriteLine(message);
     Console.ForegroundColor = foregroundColor;
   }
 }
@@ -600,43 +600,43 @@ internal static class ResourceKeys
 
 internal static class Serializer
 {
-  public static T Deserialize<T>(string a, Type[] withB)
+  public static T Deserialize<T>(string xml, Type[] extraTypes)
   {
-    XmlSerializer xmlSerializer = new XmlSerializer(typeof (T), withB);
-    MemoryStream memoryStream1 = new MemoryStream(Encoding.UTF8.GetBytes(a));
-    using (memoryStream1)
-      return (T) xmlSerializer.Deserialize((Stream) memoryStream1);
+    XmlSerializer xmlSerializer = new XmlSerializer(typeof (T), extraTypes);
+    MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(xml));
+    using (stream)
+      return (T) xmlSerializer.Deserialize((Stream) stream);
   }
 
-  public static string Serialize<T>(object a, Type[] withB)
+  public static string Serialize<T>(object value, Type[] extraTypes)
   {
-    // The serializer is built for T, not for a's runtime type. Extra types must be listed in
-    // withB.
-    XmlSerializer xmlSerializer = new XmlSerializer(typeof (T), withB);
-    MemoryStream memoryStream1 = new MemoryStream();
-    using (memoryStream1)
+    // The serializer is built for T, not for value's runtime type. Extra types must be listed in
+    // extraTypes.
+    XmlSerializer xmlSerializer = new XmlSerializer(typeof (T), extraTypes);
+    MemoryStream stream = new MemoryStream();
+    using (stream)
     {
-      xmlSerializer.Serialize((Stream) memoryStream1, a);
-      return Encoding.UTF8.GetString(memoryStream1.ToArray());
+      xmlSerializer.Serialize((Stream) stream, value);
+      return Encoding.UTF8.GetString(stream.ToArray());
     }
   }
 }
 
 public static class ModPackageReader
 {
-  public static ModInfo ReadPackage(string a)
+  public static ModInfo ReadPackage(string path)
   {
-    ZipEntry c;
-    using (ZipFile zipFile = ZipFile.Read(a))
+    ZipEntry manifestEntry;
+    using (ZipFile zipFile = ZipFile.Read(path))
     {
       // The manifest entry is matched ignoring case. A package without it throws.
-      c = zipFile.Entries.FirstOrDefault<ZipEntry>(entry => entry.FileName.Equals(ResourceStrings.Get(-2135209948), StringComparison.OrdinalIgnoreCase));
-      if (c == null)
+      manifestEntry = zipFile.Entries.FirstOrDefault<ZipEntry>(entry => entry.FileName.Equals(ResourceStrings.Get(-2135209948), StringComparison.OrdinalIgnoreCase));
+      if (manifestEntry == null)
         throw new Exception(ResourceStrings.Get(-2135209525));
       using (MemoryStream memoryStream = new MemoryStream())
       {
-        c.Extract((Stream) memoryStream);
-        return ModPackageReader.ParseManifest(FileFormat.DecodeUtf8(memoryStream.ToArray()), a);
+        manifestEntry.Extract((Stream) memoryStream);
+        return ModPackageReader.ParseManifest(FileFormat.DecodeUtf8(memoryStream.ToArray()), path);
       }
     }
   }
@@ -645,13 +645,13 @@ public static class ModPackageReader
   /// Any missing element, an unreadable file size or a kind outside 0–255 surfaces as a single
   /// exception with the path appended.
   /// </summary>
-  public static ModInfo ParseManifest(string a, string path)
+  public static ModInfo ParseManifest(string manifestXml, string path)
   {
     try
     {
       long fileSize = FileSystemHelper.GetFileSize(path);
       bool isPackageFile = Path.GetExtension(path).Equals(ResourceStrings.Get(-2135209493), StringComparison.InvariantCultureIgnoreCase);
-      XElement root = XDocument.Parse(a).Root;
+      XElement root = XDocument.Parse(manifestXml).Root;
       string id = root.Element((XName) ResourceStrings.Get(-2135209504)).Value;
       string title = root.Element((XName) ResourceStrings.Get(-2135209473)).Value;
       string version = root.Element((XName) ResourceStrings.Get(-2135209484)).Value;
