@@ -353,7 +353,7 @@ public sealed class ModListViewModel : DependencyObject, INotifyPropertyChanged
     PropertyChangedEventHandler changedEventHandler = this.PropertyChanged;
     if (changedEventHandler == null)
       return;
-    changedEventHandler((object) this, new PropertyChangedEventArgs(propertyName));
+    changedEventHandler(this, new PropertyChangedEventArgs(propertyName));
   }
 }
 
@@ -425,7 +425,7 @@ public sealed class OverlayManager : IDialogService
       TextCancel = textCancel
     };
     MessageWindow messageWindow = new MessageWindow(viewModel);
-    this.ShowDialog((object) messageWindow);
+    this.ShowDialog(messageWindow);
   }
 
   public void ShowDialog(object content)
@@ -435,7 +435,7 @@ public sealed class OverlayManager : IDialogService
     // is decremented only after the blocking ShowDialog returns.
     int currentDepth = this.GetDepth();
     this.SetDepth(currentDepth + 1);
-    window.Owner = (Window) MainWindow2.GetInstance();
+    window.Owner = MainWindow2.GetInstance();
     window.ShowDialog();
     int num2 = this.GetDepth();
     this.SetDepth(num2 - 1);
@@ -443,7 +443,7 @@ public sealed class OverlayManager : IDialogService
 
   public void ShowDialog(string title, string text, Action act, Action cancelAction, string textOk = null, string textCancel = null)
   {
-    this.ShowDialog(title, (object) new TextBlock()
+    this.ShowDialog(title, new TextBlock()
     {
       Text = text,
       MaxWidth = 350.0,
@@ -459,10 +459,10 @@ public sealed class OverlayManager : IDialogService
   {
     if (textOk == null)
       textOk = LocalizedStrings.LocalizedText14();
-    DialogViewModel viewModel = new DialogViewModel(title, (FrameworkElement) content, act, (Action) null);
+    DialogViewModel viewModel = new DialogViewModel(title, (FrameworkElement) content, act, null);
     viewModel.TextOk = textOk;
     MessageWindow messageWindow = new MessageWindow(viewModel);
-    this.ShowDialog((object) messageWindow);
+    this.ShowDialog(messageWindow);
   }
 
   public void ShowMessage(string title, string text, Action act = null, string textOk = null, bool isTextSelectable = false)
@@ -472,21 +472,21 @@ public sealed class OverlayManager : IDialogService
     // The selectable variant uses a TextBox without wrapping. Both variants are capped at 350
     // wide.
     if (isTextSelectable)
-      frameworkElement = (FrameworkElement) new TextBox()
+      frameworkElement = new TextBox()
       {
         Text = text
       };
     else
-      frameworkElement = (FrameworkElement) new TextBlock()
+      frameworkElement = new TextBlock()
       {
         Text = text,
         TextWrapping = TextWrapping.Wrap
       };
     frameworkElement.MaxWidth = 350.0;
-    DialogViewModel viewModel = new DialogViewModel(title, frameworkElement, act, (Action) null);
+    DialogViewModel viewModel = new DialogViewModel(title, frameworkElement, act, null);
     viewModel.TextOk = textOk;
     MessageWindow messageWindow = new MessageWindow(viewModel);
-    this.ShowDialog((object) messageWindow);
+    this.ShowDialog(messageWindow);
   }
 }
 
@@ -496,7 +496,7 @@ internal static class StreamHelpers
   {
     // Copies up to length bytes from the current position, stopping early at end of stream, so source must
     // be seekable. With length = 10000 the chunks are 4096, 4096 and 1808.
-    long end = source.Position + (long) length;
+    long end = source.Position + length;
     byte[] buffer = new byte[4096];
     while (source.Position < end)
     {
@@ -524,7 +524,7 @@ internal static class StreamHelpers
     }
     finally
     {
-      ((IDisposable) memoryStream).Dispose();
+      memoryStream.Dispose();
     }
   }
 
@@ -541,7 +541,7 @@ internal static class StreamHelpers
     }
     finally
     {
-      ((IDisposable) memoryStream).Dispose();
+      memoryStream.Dispose();
     }
   }
 }
@@ -605,7 +605,7 @@ internal static class Serializer
     XmlSerializer xmlSerializer = new XmlSerializer(typeof (T), extraTypes);
     MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(xml));
     using (stream)
-      return (T) xmlSerializer.Deserialize((Stream) stream);
+      return (T) xmlSerializer.Deserialize(stream);
   }
 
   public static string Serialize<T>(object value, Type[] extraTypes)
@@ -616,7 +616,7 @@ internal static class Serializer
     MemoryStream stream = new MemoryStream();
     using (stream)
     {
-      xmlSerializer.Serialize((Stream) stream, value);
+      xmlSerializer.Serialize(stream, value);
       return Encoding.UTF8.GetString(stream.ToArray());
     }
   }
@@ -635,7 +635,7 @@ public static class ModPackageReader
         throw new Exception(ResourceStrings.Get(-2135209525));
       using (MemoryStream memoryStream = new MemoryStream())
       {
-        manifestEntry.Extract((Stream) memoryStream);
+        manifestEntry.Extract(memoryStream);
         return ModPackageReader.ParseManifest(FileFormat.DecodeUtf8(memoryStream.ToArray()), path);
       }
     }
@@ -652,14 +652,14 @@ public static class ModPackageReader
       long fileSize = FileSystemHelper.GetFileSize(path);
       bool isPackageFile = Path.GetExtension(path).Equals(ResourceStrings.Get(-2135209493), StringComparison.InvariantCultureIgnoreCase);
       XElement root = XDocument.Parse(manifestXml).Root;
-      string id = root.Element((XName) ResourceStrings.Get(-2135209504)).Value;
-      string title = root.Element((XName) ResourceStrings.Get(-2135209473)).Value;
-      string version = root.Element((XName) ResourceStrings.Get(-2135209484)).Value;
-      string author = root.Element((XName) ResourceStrings.Get(-2135209600)).Value;
-      ModKind kind = (ModKind) byte.Parse(root.Element((XName) ResourceStrings.Get(-2135209582)).Value);
-      string description = root.Element((XName) ResourceStrings.Get(-2135209556)).Value;
-      string website = root.Element((XName) ResourceStrings.Get(-2135209538)).Value;
-      string gameVersion = root.Element((XName) ResourceStrings.Get(-2135209655)).Value;
+      string id = root.Element(ResourceStrings.Get(-2135209504)).Value;
+      string title = root.Element(ResourceStrings.Get(-2135209473)).Value;
+      string version = root.Element(ResourceStrings.Get(-2135209484)).Value;
+      string author = root.Element(ResourceStrings.Get(-2135209600)).Value;
+      ModKind kind = (ModKind) byte.Parse(root.Element(ResourceStrings.Get(-2135209582)).Value);
+      string description = root.Element(ResourceStrings.Get(-2135209556)).Value;
+      string website = root.Element(ResourceStrings.Get(-2135209538)).Value;
+      string gameVersion = root.Element(ResourceStrings.Get(-2135209655)).Value;
       return new ModInfo(id, title, version, author, kind, description, website, gameVersion, fileSize, isPackageFile, path);
     }
     catch (Exception ex)
