@@ -126,7 +126,7 @@ public static class FileSystemHelper
 
             // Any other failure retries only if a locking process was dealt with; the retry
             // recurses, so each user action leads to one more attempt.
-            if (KillLockingProcessesFor(source) || KillLockingProcessesFor(destination))
+            if (AskToCloseLockingProcessesFor(source) || AskToCloseLockingProcessesFor(destination))
             {
                 CopyFileSafe(source, destination, overwrite);
             }
@@ -226,7 +226,7 @@ public static class FileSystemHelper
         }
         catch
         {
-            if (KillLockingProcessesFor(pathToDirectory))
+            if (AskToCloseLockingProcessesFor(pathToDirectory))
             {
                 // try again
                 DeleteDirectoryTree(pathToDirectory);
@@ -294,7 +294,7 @@ public static class FileSystemHelper
         }
         catch
         {
-            if (KillLockingProcessesFor(path))
+            if (AskToCloseLockingProcessesFor(path))
             {
                 // try again
                 DeleteFileSafe(path);
@@ -418,7 +418,7 @@ public static class FileSystemHelper
         {
             // Either the source or the target may be the locked one, so both are checked; the
             // second is checked only if the first returns false.
-            if (KillLockingProcessesFor(file) || KillLockingProcessesFor(targetFile))
+            if (AskToCloseLockingProcessesFor(file) || AskToCloseLockingProcessesFor(targetFile))
             {
                 // trying to kill the locking processes
                 MoveFileSafe(file, targetFile, overwrite);
@@ -447,7 +447,7 @@ public static class FileSystemHelper
         }
         catch
         {
-            if (KillLockingProcessesFor(filePath))
+            if (AskToCloseLockingProcessesFor(filePath))
             {
                 // retrying by closing the process
                 fs = OpenFileSafe(filePath, mode);
@@ -477,7 +477,7 @@ public static class FileSystemHelper
         }
         catch
         {
-            if (KillLockingProcessesFor(filePath))
+            if (AskToCloseLockingProcessesFor(filePath))
             {
                 // retrying by closing the process
                 var fs = OpenReadSafe(filePath);
@@ -602,7 +602,7 @@ public static class FileSystemHelper
         return false;
     }
 
-    private static void KillAllProcessesSpawnedFrom(IEnumerable<Process> processes)
+    private static void KillProcesses(IEnumerable<Process> processes)
     {
         Process process = null;
         foreach (var p in processes)
@@ -626,7 +626,7 @@ public static class FileSystemHelper
     ///     Returns true when the file was locked and is not locked anymore, and false when it
     ///     doesn't exist or no process locked it.
     /// </summary>
-    private static bool KillLockingProcessesFor(string criticalPath)
+    private static bool AskToCloseLockingProcessesFor(string criticalPath)
     {
         var asked = false;
         while (true)
@@ -672,7 +672,7 @@ public static class FileSystemHelper
                         {
                             // terminate the locking processes
                             lockingProcessess = FileLockScanner.GetLockingProcesses(criticalPath);
-                            FileSystemHelper.KillAllProcessesSpawnedFrom(lockingProcessess);
+                            FileSystemHelper.KillProcesses(lockingProcessess);
                             requestCloseDepedantAppsEvent.Set();
                         },
                         LocalizedStrings.LocalizedText38(),
