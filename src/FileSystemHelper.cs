@@ -104,10 +104,7 @@ public static class FileSystemHelper
                 return;
             }
 
-            var xsource = source;
-            var xdestination = destination;
-            var xoverwrite = overwrite;
-            File.Copy(xsource, xdestination, xoverwrite);
+            File.Copy(source, destination, overwrite);
         }
         catch (System.UnauthorizedAccessException)
         {
@@ -604,10 +601,8 @@ public static class FileSystemHelper
 
     private static void KillProcesses(IEnumerable<Process> processes)
     {
-        Process process = null;
-        foreach (var p in processes)
+        foreach (var process in processes)
         {
-            process = p;
             try
             {
                 // Kill failures are suppressed, since a process may have exited already or be out
