@@ -16,7 +16,7 @@ internal sealed class FileLogger : LoggerBase
 
     private FileStream fileStream;
 
-    private EventHandler fileStreamClosedHandlers;
+    private EventHandler errorRaisedHandlers;
 
     public FileLogger(string path, LogLevel level = LogLevel.Info)
     {
@@ -31,12 +31,12 @@ internal sealed class FileLogger : LoggerBase
     /// </summary>
     public void AddErrorRaised(EventHandler handler)
     {
-        EventHandler initialHandler = this.fileStreamClosedHandlers;
+        EventHandler initialHandler = this.errorRaisedHandlers;
         while (true)
         {
             var comparand = initialHandler;
             var resultHandler = (EventHandler)Delegate.Combine(comparand, handler);
-            initialHandler = Interlocked.CompareExchange(ref this.fileStreamClosedHandlers, resultHandler, comparand);
+            initialHandler = Interlocked.CompareExchange(ref this.errorRaisedHandlers, resultHandler, comparand);
             if (initialHandler == comparand)
             {
                 return;
@@ -46,12 +46,12 @@ internal sealed class FileLogger : LoggerBase
 
     public void RemoveErrorRaised(EventHandler handler)
     {
-        EventHandler initialHandler = this.fileStreamClosedHandlers;
+        EventHandler initialHandler = this.errorRaisedHandlers;
         while (true)
         {
             var comparand = initialHandler;
             var resultHandler = (EventHandler)Delegate.Remove(comparand, handler);
-            initialHandler = Interlocked.CompareExchange(ref this.fileStreamClosedHandlers, resultHandler, comparand);
+            initialHandler = Interlocked.CompareExchange(ref this.errorRaisedHandlers, resultHandler, comparand);
             if (initialHandler == comparand)
             {
                 return;
@@ -175,7 +175,7 @@ internal sealed class FileLogger : LoggerBase
                               ex.StackTrace);
             // Handlers added through AddErrorRaised fire only when a replacement log file cannot
             // be created.
-            this.fileStreamClosedHandlers?.Invoke(this, EventArgs.Empty);
+            this.errorRaisedHandlers?.Invoke(this, EventArgs.Empty);
             return false;
         }
     }
