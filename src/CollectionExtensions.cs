@@ -178,7 +178,7 @@ internal static class CollectionExtensions
 	/// Removes the items for which the predicate is false, so the predicate names what to keep.
 	/// Removals happen after the scan, since changing a list while enumerating it throws.
 	/// </summary>
-	public static IList<T> RemoveMatching<T>(IList<T> list, Func<T, bool> predicate)
+	public static IList<T> KeepMatching<T>(IList<T> list, Func<T, bool> predicate)
 	{
 		IList<T> toBeRemoved = null;
 		foreach (var item in list)
@@ -212,10 +212,10 @@ internal static class CollectionExtensions
 	}
 	
 	/// <summary>
-	/// Like RemoveMatching, entries are kept when the predicate is true; keys are gathered first
+	/// Like KeepMatching, entries are kept when the predicate is true; keys are gathered first
 	/// because a dictionary cannot change during enumeration.
 	/// </summary>
-	public static IDictionary<TKey, TValue> RemoveMatchingEntries<TKey, TValue>
+	public static IDictionary<TKey, TValue> KeepMatchingEntries<TKey, TValue>
 		(IDictionary<TKey, TValue> dictionary, Func<KeyValuePair<TKey, TValue>, bool> predicate)
 	{
 		IList<TKey> toBeRemoved = null;
