@@ -603,8 +603,7 @@ internal static class Serializer
   public static T Deserialize<T>(string xml, Type[] extraTypes)
   {
     XmlSerializer xmlSerializer = new XmlSerializer(typeof (T), extraTypes);
-    MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(xml));
-    using (stream)
+    using (MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(xml)))
       return (T) xmlSerializer.Deserialize(stream);
   }
 
@@ -613,8 +612,7 @@ internal static class Serializer
     // The serializer is built for T, not for value's runtime type. Extra types must be listed in
     // extraTypes.
     XmlSerializer xmlSerializer = new XmlSerializer(typeof (T), extraTypes);
-    MemoryStream stream = new MemoryStream();
-    using (stream)
+    using (MemoryStream stream = new MemoryStream())
     {
       xmlSerializer.Serialize(stream, value);
       return Encoding.UTF8.GetString(stream.ToArray());
