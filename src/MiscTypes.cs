@@ -562,12 +562,11 @@ internal sealed class ConsoleLogger : LoggerBase
   protected override void WriteEntry(string message, DateTime? timestamp = null, LogLevel logLevel = LogLevel.Info)
   {
     // Without a timestamp, local time now is used.
-    DateTime dateTime1 = timestamp ?? DateTime.Now;
-    string str = dateTime1.ToString(ResourceStrings.Get(-2135201511));
+    string time = (timestamp ?? DateTime.Now).ToString(ResourceStrings.Get(-2135201511));
     // The previous console colour is saved and restored after the line.
     ConsoleColor foregroundColor = Console.ForegroundColor;
     Console.ForegroundColor = ConsoleColor.DarkGray;
-    Console.Write(str + ResourceStrings.Get(-2135201498));
+    Console.Write(time + ResourceStrings.Get(-2135201498));
     switch (logLevel)
     {
       case LogLevel.Info:
