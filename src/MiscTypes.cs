@@ -433,12 +433,10 @@ public sealed class OverlayManager : IDialogService
     Window window = (Window) content;
     // Depth counts nested modal dialogs, and the overlay stays visible while it is above zero. It
     // is decremented only after the blocking ShowDialog returns.
-    int currentDepth = this.GetDepth();
-    this.SetDepth(currentDepth + 1);
+    this.SetDepth(this.GetDepth() + 1);
     window.Owner = MainWindow2.GetInstance();
     window.ShowDialog();
-    int num2 = this.GetDepth();
-    this.SetDepth(num2 - 1);
+    this.SetDepth(this.GetDepth() - 1);
   }
 
   public void ShowDialog(string title, string text, Action act, Action cancelAction, string textOk = null, string textCancel = null)
