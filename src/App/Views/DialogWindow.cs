@@ -11,12 +11,12 @@ namespace App.Views
         // Static API
         private static DialogWindow instance;
 
-        private MainViewModel2 viewModel;
+        private DownloadsWindowViewModel viewModel;
 
         /// <summary>
         /// The window closes itself when the view model raises its close request.
         /// </summary>
-        public DialogWindow(MainViewModel2 viewModel)
+        public DialogWindow(DownloadsWindowViewModel viewModel)
         {
             this.InitializeComponent();
             this.SetViewModel(viewModel);
@@ -31,7 +31,7 @@ namespace App.Views
             this.Loaded += this.OnLoaded;
         }
 
-        public MainViewModel2 GetViewModel()
+        public DownloadsWindowViewModel GetViewModel()
         {
             return this.viewModel;
         }
@@ -39,7 +39,7 @@ namespace App.Views
         /// <summary>
         /// Assigning the same instance again is skipped, so DataContext is not reset.
         /// </summary>
-        public void SetViewModel(MainViewModel2 viewModel)
+        public void SetViewModel(DownloadsWindowViewModel viewModel)
         {
             if (this.viewModel == viewModel)
             {
@@ -66,7 +66,7 @@ namespace App.Views
         {
             if (instance == null)
             {
-                instance = new DialogWindow(new MainViewModel2());
+                instance = new DialogWindow(new DownloadsWindowViewModel());
                 AppServices.GetDialogs().ShowDialog(instance);
             }
             else

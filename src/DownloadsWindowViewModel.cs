@@ -5,9 +5,9 @@ using System.Windows.Input;
 using Microsoft.Expression.Interactivity.Core;
 
 /// <summary>
-/// Main window view model; it owns the downloads panel and exposes closing the window as a command.
+/// View model of the downloads window; it owns the downloads panel and exposes closing the window as a command.
 /// </summary>
-public sealed class MainViewModel2 : DependencyObject, INotifyPropertyChanged
+public sealed class DownloadsWindowViewModel : DependencyObject, INotifyPropertyChanged
 {
     #region Fields
 
@@ -38,7 +38,7 @@ public sealed class MainViewModel2 : DependencyObject, INotifyPropertyChanged
 
     #region Constructors and Destructors
 
-    public MainViewModel2()
+    public DownloadsWindowViewModel()
     {
         // Creating the panel subscribes it to the download queue at once, so the list is filled
         // before the window binds to it.
