@@ -90,7 +90,7 @@ public static class ArchiveUpdater
 			FileSystemHelper.DeleteFileSafe(assetsPath);
 			
 			AppServices.GetLogger().LogException(ex, "Error building package");
-			// Reports the failure to the user through the notifier instead of throwing, and the
+			// Reports the failure to the user on the UI thread instead of throwing, and the
 			// caller gets false.
 			AppServices.GetDispatcher().InvokeOnUiThread(
 				() => AppServices.GetDialogs().ShowMessage(

@@ -748,7 +748,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
     }
 
     /// <summary>
-    /// Removal is queued through the notifier only after the user confirms. The cancel action does
+    /// Removal is queued on the thread pool only after the user confirms. The cancel action does
     /// nothing.
     /// </summary>
     private void CommandUninstallHandler(ProductInstall item)

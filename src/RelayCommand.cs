@@ -3,7 +3,7 @@ using System.Threading;
 using System.Windows.Input;
 
 /// <summary>
-/// Runs its action later through the notifier rather than inline; CanExecute is always true, so the
+/// Runs its action later on the thread pool rather than inline; CanExecute is always true, so the
 /// handlers added here are never raised by this class.
 /// </summary>
 public sealed class RelayCommand : ICommand
