@@ -132,7 +132,7 @@ public static partial class GameInstallManager
         game.RaiseModListRequested();
     }
 
-    public static void UpdateGame(ProductInstall game, bool isFlagged, bool allowPatch)
+    public static void UpdateGame(ProductInstall game, bool preferExperimental, bool allowPatch)
     {
         if (!game.IsHidden())
         {
@@ -146,13 +146,13 @@ public static partial class GameInstallManager
         {
             ProductInstall parent = childEntry.GetParent();
             // A child always follows its parent's flag instead of the value it was given.
-            isFlagged = parent.IsFlagged();
+            preferExperimental = parent.PrefersExperimental();
             if (parent.Status != InstallState.Installed)
             {
                 if (parent.Status == InstallState.NotInstalled
                     || parent.Status == InstallState.Corrupt)
                 {
-                    UpdateGame(parent, isFlagged, true);
+                    UpdateGame(parent, preferExperimental, true);
                     return;
                 }
 
@@ -168,12 +168,12 @@ public static partial class GameInstallManager
         game.Status = InstallState.Checking;
         foreach (ProductInstall child in game.GetChildren())
         {
-            UpdateGame(child, isFlagged, true);
+            UpdateGame(child, preferExperimental, true);
         }
 
         using (game.AcquireLock(ResourceStrings.Get(-2135211129)))
         {
-            game.SetFlagged(isFlagged);
+            game.SetPrefersExperimental(preferExperimental);
 
             string packagePath;
             try
@@ -185,7 +185,7 @@ public static partial class GameInstallManager
                 AppServices.GetDispatcher().InvokeOnUiThread(
                     () => AppServices.GetDialogs().ShowMessage(
                         LocalizedStrings.LocalizedText57(),
-                        isFlagged
+                        preferExperimental
                             ? string.Format(LocalizedStrings.LocalizedText55(), game.Title)
                             : string.Format(LocalizedStrings.LocalizedText56(), game.Title),
                         null,
@@ -243,7 +243,7 @@ public static partial class GameInstallManager
             string status = string.Format(LocalizedStrings.LocalizedText12(), game.Title, game.GetTargetVersion());
             game.Status = InstallState.Downloading;
 
-            ReleaseVersion? downloadVersion = game.IsFlagged()
+            ReleaseVersion? downloadVersion = game.PrefersExperimental()
                                                   ? game.VersionLatestExperimental
                                                   : game.VersionLatestStable;
 
@@ -428,7 +428,7 @@ public static partial class GameInstallManager
             game.Status = InstallState.Downloading;
             string status = string.Format(LocalizedStrings.LocalizedText12(), game.Title, game.GetTargetVersion());
 
-            ReleaseVersion? downloadVersion = game.IsFlagged()
+            ReleaseVersion? downloadVersion = game.PrefersExperimental()
                                                   ? game.VersionLatestExperimental
                                                   : game.VersionLatestStable;
 
@@ -720,7 +720,7 @@ public static partial class GameInstallManager
                         () =>
                         {
                             game.Status = InstallState.NotInstalled;
-                            UpdateGame(game, game.IsFlagged(), false);
+                            UpdateGame(game, game.PrefersExperimental(), false);
                         },
                         () => { },
                         LocalizedStrings.LocalizedText29(),
@@ -912,7 +912,7 @@ public static partial class GameInstallManager
                     () => AppServices.GetDialogs().ShowDialog(
                         LocalizedStrings.LocalizedText30(),
                         string.Format(LocalizedStrings.LocalizedText27(), game.Title),
-                        () => UpdateGame(game, game.IsFlagged(), false),
+                        () => UpdateGame(game, game.PrefersExperimental(), false),
                         () => { },
                         LocalizedStrings.LocalizedText29(),
                         LocalizedStrings.LocalizedText09()));

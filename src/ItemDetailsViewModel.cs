@@ -192,7 +192,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
                 AppServices.GetDialogs().ShowDialog(
                     "DLC version",
                     "The version of this DLC will be changed to use the version of host game " + parent.Title + ".",
-                    () => AppServices.GetDispatcher().RunInBackground(() => parent.SetFlagged(value)),
+                    () => AppServices.GetDispatcher().RunInBackground(() => parent.SetPrefersExperimental(value)),
                     () => { },
                     LocalizedStrings.LocalizedText97(),
                     LocalizedStrings.LocalizedText13());
@@ -200,7 +200,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
             else
             {
                 this.isPreferExperimentalVersions = value;
-                this.itemInfo?.SetFlagged(value);
+                this.itemInfo?.SetPrefersExperimental(value);
 
                 this.RaisePropertyChanged(nameof(this.IsPreferExperimentalVersions));
             }
@@ -699,14 +699,14 @@ public sealed class ItemDetailsViewModel : DependencyObject,
         // so a missing version falls through to the last dialog.
         if (item.VersionInstalled == targetVersion)
         {
-            if (item.IsFlagged())
+            if (item.PrefersExperimental())
             {
                 AppServices.GetDialogs().ShowMessage(
                     LocalizedStrings.LocalizedText85(),
                     string.Format(LocalizedStrings.LocalizedText84(),
                                   item.Title,
                                   item.VersionInstalled,
-                                  item.IsFlagged() ? "experimental" : "stable"),
+                                  item.PrefersExperimental() ? "experimental" : "stable"),
                     null,
                     "OK",
                     false);
@@ -913,9 +913,9 @@ public sealed class ItemDetailsViewModel : DependencyObject,
 
         // The backing field is synced directly instead of through the setter, so updating from the
         // item does not write the flag back or show the DLC dialog.
-        if (this.isPreferExperimentalVersions != itemInfo.IsFlagged())
+        if (this.isPreferExperimentalVersions != itemInfo.PrefersExperimental())
         {
-            this.isPreferExperimentalVersions = itemInfo.IsFlagged();
+            this.isPreferExperimentalVersions = itemInfo.PrefersExperimental();
             this.RaisePropertyChanged(nameof(this.IsPreferExperimentalVersions));
         }
 

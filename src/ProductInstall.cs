@@ -578,21 +578,21 @@ public partial class ProductInstall
     /// Child entries have no flag file of their own and take the flag from their parent,
     /// recursively up to the top-level install.
     /// </summary>
-    public bool IsFlagged()
+    public bool PrefersExperimental()
     {
         if (!(this is ChildEntry childEntry))
         {
             return File.Exists(GetFlagFilePath());
         }
-        return childEntry.GetParent().IsFlagged();
+        return childEntry.GetParent().PrefersExperimental();
     }
 
     /// <summary>
     /// Returns early when the state already matches, so no Refreshed event fires for a no-op.
     /// </summary>
-    public void SetFlagged(bool value)
+    public void SetPrefersExperimental(bool value)
     {
-        if (IsFlagged() == value)
+        if (PrefersExperimental() == value)
         {
             return;
         }
@@ -611,7 +611,7 @@ public partial class ProductInstall
                 FileSystemHelper.DeleteFileSafe(path);
             }
         }
-        // Refreshed is raised on this install and on every child, because a child's IsFlagged, and
+        // Refreshed is raised on this install and on every child, because a child's preference, and
         // so its GetTargetVersion, follows the parent's flag file.
         EventHandler eventHandler = this.eventRefreshed;
         if (eventHandler != null)
@@ -816,7 +816,7 @@ public partial class ProductInstall
     /// </summary>
     public ReleaseVersion? GetTargetVersion()
     {
-        if (!IsFlagged())
+        if (!PrefersExperimental())
         {
             return versionLatestStable;
         }

@@ -82,16 +82,16 @@ public sealed class ChildEntryTests : IDisposable
         var refreshed = 0;
         this.first.AddRefreshed((s, e) => refreshed++);
 
-        this.first.SetFlagged(true);
-        Assert.False(this.first.IsFlagged());
+        this.first.SetPrefersExperimental(true);
+        Assert.False(this.first.PrefersExperimental());
         Assert.Equal(ReleaseVersion.Parse("1.2"), this.first.GetTargetVersion());
 
-        this.game.SetFlagged(true);
-        Assert.True(this.first.IsFlagged());
+        this.game.SetPrefersExperimental(true);
+        Assert.True(this.first.PrefersExperimental());
         Assert.Equal(ReleaseVersion.Parse("1.3"), this.first.GetTargetVersion());
         Assert.Equal(2, refreshed);
 
-        this.game.SetFlagged(false);
-        Assert.False(this.first.IsFlagged());
+        this.game.SetPrefersExperimental(false);
+        Assert.False(this.first.PrefersExperimental());
     }
 }
