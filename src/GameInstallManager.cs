@@ -392,7 +392,7 @@ public static partial class GameInstallManager
             packagePath = GetPackagePath(game, game.VersionInstalled.Value);
             if (ArchiveHelper.IsValidZipArchive(packagePath))
             {
-                // Repair is queued with Post rather than run inside the lock held by this method.
+                // Repair is queued in the background, not run inside the lock held by this method.
                 AppServices.GetDispatcher().RunInBackground(
                     () =>
                     {
