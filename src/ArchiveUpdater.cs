@@ -8,12 +8,12 @@ public static class ArchiveUpdater
 {
 	public static bool UpdateFromArchive(string originalPackagePath,
 									string newPackagePath,
-									string assetsPath,
+									string patchPath,
 									Action<byte> progressCallback)
 	{
-		if (!File.Exists(assetsPath))
+		if (!File.Exists(patchPath))
 		{
-			throw new Exception("Package builder not found: " + assetsPath);
+			throw new Exception("Package builder not found: " + patchPath);
 		}
 
 		if (!File.Exists(originalPackagePath))
@@ -26,7 +26,7 @@ public static class ArchiveUpdater
 
 		var originalPackageTempDir = PathHelpers.GetTempFilePath(originalPackagePath + "_");
 		var packageTempDir = PathHelpers.GetTempFilePath(newPackagePath + "_");
-		var assetsTempDir = PathHelpers.GetTempFilePath(assetsPath + "_");
+		var patchTempDir = PathHelpers.GetTempFilePath(patchPath + "_");
 		// Trimming the separator keeps the suffix on the same name instead of making it a child
 		// entry of the temp directory.
 		var extractedPackagePath = originalPackageTempDir.TrimEnd(Path.DirectorySeparatorChar) + "_new";
@@ -38,16 +38,16 @@ public static class ArchiveUpdater
 		FileSystemHelper.DeleteFileSafe(newPackagePath);
 		FileSystemHelper.DeleteDirectoryTree(originalPackageTempDir);
 		FileSystemHelper.DeleteDirectoryTree(packageTempDir);
-		FileSystemHelper.DeleteDirectoryTree(assetsTempDir);
+		FileSystemHelper.DeleteDirectoryTree(patchTempDir);
 		FileSystemHelper.DeleteFileSafe(extractedPackagePath);
 		FileSystemHelper.DeleteFileSafe(compressedPackagePath);
 		FileSystemHelper.DeleteFileSafe(mergedPackagePath);
 
 		try
 		{
-			// extract asset bundle
-			ArchiveHelper.ExtractArchive(assetsPath,
-										 assetsTempDir,
+			// extract the patch
+			ArchiveHelper.ExtractArchive(patchPath,
+										 patchTempDir,
 										 zip => ArchiveHelper.TrackExtractProgress(zip, 0, 15, progressCallback));
 						
 			// extracting original package
@@ -59,11 +59,11 @@ public static class ArchiveUpdater
 
 			FileSystemHelper.DeleteDirectoryTree(originalPackageTempDir);
 			
-			// merge asset bundle into package
-			var assetBundleFilePath = Directory.GetFiles(assetsTempDir)[0];
-			ArchiveAssetBundleIntoPackage(packagePath: extractedPackagePath,
-										  outputPath: mergedPackagePath,
-										  assetBundleFilePath: assetBundleFilePath);
+			// apply the patch's delta to the package
+			var deltaFilePath = Directory.GetFiles(patchTempDir)[0];
+			ApplyDelta(packagePath: extractedPackagePath,
+					   outputPath: mergedPackagePath,
+					   deltaFilePath: deltaFilePath);
 			
 			progressCallback(50);
 			FileSystemHelper.DeleteFileSafe(compressedPackagePath);
@@ -85,9 +85,9 @@ public static class ArchiveUpdater
 			FileSystemHelper.DeleteFileSafe(newPackagePath);
 			FileSystemHelper.DeleteFileSafe(mergedPackagePath);
 			FileSystemHelper.DeleteFileSafe(compressedPackagePath);
-			// The downloaded bundle is deleted on failure, so it has to be downloaded again before
+			// The downloaded patch is deleted on failure, so it has to be downloaded again before
 			// a retry.
-			FileSystemHelper.DeleteFileSafe(assetsPath);
+			FileSystemHelper.DeleteFileSafe(patchPath);
 			
 			AppServices.GetLogger().LogException(ex, "Error building package");
 			// Reports the failure to the user on the UI thread instead of throwing, and the
@@ -107,25 +107,25 @@ public static class ArchiveUpdater
 			// call.
 			FileSystemHelper.DeleteDirectoryTree(originalPackageTempDir);
 			FileSystemHelper.DeleteDirectoryTree(packageTempDir);
-			FileSystemHelper.DeleteDirectoryTree(assetsTempDir);
+			FileSystemHelper.DeleteDirectoryTree(patchTempDir);
 			FileSystemHelper.DeleteFileSafe(extractedPackagePath);
 		}
 
 		return true;
 	}
 	
-	private static void ArchiveAssetBundleIntoPackage(string packagePath,
-													  string outputPath,
-													  string assetBundleFilePath)
+	private static void ApplyDelta(string packagePath,
+								   string outputPath,
+								   string deltaFilePath)
 	{
 		using (var package = FileSystemHelper.OpenReadSafe(packagePath))
-		using (var assetBundle = FileSystemHelper.OpenReadSafe(assetBundleFilePath))
+		using (var delta = FileSystemHelper.OpenReadSafe(deltaFilePath))
 		using (var output = FileSystemHelper.OpenFileSafe(outputPath, FileMode.Create))
 		{
 			// Checks for room for both inputs before merging, so a full disk fails early rather
 			// than midway.
-			FileSystemHelper.EnsureFreeSpace(outputPath, package.Length + assetBundle.Length);
-			StreamMerger.Apply(package, assetBundle, output);
+			FileSystemHelper.EnsureFreeSpace(outputPath, package.Length + delta.Length);
+			StreamMerger.Apply(package, delta, output);
 		}
 	}
 }
