@@ -868,7 +868,7 @@ public partial class ProductInstall
     /// </summary>
     public void UpdateChildren(List<ChildEntry> entries)
     {
-        bool flag = false;
+        bool changed = false;
         foreach (ProductInstall child in children.ToList())
         {
             if (entries.Contains<ProductInstall>(child))
@@ -876,7 +876,7 @@ public partial class ProductInstall
                 continue;
             }
             children.Remove(child);
-            flag = true;
+            changed = true;
         }
         foreach (ChildEntry entry in entries)
         {
@@ -885,10 +885,10 @@ public partial class ProductInstall
             if (children.Add(entry))
             {
                 entry.SetParent(this);
-                flag = true;
+                changed = true;
             }
         }
-        if (flag)
+        if (changed)
         {
             EventHandler eventHandler = this.eventChildrenChanged;
             eventHandler?.Invoke(this, EventArgs.Empty);
