@@ -923,7 +923,7 @@ public partial class ProductInstall
         FileSystemHelper.DeleteFileSafe(text);
         FileSystemHelper.WriteAllBytesSafe(text, contentBytes);
         File.SetAttributes(text, FileAttributes.Hidden);
-        AppServices.GetDispatcher().InvokeOnUiThread(new Action(RaiseIconChanged));
+        AppServices.GetDispatcher().InvokeOnUiThread(RaiseIconChanged);
     }
 
     /// <summary>
