@@ -107,7 +107,7 @@ public static partial class GameInstallManager
 
             // Only the first subfolder whose name ends with the suffix is searched for the extra
             // file. The Directory.GetDirectories call throws if the install folder does not exist.
-            string platformDirectory = Directory.GetDirectories(game.GetNormalizedInstallName())
+            string platformDirectory = Directory.GetDirectories(game.GetGameDirectory())
                                                 .FirstOrDefault(d => d.EndsWith(ResourceStrings.Get(-2135208146)));
             if (platformDirectory != null)
             {
@@ -283,7 +283,7 @@ public static partial class GameInstallManager
 
     public static void OpenGameFolder(ProductInstall game)
     {
-        string path = Path.Combine(game.GetNormalizedInstallName(), string.Empty);
+        string path = Path.Combine(game.GetGameDirectory(), string.Empty);
         if (Directory.Exists(path))
         {
             Process.Start(path);
@@ -551,7 +551,7 @@ public static partial class GameInstallManager
                 return;
             }
 
-            string workingDirectory = game.GetNormalizedInstallName();
+            string workingDirectory = game.GetGameDirectory();
             string executablePath = game.GetExecutablePath();
             if (executablePath == null)
             {
@@ -769,7 +769,7 @@ public static partial class GameInstallManager
                 throw new Exception(ResourceStrings.Get(-2135210888));
             }
 
-            string installPath = game.GetNormalizedInstallName();
+            string installPath = game.GetGameDirectory();
             if (!Directory.Exists(installPath))
             {
                 game.SetInstallMarker(true);
@@ -844,7 +844,7 @@ public static partial class GameInstallManager
 
     private static void RemoveInstalledFiles(ProductInstall game)
     {
-        string installPath = game.GetNormalizedInstallName();
+        string installPath = game.GetGameDirectory();
         string stateFilePath = game.GetStateFilePath();
         // With no state file there is no record of which files were installed, so nothing is
         // deleted.
@@ -1004,7 +1004,7 @@ public static partial class GameInstallManager
             }
 
             string[] relativeFiles = FileSystemHelper.GetRelativeFiles(sourceDirectory, true);
-            string installPath = game.GetNormalizedInstallName();
+            string installPath = game.GetGameDirectory();
             FileSystemHelper.EnsureDirectory(installPath);
 
             for (int i = 0; i < relativeFiles.Length; i++)

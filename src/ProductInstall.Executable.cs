@@ -8,6 +8,6 @@ public partial class ProductInstall
     /// </summary>
     public string GetExecutablePath()
     {
-        return ExecutableLocator.FindExecutable(GetNormalizedInstallName());
+        return ExecutableLocator.FindExecutable(GetGameDirectory());
     }
 }

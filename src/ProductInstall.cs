@@ -488,7 +488,7 @@ public partial class ProductInstall
         revision = value;
     }
 
-    public virtual string GetNormalizedInstallName()
+    public virtual string GetGameDirectory()
     {
         return PathHelpers.GetDirectoryPathWithSeparator(GetInstallName());
     }

@@ -34,7 +34,7 @@ public sealed class InstallTests : IDisposable
         Assert.False(game.HasInstallMarker());
         foreach (var file in TestGames.GameFiles)
         {
-            Assert.Equal(file.Value, File.ReadAllText(game.GetNormalizedInstallName() + file.Key));
+            Assert.Equal(file.Value, File.ReadAllText(game.GetGameDirectory() + file.Key));
         }
 
         Assert.Contains("1/1.0.0.zip", this.server.Requests);
@@ -50,7 +50,7 @@ public sealed class InstallTests : IDisposable
         Assert.Equal(InstallState.Installed, game.Status);
         Assert.Empty(TestEnvironment.Dialogs.Messages);
 
-        File.WriteAllText(game.GetNormalizedInstallName() + "readme.txt", "damaged");
+        File.WriteAllText(game.GetGameDirectory() + "readme.txt", "damaged");
 
         Assert.True(GameInstallManager.CheckGameFiles(game, false));
         Assert.Equal(InstallState.Corrupt, game.Status);
@@ -61,7 +61,7 @@ public sealed class InstallTests : IDisposable
     public void RepairGame_RestoresTheDamagedFile()
     {
         var game = TestGames.InstallGame(this.server);
-        var readme = game.GetNormalizedInstallName() + "readme.txt";
+        var readme = game.GetGameDirectory() + "readme.txt";
         File.WriteAllText(readme, "damaged");
 
         GameInstallManager.RepairGame(game, false);
@@ -86,7 +86,7 @@ public sealed class InstallTests : IDisposable
     public void RepairGame_DownloadsThePackageAgainWhenTheCachedOneIsGone()
     {
         var game = TestGames.InstallGame(this.server);
-        var readme = game.GetNormalizedInstallName() + "readme.txt";
+        var readme = game.GetGameDirectory() + "readme.txt";
         File.Delete(readme);
         foreach (var cached in Directory.GetFiles(PathHelpers.GetRootDirectoryWithSeparator()))
         {
@@ -108,7 +108,7 @@ public sealed class InstallTests : IDisposable
 
         GameInstallManager.RemoveGame(game);
 
-        Assert.False(Directory.Exists(game.GetNormalizedInstallName()));
+        Assert.False(Directory.Exists(game.GetGameDirectory()));
         Assert.Null(game.VersionInstalled);
         Assert.Equal(InstallState.NotInstalled, game.Status);
     }

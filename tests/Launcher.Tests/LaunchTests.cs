@@ -22,7 +22,7 @@ public sealed class LaunchTests : IDisposable
         TestEnvironment.Init();
         this.game.SetInstallTag("launch-" + Guid.NewGuid().ToString("N"));
         this.game.VersionInstalled = ReleaseVersion.Parse("1.0.0");
-        this.gameDir = this.game.GetNormalizedInstallName();
+        this.gameDir = this.game.GetGameDirectory();
         Directory.CreateDirectory(this.gameDir);
         this.WriteGameExecutable(Path.Combine(this.gameDir, "game.exe"));
         File.WriteAllText(
