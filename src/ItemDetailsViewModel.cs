@@ -231,7 +231,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
                     this.itemInfo.RemoveHiddenChanged(this.ItemInfo_OnStatusChanged);
                     this.itemInfo.RemoveStatusChanged(this.ItemInfo_OnStatusChanged);
                     this.itemInfo.RemoveProgressChanged(this.ItemInfo_OnProgress);
-                    this.itemInfo.RemoveCurrentDownloadChanged(this.ItemInfo_OnCurrentDownloadingDownloadChanged);
+                    this.itemInfo.RemoveCurrentDownloadChanged(this.ItemInfo_OnCurrentDownloadChanged);
                     this.itemInfo.RemoveRefreshed(this.ItemInfo_OnRefreshed);
                     this.itemInfo.RemoveInstalledVersionChanged(this.ItemInfo_OnInstalledVersionChanged);
                     this.itemInfo.RemoveLatestExperimentalChanged(this.ItemInfo_OnLatestExperimentalChanged);
@@ -264,8 +264,8 @@ public sealed class ItemDetailsViewModel : DependencyObject,
             this.Progress = 0;
             this.LoadIconAsync();
 
-            // Only an item that already has an owner gets a download view model here. After that,
-            // ItemInfo_OnCurrentDownloadingDownloadChanged keeps it in step with the owner.
+            // Only an item that already has a download gets a download view model here. After that,
+            // ItemInfo_OnCurrentDownloadChanged keeps it in step with that download.
             if (this.itemInfo.GetCurrentDownload() is not null)
             {
                 this.CurrentDownloadingViewModel = new(this.itemInfo.GetCurrentDownload());
@@ -276,7 +276,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
             this.itemInfo.AddHiddenChanged(this.ItemInfo_OnStatusChanged);
             this.itemInfo.AddStatusChanged(this.ItemInfo_OnStatusChanged);
             this.itemInfo.AddProgressChanged(this.ItemInfo_OnProgress);
-            this.itemInfo.AddCurrentDownloadChanged(this.ItemInfo_OnCurrentDownloadingDownloadChanged);
+            this.itemInfo.AddCurrentDownloadChanged(this.ItemInfo_OnCurrentDownloadChanged);
             this.itemInfo.AddRefreshed(this.ItemInfo_OnRefreshed);
             this.itemInfo.AddInstalledVersionChanged(this.ItemInfo_OnInstalledVersionChanged);
             this.itemInfo.AddLatestExperimentalChanged(this.ItemInfo_OnLatestExperimentalChanged);
@@ -771,10 +771,10 @@ public sealed class ItemDetailsViewModel : DependencyObject,
     }
 
     /// <summary>
-    /// A new DownloadItem is built on every owner change, even for the same owner. The setter's
+    /// A new DownloadItem is built on every change, even to the same download. The setter's
     /// reference check therefore still raises a change.
     /// </summary>
-    private void ItemInfo_OnCurrentDownloadingDownloadChanged(object sender, EventArgs e)
+    private void ItemInfo_OnCurrentDownloadChanged(object sender, EventArgs e)
     {
         this.CurrentDownloadingViewModel = this.itemInfo.GetCurrentDownload() is null
                                                ? null
@@ -798,7 +798,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
 
     private void ItemInfo_OnModListRequested(object sender, EventArgs e)
     {
-        AppServices.GetDispatcher().InvokeOnUiThread(this.ShowItemPopup);
+        AppServices.GetDispatcher().InvokeOnUiThread(this.ShowModList);
     }
 
     private void ItemInfo_OnLatestExperimentalChanged(object sender, EventArgs e)
@@ -893,7 +893,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
                                              null);
     }
 
-    private void ShowItemPopup()
+    private void ShowModList()
     {
         AppServices.GetDialogs().ShowDialog(new PopupWindow(new MainViewModel(this.itemInfo)));
     }
