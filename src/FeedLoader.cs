@@ -97,8 +97,7 @@ public static class FeedLoader
 
             try
             {
-                XDocument xmlDoc = XDocument.Parse(e.Result);
-                projects = BuildProjectList(xmlDoc);
+                projects = BuildProjectList(XDocument.Parse(e.Result));
             }
             catch (Exception ex)
             {

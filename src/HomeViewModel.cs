@@ -269,9 +269,8 @@ public sealed class HomeViewModel : DependencyObject, IDisposable, INotifyProper
 
     private void OpenUrl(string url)
     {
-        var link = url;
         // Process.Start with a URL opens it through the shell, usually in the default browser. It
         // throws if nothing handles the string.
-        Process.Start(link);
+        Process.Start(url);
     }
 }

@@ -254,8 +254,7 @@ public sealed class ItemDetailsViewModel : DependencyObject,
 
             // IsDlc is set before anything else reads it. The IsPreferExperimentalVersions setter
             // branches on isDlc.
-            var isValueDlcProduct = this.itemInfo is ChildEntry;
-            this.IsDlc = isValueDlcProduct;
+            this.IsDlc = this.itemInfo is ChildEntry;
 
             this.Title = this.itemInfo.Title;
             this.EditionTitle = this.itemInfo.EditionTitle;

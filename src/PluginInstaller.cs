@@ -29,8 +29,7 @@ public static class PluginInstaller
         {
             try
             {
-                var plugin = ModPackageReader.ReadPackage(pluginFile);
-                result.Add(plugin);
+                result.Add(ModPackageReader.ReadPackage(pluginFile));
             }
             catch (Exception ex)
             {
@@ -39,9 +38,7 @@ public static class PluginInstaller
             }
         }
 
-        result = ItemStore.LoadModOrder(install, result);
-
-        return result;
+        return ItemStore.LoadModOrder(install, result);
     }
 
     public static void InstallFromCommandLine()
