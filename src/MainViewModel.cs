@@ -29,11 +29,11 @@ public sealed class MainViewModel : DependencyObject, INotifyPropertyChanged
 
     private PropertyChangedEventHandler handlerPropertyChanged;
 
-    private ICommand otherCommandClose;
+    private ICommand commandClose;
 
-    private ICommand otherCommandSave;
+    private ICommand commandSave;
 
-    private ModListViewModel otherModsListViewModel;
+    private ModListViewModel modsListViewModel;
 
     public MainViewModel(ProductInstall game)
     {
@@ -145,12 +145,12 @@ public sealed class MainViewModel : DependencyObject, INotifyPropertyChanged
     {
         get
         {
-            return this.otherCommandClose;
+            return this.commandClose;
         }
 
         private set
         {
-            this.otherCommandClose = value;
+            this.commandClose = value;
         }
     }
 
@@ -158,12 +158,12 @@ public sealed class MainViewModel : DependencyObject, INotifyPropertyChanged
     {
         get
         {
-            return this.otherCommandSave;
+            return this.commandSave;
         }
 
         private set
         {
-            this.otherCommandSave = value;
+            this.commandSave = value;
         }
     }
 
@@ -171,12 +171,12 @@ public sealed class MainViewModel : DependencyObject, INotifyPropertyChanged
     {
         get
         {
-            return this.otherModsListViewModel;
+            return this.modsListViewModel;
         }
 
         private set
         {
-            this.otherModsListViewModel = value;
+            this.modsListViewModel = value;
         }
     }
 

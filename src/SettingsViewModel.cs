@@ -13,13 +13,13 @@ using Microsoft.Expression.Interactivity.Core;
 /// </summary>
 public sealed class SettingsViewModel : DependencyObject, INotifyPropertyChanged
 {
-    private string otherDataInstallationPath;
+    private string dataInstallationPath;
 
-    private bool otherIsAutoCloseWhenGameLaunch;
+    private bool isAutoCloseWhenGameLaunch;
 
     private PropertyChangedEventHandler handlerPropertyChanged;
 
-    private ICommand otherDataInstallationPathChangeCommand;
+    private ICommand dataInstallationPathChangeCommand;
 
     public SettingsViewModel()
     {
@@ -73,19 +73,19 @@ public sealed class SettingsViewModel : DependencyObject, INotifyPropertyChanged
     {
         get
         {
-            return this.otherDataInstallationPath;
+            return this.dataInstallationPath;
         }
 
         set
         {
             // The check compares the unexpanded value against the stored expanded one. A value
             // containing environment variables therefore passes and is expanded again.
-            if (value == this.otherDataInstallationPath)
+            if (value == this.dataInstallationPath)
             {
                 return;
             }
 
-            this.otherDataInstallationPath =
+            this.dataInstallationPath =
                 Environment.ExpandEnvironmentVariables(value);
             this.OnPropertyChanged("DataInstallationPath");
         }
@@ -95,12 +95,12 @@ public sealed class SettingsViewModel : DependencyObject, INotifyPropertyChanged
     {
         get
         {
-            return this.otherDataInstallationPathChangeCommand;
+            return this.dataInstallationPathChangeCommand;
         }
 
         private set
         {
-            this.otherDataInstallationPathChangeCommand = value;
+            this.dataInstallationPathChangeCommand = value;
         }
     }
 
@@ -108,17 +108,17 @@ public sealed class SettingsViewModel : DependencyObject, INotifyPropertyChanged
     {
         get
         {
-            return this.otherIsAutoCloseWhenGameLaunch;
+            return this.isAutoCloseWhenGameLaunch;
         }
 
         set
         {
-            if (value == this.otherIsAutoCloseWhenGameLaunch)
+            if (value == this.isAutoCloseWhenGameLaunch)
             {
                 return;
             }
 
-            this.otherIsAutoCloseWhenGameLaunch = value;
+            this.isAutoCloseWhenGameLaunch = value;
             // The setting is persisted at once; there is no separate save step.
             LauncherSettingsService.IsAutoCloseWhenGameLaunch = value;
             this.OnPropertyChanged("IsAutoCloseWhenGameLaunch");
