@@ -27,7 +27,7 @@ public sealed class SettingsViewModel : DependencyObject, INotifyPropertyChanged
         this.IsAutoCloseWhenGameLaunch = LauncherSettingsService.IsAutoCloseWhenGameLaunch;
 
         this.DataInstallationPathChangeCommand =
-            new ActionCommand(this.ExecuteCommandDataInstallationPathChangeChange);
+            new ActionCommand(this.ExecuteDataInstallationPathChangeCommand);
     }
 
     public event PropertyChangedEventHandler PropertyChanged
@@ -141,7 +141,7 @@ public sealed class SettingsViewModel : DependencyObject, INotifyPropertyChanged
     /// with locked children, then a running game. Only after all of them pass is the folder
     /// picker shown.
     /// </summary>
-    private void ExecuteCommandDataInstallationPathChangeChange()
+    private void ExecuteDataInstallationPathChangeCommand()
     {
         if (TaskManager.GetInstance().GetTasks().CountActiveJobs() > 0)
         {
