@@ -130,27 +130,27 @@ public sealed class DialogViewModel : DependencyObject, INotifyPropertyChanged
     public void AddClosedHandler(EventHandler value)
     {
         EventHandler eventHandler = this.Closed;
-        EventHandler eventHandler2;
+        EventHandler comparand;
         do
         {
-            eventHandler2 = eventHandler;
-            EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-            eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.Closed, value2, eventHandler2);
+            comparand = eventHandler;
+            EventHandler combined = (EventHandler)Delegate.Combine(comparand, value);
+            eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.Closed, combined, comparand);
         }
-        while (eventHandler != eventHandler2);
+        while (eventHandler != comparand);
     }
 
     public void RemoveClosedHandler(EventHandler value)
     {
         EventHandler eventHandler = this.Closed;
-        EventHandler eventHandler2;
+        EventHandler comparand;
         do
         {
-            eventHandler2 = eventHandler;
-            EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-            eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.Closed, value2, eventHandler2);
+            comparand = eventHandler;
+            EventHandler remaining = (EventHandler)Delegate.Remove(comparand, value);
+            eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.Closed, remaining, comparand);
         }
-        while (eventHandler != eventHandler2);
+        while (eventHandler != comparand);
     }
 
     /// <summary>
@@ -161,35 +161,35 @@ public sealed class DialogViewModel : DependencyObject, INotifyPropertyChanged
         add
         {
             PropertyChangedEventHandler propertyChangedEventHandler = this.propertyChanged;
-            PropertyChangedEventHandler propertyChangedEventHandler2;
+            PropertyChangedEventHandler comparand;
             do
             {
-                propertyChangedEventHandler2 = propertyChangedEventHandler;
-                PropertyChangedEventHandler value2 =
-                    (PropertyChangedEventHandler)Delegate.Combine(propertyChangedEventHandler2, value);
+                comparand = propertyChangedEventHandler;
+                PropertyChangedEventHandler combined =
+                    (PropertyChangedEventHandler)Delegate.Combine(comparand, value);
                 propertyChangedEventHandler = Interlocked.CompareExchange(
                     ref this.propertyChanged,
-                    value2,
-                    propertyChangedEventHandler2);
+                    combined,
+                    comparand);
             }
-            while (propertyChangedEventHandler != propertyChangedEventHandler2);
+            while (propertyChangedEventHandler != comparand);
         }
 
         remove
         {
             PropertyChangedEventHandler propertyChangedEventHandler = this.propertyChanged;
-            PropertyChangedEventHandler propertyChangedEventHandler2;
+            PropertyChangedEventHandler comparand;
             do
             {
-                propertyChangedEventHandler2 = propertyChangedEventHandler;
-                PropertyChangedEventHandler value2 =
-                    (PropertyChangedEventHandler)Delegate.Remove(propertyChangedEventHandler2, value);
+                comparand = propertyChangedEventHandler;
+                PropertyChangedEventHandler remaining =
+                    (PropertyChangedEventHandler)Delegate.Remove(comparand, value);
                 propertyChangedEventHandler = Interlocked.CompareExchange(
                     ref this.propertyChanged,
-                    value2,
-                    propertyChangedEventHandler2);
+                    remaining,
+                    comparand);
             }
-            while (propertyChangedEventHandler != propertyChangedEventHandler2);
+            while (propertyChangedEventHandler != comparand);
         }
     }
 

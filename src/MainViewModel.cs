@@ -73,9 +73,9 @@ public sealed class MainViewModel : DependencyObject, INotifyPropertyChanged
         do
         {
             comparand = handlerClose;
-            EventHandler value2 = (EventHandler)Delegate.Combine(comparand, value);
+            EventHandler combined = (EventHandler)Delegate.Combine(comparand, value);
             handlerClose =
-                System.Threading.Interlocked.CompareExchange(ref this.handlerClose, value2, comparand);
+                System.Threading.Interlocked.CompareExchange(ref this.handlerClose, combined, comparand);
         }
         while ((object)handlerClose != (object)comparand);
     }
@@ -90,9 +90,9 @@ public sealed class MainViewModel : DependencyObject, INotifyPropertyChanged
         do
         {
             comparand = handlerClose;
-            EventHandler value2 = (EventHandler)Delegate.Remove(comparand, value);
+            EventHandler remaining = (EventHandler)Delegate.Remove(comparand, value);
             handlerClose =
-                System.Threading.Interlocked.CompareExchange(ref this.handlerClose, value2, comparand);
+                System.Threading.Interlocked.CompareExchange(ref this.handlerClose, remaining, comparand);
         }
         while ((object)handlerClose != (object)comparand);
     }
@@ -109,12 +109,12 @@ public sealed class MainViewModel : DependencyObject, INotifyPropertyChanged
             do
             {
                 comparand = handlerPropertyChanged;
-                PropertyChangedEventHandler value2 =
+                PropertyChangedEventHandler combined =
                     (PropertyChangedEventHandler)Delegate.Combine(comparand, value);
                 handlerPropertyChanged =
                     System.Threading.Interlocked.CompareExchange(
                         ref this.handlerPropertyChanged,
-                        value2,
+                        combined,
                         comparand);
             }
             while ((object)handlerPropertyChanged != (object)comparand);
@@ -127,12 +127,12 @@ public sealed class MainViewModel : DependencyObject, INotifyPropertyChanged
             do
             {
                 comparand = handlerPropertyChanged;
-                PropertyChangedEventHandler value2 =
+                PropertyChangedEventHandler remaining =
                     (PropertyChangedEventHandler)Delegate.Remove(comparand, value);
                 handlerPropertyChanged =
                     System.Threading.Interlocked.CompareExchange(
                         ref this.handlerPropertyChanged,
-                        value2,
+                        remaining,
                         comparand);
             }
             while ((object)handlerPropertyChanged != (object)comparand);

@@ -39,12 +39,12 @@ public sealed class SettingsViewModel : DependencyObject, INotifyPropertyChanged
             do
             {
                 comparand = handlerPropertyChanged;
-                PropertyChangedEventHandler value2 =
+                PropertyChangedEventHandler combined =
                     (PropertyChangedEventHandler)Delegate.Combine(comparand, value);
                 handlerPropertyChanged =
                     System.Threading.Interlocked.CompareExchange(
                         ref this.handlerPropertyChanged,
-                        value2,
+                        combined,
                         comparand);
             }
             while ((object)handlerPropertyChanged != (object)comparand);
@@ -57,12 +57,12 @@ public sealed class SettingsViewModel : DependencyObject, INotifyPropertyChanged
             do
             {
                 comparand = handlerPropertyChanged;
-                PropertyChangedEventHandler value2 =
+                PropertyChangedEventHandler remaining =
                     (PropertyChangedEventHandler)Delegate.Remove(comparand, value);
                 handlerPropertyChanged =
                     System.Threading.Interlocked.CompareExchange(
                         ref this.handlerPropertyChanged,
-                        value2,
+                        remaining,
                         comparand);
             }
             while ((object)handlerPropertyChanged != (object)comparand);
