@@ -15,23 +15,23 @@ internal static class StreamReadHelpers
 
     internal static byte[] ReadExactBytes(Stream stream, int count)
     {
-        var array = new byte[count];
-        var j = 0;
+        var bytes = new byte[count];
+        var offset = 0;
         // Stream.Read may return fewer bytes than asked, so it loops until count bytes are read. A
         // zero return means the stream ended early.
-        while (j < count)
+        while (offset < count)
         {
-            var num = stream.Read(array, j, count - j);
-            if (num == 0)
+            var read = stream.Read(bytes, offset, count - offset);
+            if (read == 0)
             {
                 throw new EndOfStreamException(
-                    string.Format("Expected {0} more byte{1}", count - j, (count - j != 1) ? "s" : string.Empty));
+                    string.Format("Expected {0} more byte{1}", count - offset, (count - offset != 1) ? "s" : string.Empty));
             }
 
-            j += num;
+            offset += read;
         }
 
-        return array;
+        return bytes;
     }
 
     /// <summary>
@@ -40,20 +40,20 @@ internal static class StreamReadHelpers
     /// </summary>
     internal static int Read7BitEncodedInt(Stream stream)
     {
-        var num = 0;
+        var value = 0;
         // At most five bytes are read; a sixth continuation byte is reported as an invalid format.
         for (var i = 0; i < 5; i++)
         {
-            var num2 = stream.ReadByte();
-            if (num2 == -1)
+            var next = stream.ReadByte();
+            if (next == -1)
             {
                 throw new EndOfStreamException();
             }
 
-            num = (num << 7) | (num2 & 127);
-            if ((num2 & 128) == 0)
+            value = (value << 7) | (next & 127);
+            if ((next & 128) == 0)
             {
-                return num;
+                return value;
             }
         }
 
