@@ -24,9 +24,9 @@ public static class ArchiveUpdater
 		// Clears any earlier output first, so a failed run never leaves a stale package behind.
 		FileSystemHelper.DeleteFileSafe(newPackagePath);
 
-		var originalPackageTempDir = PathHelpers.GetTempFilePath(originalPackagePath + "_");
-		var packageTempDir = PathHelpers.GetTempFilePath(newPackagePath + "_");
-		var patchTempDir = PathHelpers.GetTempFilePath(patchPath + "_");
+		var originalPackageTempDir = PathHelpers.GetTempDirectory(originalPackagePath + "_");
+		var packageTempDir = PathHelpers.GetTempDirectory(newPackagePath + "_");
+		var patchTempDir = PathHelpers.GetTempDirectory(patchPath + "_");
 		// Trimming the separator keeps the suffix on the same name instead of making it a child
 		// entry of the temp directory.
 		var extractedPackagePath = originalPackageTempDir.TrimEnd(Path.DirectorySeparatorChar) + "_new";

@@ -970,7 +970,7 @@ public static partial class GameInstallManager
                                       ? game.VersionInstalled
                                       : game.GetTargetVersion()).Value;
         string packagePath = GetPackagePath(game, version);
-        string extractPath = PathHelpers.GetTempFilePath(packagePath + ResourceStrings.Get(-2135210607));
+        string extractPath = PathHelpers.GetTempDirectory(packagePath + ResourceStrings.Get(-2135210607));
 
         AppServices.GetLogger().Log(
             string.Format(ResourceStrings.Get(-2135210590), game.Title, version),

@@ -11,7 +11,7 @@ public static class LaunchArguments
 
     private static string GetCommandLineFilePath()
     {
-        return Path.Combine(PathHelpers.GetTempFilePath(string.Empty), "LauncherStartCommandArgs.txt");
+        return Path.Combine(PathHelpers.GetTempDirectory(string.Empty), "LauncherStartCommandArgs.txt");
     }
 
     public static string[] LoadArgs()

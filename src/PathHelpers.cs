@@ -71,7 +71,7 @@ internal static class PathHelpers
     /// Only the file name of path is kept, placed under %TEMP%\BelnoFen and followed by a
     /// separator. Example: a\b\c.zip gives %TEMP%\BelnoFen\c.zip\.
     /// </summary>
-    public static string GetTempFilePath(string path)
+    public static string GetTempDirectory(string path)
     {
         return Path.Combine(Path.Combine(Path.GetTempPath(), "BelnoFen"), Path.GetFileName(path))
                + Path.DirectorySeparatorChar;
