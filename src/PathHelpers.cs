@@ -33,7 +33,7 @@ internal static class PathHelpers
         return Path.Combine(StringSettings.GetCurrentValue(), "BelnoFen", fileName);
     }
 
-    public static string GetIndexedCachePath(string name)
+    public static string GetDownloadTempPath(string name)
     {
         return Path.Combine(StringSettings.GetCurrentValue(), "BelnoFen", "Games", name + "_Game");
     }

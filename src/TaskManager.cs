@@ -49,8 +49,8 @@ public sealed class TaskManager : IDisposable
         Action<bool> onActiveChanged)
     {
         var cacheFilePath = PathHelpers.GetCacheFilePath(fileName);
-        var indexedCachePath = PathHelpers.GetIndexedCachePath(fileName);
-        var job = new DownloadJob(owner, title, url, cacheFilePath, indexedCachePath, onCompleted, onFailed, onActiveChanged);
+        var tempPath = PathHelpers.GetDownloadTempPath(fileName);
+        var job = new DownloadJob(owner, title, url, cacheFilePath, tempPath, onCompleted, onFailed, onActiveChanged);
         job.AddProgressHandler(progressHandler);
         tasks.Enqueue(job);
         return job;
