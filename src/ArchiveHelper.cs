@@ -114,7 +114,7 @@ public sealed class ArchiveHelper
                                          Action<byte> callbackProgressUpdated)
     {
         // The closure captures this counter, so it accumulates across every entry of one save.
-        long extracted = 0;
+        long saved = 0;
 
         if (progressEnd <= progressStart)
         {
@@ -128,13 +128,13 @@ public sealed class ArchiveHelper
         {
             if (e.EventType == ZipProgressEventType.Saving_AfterWriteEntry)
             {
-                extracted += e.CurrentEntry.UncompressedSize;
+                saved += e.CurrentEntry.UncompressedSize;
             }
             else if (e.EventType == ZipProgressEventType.Saving_EntryBytesRead)
             {
                 // Finished entries plus bytes of the current entry. The cast to byte truncates, so
                 // 29.9 reports 29.
-                var percentage = (byte)(progressStart + progress * ((extracted + e.BytesTransferred) / total));
+                var percentage = (byte)(progressStart + progress * ((saved + e.BytesTransferred) / total));
                 callbackProgressUpdated(percentage);
             }
         };
