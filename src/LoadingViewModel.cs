@@ -64,12 +64,12 @@ public sealed class LoadingViewModel : DependencyObject, INotifyPropertyChanged
     {
         // Copies the handler first so a subscriber removed between the null check and the call
         // cannot cause a null invocation.
-        var pcEvent = this.PropertyChanged;
-        if (pcEvent == null)
+        var handler = this.PropertyChanged;
+        if (handler == null)
         {
             return;
         }
 
-        pcEvent(this, new PropertyChangedEventArgs(propertyName));
+        handler(this, new PropertyChangedEventArgs(propertyName));
     }
 }

@@ -62,45 +62,45 @@ public sealed class PathPicker
   /// </summary>
   public bool ShowDialog(IntPtr hwndOwner)
   {
-    bool flag = false;
+    bool confirmed = false;
 
     // Version 6 and above get the Vista-style dialog driven by reflection into OpenFileDialog's
     // non-public members; older systems fall back to FolderBrowserDialog.
     if (Environment.OSVersion.Version.Major >= 6)
     {
-      var r = new ReflectionInvoker("System.Windows.Forms");
+      var reflection = new ReflectionInvoker("System.Windows.Forms");
 
-      uint num = 0;
-      Type typeIFileDialog = r.FindType("FileDialogNative.IFileDialog");
-      object dialog = r.InvokeMethodByName(_instance, "CreateVistaDialog", new object[0]);
-      r.InvokeMethodByName(_instance, "OnBeforeVistaDialog", new object[] { dialog });
+      uint cookie = 0;
+      Type typeIFileDialog = reflection.FindType("FileDialogNative.IFileDialog");
+      object dialog = reflection.InvokeMethodByName(_instance, "CreateVistaDialog", new object[0]);
+      reflection.InvokeMethodByName(_instance, "OnBeforeVistaDialog", new object[] { dialog });
 
-      uint options = (uint)r.InvokeOnType(typeof(FileDialog), _instance, "GetOptions", new object[0]);
+      uint options = (uint)reflection.InvokeOnType(typeof(FileDialog), _instance, "GetOptions", new object[0]);
       // Adding FOS_PICKFOLDERS to the options the file dialog would normally use turns the file
       // picker into a folder picker while keeping its other settings.
-      options |= (uint)r.GetStaticFieldValue("FOS", "FOS_PICKFOLDERS");
-      r.InvokeOnType(typeIFileDialog, dialog, "SetOptions", new object[] { options });
+      options |= (uint)reflection.GetStaticFieldValue("FOS", "FOS_PICKFOLDERS");
+      reflection.InvokeOnType(typeIFileDialog, dialog, "SetOptions", new object[] { options });
 
-      object filterManager = r.CreateInstance("FileDialog+VistaDialogEvents", new object[] { _instance });
-      object[] adviceParameters = new object[] { filterManager, num };
+      object eventSink = reflection.CreateInstance("FileDialog+VistaDialogEvents", new object[] { _instance });
+      object[] adviceParameters = new object[] { eventSink, cookie };
 
       // Advise writes the cookie back into the array slot, so the value must be read from
-      // adviceParameters after the call and not from num.
-      r.InvokeOnType(typeIFileDialog, dialog, "Advise", adviceParameters);
-      num = (uint)adviceParameters[1];
+      // adviceParameters after the call and not from cookie.
+      reflection.InvokeOnType(typeIFileDialog, dialog, "Advise", adviceParameters);
+      cookie = (uint)adviceParameters[1];
       try
       {
-        int num3 = (int)r.InvokeOnType(typeIFileDialog, dialog, "Show", new object[] { hwndOwner });
+        int hresult = (int)reflection.InvokeOnType(typeIFileDialog, dialog, "Show", new object[] { hwndOwner });
         // Show returns an HRESULT; only zero counts as the user confirming a choice, so a cancel
         // or an error both yield false.
-        flag = 0 == num3;
+        confirmed = 0 == hresult;
       }
       finally
       {
         // Unadvise runs in finally so the event sink is always detached with the same cookie, and
         // KeepAlive holds the sink until then.
-        r.InvokeOnType(typeIFileDialog, dialog, "Unadvise", new object[] { num });
-        GC.KeepAlive(filterManager);
+        reflection.InvokeOnType(typeIFileDialog, dialog, "Unadvise", new object[] { cookie });
+        GC.KeepAlive(eventSink);
       }
     }
     else
@@ -119,9 +119,9 @@ public sealed class PathPicker
       // The chosen folder is stored as FileName so both branches expose the result through the
       // same property.
       _instance.FileName = dlg.SelectedPath;
-      flag = true;
+      confirmed = true;
     }
 
-    return flag;
+    return confirmed;
   }
 }
