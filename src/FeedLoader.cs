@@ -26,13 +26,13 @@ public static class FeedLoader
         context.webClient.DownloadStringAsync(new Uri(context.url));
     }
 
-    private static List<FeedItem> BuildProjectList(XDocument xd)
+    private static List<FeedItem> BuildFeedItems(XDocument document)
     {
-        List<FeedItem> projects = new List<FeedItem>();
+        List<FeedItem> items = new List<FeedItem>();
 
         try
         {
-            foreach (XElement e in xd.Root.Element(ResourceStrings.Get(-2135210067))
+            foreach (XElement e in document.Root.Element(ResourceStrings.Get(-2135210067))
                                      .Elements(ResourceStrings.Get(-2135210049)))
             {
                 string id = e.Element(ResourceStrings.Get(-2135209484)).Value;
@@ -58,14 +58,14 @@ public static class FeedLoader
                     timestamp = DateTime.Parse(lastTimestamp, System.Globalization.CultureInfo.InvariantCulture);
                 }
 
-                projects.Add(new FeedItem(id, name, summary, timestamp));
+                items.Add(new FeedItem(id, name, summary, timestamp));
             }
         }
         catch
         {
         }
 
-        return projects;
+        return items;
     }
 
     private sealed class FeedDownloadState
@@ -77,7 +77,7 @@ public static class FeedLoader
 
         internal void OnDownloadCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
-            List<FeedItem> projects;
+            List<FeedItem> items;
 
             this.webClient.DownloadStringCompleted -= this.OnDownloadCompleted;
 
@@ -97,7 +97,7 @@ public static class FeedLoader
 
             try
             {
-                projects = BuildProjectList(XDocument.Parse(e.Result));
+                items = BuildFeedItems(XDocument.Parse(e.Result));
             }
             catch (Exception ex)
             {
@@ -106,10 +106,10 @@ public static class FeedLoader
                 return;
             }
 
-            AppServices.GetLogger().Log(string.Format(ResourceStrings.Get(-2135210034), this.url, projects.Count),
+            AppServices.GetLogger().Log(string.Format(ResourceStrings.Get(-2135210034), this.url, items.Count),
                                         LogLevel.Info);
 
-            this.onSuccess(projects);
+            this.onSuccess(items);
         }
     }
 
