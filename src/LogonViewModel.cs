@@ -191,7 +191,7 @@ public sealed class LogonViewModel : DependencyObject, INotifyPropertyChanged
                                                throw new ArgumentOutOfRangeException("result");
                                        }
 
-                                       // Every failure shares one title and the tag "LoginError";
+                                       // Every failure shares one title and the close button "LoginError";
                                        // only the message text differs.
                                        AppServices.GetDialogs().ShowMessage(
                                                           LocalizedStrings.LocalizedText65(),
