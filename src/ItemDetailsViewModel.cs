@@ -681,8 +681,9 @@ public sealed class ItemDetailsViewModel : DependencyObject,
 
     /// <summary>
     /// This only prompts for an installed item. It assumes itemInfo is not null. There are three
-    /// outcomes: an equal version gives an information message only when the item is flagged, a
-    /// newer installed version offers to run CommandUpdate, and an older one offers ExecuteUpdate.
+    /// outcomes: an equal version gives an information message only when the item prefers
+    /// experimental versions, a newer installed version offers to run CommandUpdate, and an older
+    /// one offers ExecuteUpdate.
     /// </summary>
     private void CheckInstalledVersion()
     {
