@@ -108,8 +108,7 @@ public static class FileSystemHelper
         }
         catch (System.UnauthorizedAccessException)
         {
-            var xsa = destination;
-            AskBecauseAccessDeniedFor(xsa);
+            AskBecauseAccessDeniedFor(destination);
             throw;
         }
         catch (Exception ex)
@@ -171,8 +170,7 @@ public static class FileSystemHelper
         }
         catch (System.UnauthorizedAccessException)
         {
-            var x = path;
-            AskBecauseAccessDeniedFor(x);
+            AskBecauseAccessDeniedFor(path);
             throw;
         }
     }
@@ -217,8 +215,7 @@ public static class FileSystemHelper
         }
         catch (System.UnauthorizedAccessException)
         {
-            var xpath = pathToDirectory;
-            AskBecauseAccessDeniedFor(xpath);
+            AskBecauseAccessDeniedFor(pathToDirectory);
             throw;
         }
         catch
@@ -240,9 +237,8 @@ public static class FileSystemHelper
         for (int i = 0; i < subDirs.Length; ++i)
         {
             var subDir = subDirs[i];
-            var subDirRef = subDir;
             subDir.Attributes = FileAttributes.Normal;
-            ClearReadOnlyAttributes(subDirRef);
+            ClearReadOnlyAttributes(subDir);
         }
 
         var files = directory.GetFiles();
@@ -277,16 +273,13 @@ public static class FileSystemHelper
 
         try
         {
-            var xpath = path;
             // Clearing attributes first lets read-only files be deleted.
-            File.SetAttributes(xpath, FileAttributes.Normal);
-            var xpath2 = path;
-            File.Delete(xpath2);
+            File.SetAttributes(path, FileAttributes.Normal);
+            File.Delete(path);
         }
         catch (System.UnauthorizedAccessException)
         {
-            var xpath3 = path;
-            AskBecauseAccessDeniedFor(xpath3);
+            AskBecauseAccessDeniedFor(path);
             throw;
         }
         catch
@@ -325,11 +318,10 @@ public static class FileSystemHelper
 
         // Directories are dropped and the root prefix is cut off, so "C:\a\b.txt" under "C:\a"
         // becomes "\b.txt".
-        var directoryItemsRelative = directoryItemsFull.Where(
+        return directoryItemsFull.Where(
             e => !((File.GetAttributes(e) & FileAttributes.Directory) == FileAttributes.Directory))
             .Select(file => file.Substring(path.Length))
             .ToArray();
-        return directoryItemsRelative;
     }
 
     public static long GetFileSize(string filePath)
@@ -403,8 +395,7 @@ public static class FileSystemHelper
             if (File.Exists(targetFile) || Directory.Exists(targetFile))
             {
                 // target exists but is readonly - strange, but let it be user fault
-                string s = targetFile;
-                AskBecauseAccessDeniedFor(s);
+                AskBecauseAccessDeniedFor(targetFile);
                 throw;
             }
 
@@ -438,8 +429,7 @@ public static class FileSystemHelper
         }
         catch (System.UnauthorizedAccessException)
         {
-            var xfilePath = filePath;
-            AskBecauseAccessDeniedFor(xfilePath);
+            AskBecauseAccessDeniedFor(filePath);
             throw;
         }
         catch
@@ -463,13 +453,11 @@ public static class FileSystemHelper
         FileStream stream = null;
         try
         {
-            var fs = File.OpenRead(filePath);
-            stream = fs;
+            stream = File.OpenRead(filePath);
         }
         catch (System.UnauthorizedAccessException)
         {
-            var xfilePath = filePath;
-            AskBecauseAccessDeniedFor(xfilePath);
+            AskBecauseAccessDeniedFor(filePath);
             throw;
         }
         catch
@@ -477,8 +465,7 @@ public static class FileSystemHelper
             if (AskToCloseLockingProcessesFor(filePath))
             {
                 // retrying by closing the process
-                var fs = OpenReadSafe(filePath);
-                stream = fs;
+                stream = OpenReadSafe(filePath);
             }
             else
             {
@@ -498,16 +485,14 @@ public static class FileSystemHelper
         }
         catch (System.UnauthorizedAccessException)
         {
-            var xpath = path;
-            AskBecauseAccessDeniedFor(xpath);
+            AskBecauseAccessDeniedFor(path);
             throw;
         }
     }
 
     public static string ReadAllTextUtf8(string filePath)
     {
-        string s = File.ReadAllText(filePath, Encoding.UTF8);
-        return s;
+        return File.ReadAllText(filePath, Encoding.UTF8);
     }
 
     public static void WriteAllBytesSafe(string path, byte[] bytes)
@@ -518,9 +503,7 @@ public static class FileSystemHelper
         FileSystemHelper.EnsureDirectory(Path.GetDirectoryName(path));
         try
         {
-            var xpath = path;
-            var xbytes2 = bytes;
-            File.WriteAllBytes(xpath, xbytes2);
+            File.WriteAllBytes(path, bytes);
         }
         catch (System.UnauthorizedAccessException)
         {
@@ -535,9 +518,7 @@ public static class FileSystemHelper
         FileSystemHelper.EnsureDirectory(Path.GetDirectoryName(path));
         try
         {
-            var xpath = path;
-            var xtext3 = text;
-            File.WriteAllText(xpath, xtext3, Encoding.UTF8);
+            File.WriteAllText(path, text, Encoding.UTF8);
         }
         catch (System.UnauthorizedAccessException)
         {
