@@ -645,17 +645,17 @@ public static class ModPackageReader
     try
     {
       long fileSize = FileSystemHelper.GetFileSize(path);
-      bool isPackageFile = Path.GetExtension(path).Equals(ResourceStrings.Get(-2135209493), StringComparison.InvariantCultureIgnoreCase);
+      bool enabledByDefault = Path.GetExtension(path).Equals(ResourceStrings.Get(-2135209493), StringComparison.InvariantCultureIgnoreCase);
       XElement root = XDocument.Parse(manifestXml).Root;
       string id = root.Element(ResourceStrings.Get(-2135209504)).Value;
-      string title = root.Element(ResourceStrings.Get(-2135209473)).Value;
-      string version = root.Element(ResourceStrings.Get(-2135209484)).Value;
-      string author = root.Element(ResourceStrings.Get(-2135209600)).Value;
+      string gameTag = root.Element(ResourceStrings.Get(-2135209473)).Value;
+      string title = root.Element(ResourceStrings.Get(-2135209484)).Value;
+      string version = root.Element(ResourceStrings.Get(-2135209600)).Value;
       ModKind kind = (ModKind) byte.Parse(root.Element(ResourceStrings.Get(-2135209582)).Value);
-      string description = root.Element(ResourceStrings.Get(-2135209556)).Value;
-      string website = root.Element(ResourceStrings.Get(-2135209538)).Value;
-      string gameVersion = root.Element(ResourceStrings.Get(-2135209655)).Value;
-      return new ModInfo(id, title, version, author, kind, description, website, gameVersion, fileSize, isPackageFile, path);
+      string dateUpdated = root.Element(ResourceStrings.Get(-2135209556)).Value;
+      string author = root.Element(ResourceStrings.Get(-2135209538)).Value;
+      string description = root.Element(ResourceStrings.Get(-2135209655)).Value;
+      return new ModInfo(id, gameTag, title, version, kind, dateUpdated, author, description, fileSize, enabledByDefault, path);
     }
     catch (Exception ex)
     {
