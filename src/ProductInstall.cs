@@ -89,14 +89,14 @@ public partial class ProductInstall
     public void AddCurrentDownloadChanged(EventHandler value)
     {
         EventHandler eventHandler = this.eventCurrentDownloadChanged;
-        EventHandler eventHandler2;
+        EventHandler comparand;
         do
         {
-            eventHandler2 = eventHandler;
-            EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-            eventHandler = Interlocked.CompareExchange(ref this.eventCurrentDownloadChanged, value2, eventHandler2);
+            comparand = eventHandler;
+            EventHandler combined = (EventHandler)Delegate.Combine(comparand, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventCurrentDownloadChanged, combined, comparand);
         }
-        while ((object)eventHandler != eventHandler2);
+        while ((object)eventHandler != comparand);
     }
 
     /// <summary>
@@ -106,274 +106,274 @@ public partial class ProductInstall
     public void RemoveCurrentDownloadChanged(EventHandler value)
     {
         EventHandler eventHandler = this.eventCurrentDownloadChanged;
-        EventHandler eventHandler2;
+        EventHandler comparand;
         do
         {
-            eventHandler2 = eventHandler;
-            EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-            eventHandler = Interlocked.CompareExchange(ref this.eventCurrentDownloadChanged, value2, eventHandler2);
+            comparand = eventHandler;
+            EventHandler remaining = (EventHandler)Delegate.Remove(comparand, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventCurrentDownloadChanged, remaining, comparand);
         }
-        while ((object)eventHandler != eventHandler2);
+        while ((object)eventHandler != comparand);
     }
 
     public void AddChildrenChanged(EventHandler value)
     {
         EventHandler eventHandler = this.eventChildrenChanged;
-        EventHandler eventHandler2;
+        EventHandler comparand;
         do
         {
-            eventHandler2 = eventHandler;
-            EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-            eventHandler = Interlocked.CompareExchange(ref this.eventChildrenChanged, value2, eventHandler2);
+            comparand = eventHandler;
+            EventHandler combined = (EventHandler)Delegate.Combine(comparand, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventChildrenChanged, combined, comparand);
         }
-        while ((object)eventHandler != eventHandler2);
+        while ((object)eventHandler != comparand);
     }
 
     public void RemoveChildrenChanged(EventHandler value)
     {
         EventHandler eventHandler = this.eventChildrenChanged;
-        EventHandler eventHandler2;
+        EventHandler comparand;
         do
         {
-            eventHandler2 = eventHandler;
-            EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-            eventHandler = Interlocked.CompareExchange(ref this.eventChildrenChanged, value2, eventHandler2);
+            comparand = eventHandler;
+            EventHandler remaining = (EventHandler)Delegate.Remove(comparand, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventChildrenChanged, remaining, comparand);
         }
-        while ((object)eventHandler != eventHandler2);
+        while ((object)eventHandler != comparand);
     }
 
     public void AddIconChanged(Action value)
     {
         Action action = this.eventIconChanged;
-        Action action2;
+        Action comparand;
         do
         {
-            action2 = action;
-            Action value2 = (Action)Delegate.Combine(action2, value);
-            action = Interlocked.CompareExchange(ref this.eventIconChanged, value2, action2);
+            comparand = action;
+            Action combined = (Action)Delegate.Combine(comparand, value);
+            action = Interlocked.CompareExchange(ref this.eventIconChanged, combined, comparand);
         }
-        while ((object)action != action2);
+        while ((object)action != comparand);
     }
 
     public void RemoveIconChanged(Action value)
     {
         Action action = this.eventIconChanged;
-        Action action2;
+        Action comparand;
         do
         {
-            action2 = action;
-            Action value2 = (Action)Delegate.Remove(action2, value);
-            action = Interlocked.CompareExchange(ref this.eventIconChanged, value2, action2);
+            comparand = action;
+            Action remaining = (Action)Delegate.Remove(comparand, value);
+            action = Interlocked.CompareExchange(ref this.eventIconChanged, remaining, comparand);
         }
-        while ((object)action != action2);
+        while ((object)action != comparand);
     }
 
     public void AddHiddenChanged(EventHandler value)
     {
         EventHandler eventHandler = this.eventHiddenChanged;
-        EventHandler eventHandler2;
+        EventHandler comparand;
         do
         {
-            eventHandler2 = eventHandler;
-            EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-            eventHandler = Interlocked.CompareExchange(ref this.eventHiddenChanged, value2, eventHandler2);
+            comparand = eventHandler;
+            EventHandler combined = (EventHandler)Delegate.Combine(comparand, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventHiddenChanged, combined, comparand);
         }
-        while ((object)eventHandler != eventHandler2);
+        while ((object)eventHandler != comparand);
     }
 
     public void RemoveHiddenChanged(EventHandler value)
     {
         EventHandler eventHandler = this.eventHiddenChanged;
-        EventHandler eventHandler2;
+        EventHandler comparand;
         do
         {
-            eventHandler2 = eventHandler;
-            EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-            eventHandler = Interlocked.CompareExchange(ref this.eventHiddenChanged, value2, eventHandler2);
+            comparand = eventHandler;
+            EventHandler remaining = (EventHandler)Delegate.Remove(comparand, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventHiddenChanged, remaining, comparand);
         }
-        while ((object)eventHandler != eventHandler2);
+        while ((object)eventHandler != comparand);
     }
 
     public void AddRefreshed(EventHandler value)
     {
         EventHandler eventHandler = this.eventRefreshed;
-        EventHandler eventHandler2;
+        EventHandler comparand;
         do
         {
-            eventHandler2 = eventHandler;
-            EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-            eventHandler = Interlocked.CompareExchange(ref this.eventRefreshed, value2, eventHandler2);
+            comparand = eventHandler;
+            EventHandler combined = (EventHandler)Delegate.Combine(comparand, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventRefreshed, combined, comparand);
         }
-        while ((object)eventHandler != eventHandler2);
+        while ((object)eventHandler != comparand);
     }
 
     public void RemoveRefreshed(EventHandler value)
     {
         EventHandler eventHandler = this.eventRefreshed;
-        EventHandler eventHandler2;
+        EventHandler comparand;
         do
         {
-            eventHandler2 = eventHandler;
-            EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-            eventHandler = Interlocked.CompareExchange(ref this.eventRefreshed, value2, eventHandler2);
+            comparand = eventHandler;
+            EventHandler remaining = (EventHandler)Delegate.Remove(comparand, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventRefreshed, remaining, comparand);
         }
-        while ((object)eventHandler != eventHandler2);
+        while ((object)eventHandler != comparand);
     }
 
     public void AddModListRequested(EventHandler value)
     {
         EventHandler eventHandler = this.eventModListRequested;
-        EventHandler eventHandler2;
+        EventHandler comparand;
         do
         {
-            eventHandler2 = eventHandler;
-            EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-            eventHandler = Interlocked.CompareExchange(ref this.eventModListRequested, value2, eventHandler2);
+            comparand = eventHandler;
+            EventHandler combined = (EventHandler)Delegate.Combine(comparand, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventModListRequested, combined, comparand);
         }
-        while ((object)eventHandler != eventHandler2);
+        while ((object)eventHandler != comparand);
     }
 
     public void RemoveModListRequested(EventHandler value)
     {
         EventHandler eventHandler = this.eventModListRequested;
-        EventHandler eventHandler2;
+        EventHandler comparand;
         do
         {
-            eventHandler2 = eventHandler;
-            EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-            eventHandler = Interlocked.CompareExchange(ref this.eventModListRequested, value2, eventHandler2);
+            comparand = eventHandler;
+            EventHandler remaining = (EventHandler)Delegate.Remove(comparand, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventModListRequested, remaining, comparand);
         }
-        while ((object)eventHandler != eventHandler2);
+        while ((object)eventHandler != comparand);
     }
 
     public void AddProgressChanged(Action<byte> value)
     {
         Action<byte> action = this.eventProgressChanged;
-        Action<byte> action2;
+        Action<byte> comparand;
         do
         {
-            action2 = action;
-            Action<byte> value2 = (Action<byte>)Delegate.Combine(action2, value);
-            action = Interlocked.CompareExchange(ref this.eventProgressChanged, value2, action2);
+            comparand = action;
+            Action<byte> combined = (Action<byte>)Delegate.Combine(comparand, value);
+            action = Interlocked.CompareExchange(ref this.eventProgressChanged, combined, comparand);
         }
-        while ((object)action != action2);
+        while ((object)action != comparand);
     }
 
     public void RemoveProgressChanged(Action<byte> value)
     {
         Action<byte> action = this.eventProgressChanged;
-        Action<byte> action2;
+        Action<byte> comparand;
         do
         {
-            action2 = action;
-            Action<byte> value2 = (Action<byte>)Delegate.Remove(action2, value);
-            action = Interlocked.CompareExchange(ref this.eventProgressChanged, value2, action2);
+            comparand = action;
+            Action<byte> remaining = (Action<byte>)Delegate.Remove(comparand, value);
+            action = Interlocked.CompareExchange(ref this.eventProgressChanged, remaining, comparand);
         }
-        while ((object)action != action2);
+        while ((object)action != comparand);
     }
 
     public void AddStatusChanged(EventHandler value)
     {
         EventHandler eventHandler = this.eventStatusChanged;
-        EventHandler eventHandler2;
+        EventHandler comparand;
         do
         {
-            eventHandler2 = eventHandler;
-            EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-            eventHandler = Interlocked.CompareExchange(ref this.eventStatusChanged, value2, eventHandler2);
+            comparand = eventHandler;
+            EventHandler combined = (EventHandler)Delegate.Combine(comparand, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventStatusChanged, combined, comparand);
         }
-        while ((object)eventHandler != eventHandler2);
+        while ((object)eventHandler != comparand);
     }
 
     public void RemoveStatusChanged(EventHandler value)
     {
         EventHandler eventHandler = this.eventStatusChanged;
-        EventHandler eventHandler2;
+        EventHandler comparand;
         do
         {
-            eventHandler2 = eventHandler;
-            EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-            eventHandler = Interlocked.CompareExchange(ref this.eventStatusChanged, value2, eventHandler2);
+            comparand = eventHandler;
+            EventHandler remaining = (EventHandler)Delegate.Remove(comparand, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventStatusChanged, remaining, comparand);
         }
-        while ((object)eventHandler != eventHandler2);
+        while ((object)eventHandler != comparand);
     }
 
     public void AddInstalledVersionChanged(EventHandler value)
     {
         EventHandler eventHandler = this.eventInstalledVersionChanged;
-        EventHandler eventHandler2;
+        EventHandler comparand;
         do
         {
-            eventHandler2 = eventHandler;
-            EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-            eventHandler = Interlocked.CompareExchange(ref this.eventInstalledVersionChanged, value2, eventHandler2);
+            comparand = eventHandler;
+            EventHandler combined = (EventHandler)Delegate.Combine(comparand, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventInstalledVersionChanged, combined, comparand);
         }
-        while ((object)eventHandler != eventHandler2);
+        while ((object)eventHandler != comparand);
     }
 
     public void RemoveInstalledVersionChanged(EventHandler value)
     {
         EventHandler eventHandler = this.eventInstalledVersionChanged;
-        EventHandler eventHandler2;
+        EventHandler comparand;
         do
         {
-            eventHandler2 = eventHandler;
-            EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-            eventHandler = Interlocked.CompareExchange(ref this.eventInstalledVersionChanged, value2, eventHandler2);
+            comparand = eventHandler;
+            EventHandler remaining = (EventHandler)Delegate.Remove(comparand, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventInstalledVersionChanged, remaining, comparand);
         }
-        while ((object)eventHandler != eventHandler2);
+        while ((object)eventHandler != comparand);
     }
 
     public void AddLatestExperimentalChanged(EventHandler value)
     {
         EventHandler eventHandler = this.eventLatestExperimentalChanged;
-        EventHandler eventHandler2;
+        EventHandler comparand;
         do
         {
-            eventHandler2 = eventHandler;
-            EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-            eventHandler = Interlocked.CompareExchange(ref this.eventLatestExperimentalChanged, value2, eventHandler2);
+            comparand = eventHandler;
+            EventHandler combined = (EventHandler)Delegate.Combine(comparand, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventLatestExperimentalChanged, combined, comparand);
         }
-        while ((object)eventHandler != eventHandler2);
+        while ((object)eventHandler != comparand);
     }
 
     public void RemoveLatestExperimentalChanged(EventHandler value)
     {
         EventHandler eventHandler = this.eventLatestExperimentalChanged;
-        EventHandler eventHandler2;
+        EventHandler comparand;
         do
         {
-            eventHandler2 = eventHandler;
-            EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-            eventHandler = Interlocked.CompareExchange(ref this.eventLatestExperimentalChanged, value2, eventHandler2);
+            comparand = eventHandler;
+            EventHandler remaining = (EventHandler)Delegate.Remove(comparand, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventLatestExperimentalChanged, remaining, comparand);
         }
-        while ((object)eventHandler != eventHandler2);
+        while ((object)eventHandler != comparand);
     }
 
     public void AddLatestStableChanged(EventHandler value)
     {
         EventHandler eventHandler = this.eventLatestStableChanged;
-        EventHandler eventHandler2;
+        EventHandler comparand;
         do
         {
-            eventHandler2 = eventHandler;
-            EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-            eventHandler = Interlocked.CompareExchange(ref this.eventLatestStableChanged, value2, eventHandler2);
+            comparand = eventHandler;
+            EventHandler combined = (EventHandler)Delegate.Combine(comparand, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventLatestStableChanged, combined, comparand);
         }
-        while ((object)eventHandler != eventHandler2);
+        while ((object)eventHandler != comparand);
     }
 
     public void RemoveLatestStableChanged(EventHandler value)
     {
         EventHandler eventHandler = this.eventLatestStableChanged;
-        EventHandler eventHandler2;
+        EventHandler comparand;
         do
         {
-            eventHandler2 = eventHandler;
-            EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-            eventHandler = Interlocked.CompareExchange(ref this.eventLatestStableChanged, value2, eventHandler2);
+            comparand = eventHandler;
+            EventHandler remaining = (EventHandler)Delegate.Remove(comparand, value);
+            eventHandler = Interlocked.CompareExchange(ref this.eventLatestStableChanged, remaining, comparand);
         }
-        while ((object)eventHandler != eventHandler2);
+        while ((object)eventHandler != comparand);
     }
 
     public DownloadJob GetCurrentDownload()
@@ -620,10 +620,10 @@ public partial class ProductInstall
         }
         foreach (ProductInstall child in children)
         {
-            EventHandler eventHandler2 = child.eventRefreshed;
-            if (eventHandler2 != null)
+            EventHandler comparand = child.eventRefreshed;
+            if (comparand != null)
             {
-                eventHandler2(child, EventArgs.Empty);
+                comparand(child, EventArgs.Empty);
             }
         }
     }
