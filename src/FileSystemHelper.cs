@@ -614,8 +614,8 @@ public static class FileSystemHelper
                 return false;
             }
 
-            var lockingProcessess = FileLockScanner.GetLockingProcesses(criticalPath);
-            if (lockingProcessess.Count == 0)
+            var lockingProcesses = FileLockScanner.GetLockingProcesses(criticalPath);
+            if (lockingProcesses.Count == 0)
             {
                 // file is not locked anymore; if it never was, the caller's failure has another
                 // cause and a retry would fail the same way
@@ -623,12 +623,12 @@ public static class FileSystemHelper
             }
 
             // ask the user to close those processes and retry, or to terminate them
-            var requestCloseDepedantAppsEvent = new ManualResetEvent(false);
+            var closeDependentAppsEvent = new ManualResetEvent(false);
 
             AppServices.GetDispatcher().InvokeOnUiThread(
                 () =>
                 {
-                    var lockingProcessNames = lockingProcessess.Select(p => p.ProcessName).ToList();
+                    var lockingProcessNames = lockingProcesses.Select(p => p.ProcessName).ToList();
 
                     AppServices.GetLogger().Log(
                         string.Format(
@@ -643,20 +643,20 @@ public static class FileSystemHelper
                             LocalizedStrings.LocalizedText36(),
                             Environment.NewLine,
                             CollectionExtensions.JoinToString(lockingProcessNames, Environment.NewLine)),
-                        () => requestCloseDepedantAppsEvent.Set(),
+                        () => closeDependentAppsEvent.Set(),
                         () =>
                         {
                             // terminate the locking processes
-                            lockingProcessess = FileLockScanner.GetLockingProcesses(criticalPath);
-                            FileSystemHelper.KillProcesses(lockingProcessess);
-                            requestCloseDepedantAppsEvent.Set();
+                            lockingProcesses = FileLockScanner.GetLockingProcesses(criticalPath);
+                            FileSystemHelper.KillProcesses(lockingProcesses);
+                            closeDependentAppsEvent.Set();
                         },
                         LocalizedStrings.LocalizedText38(),
                         LocalizedStrings.LocalizedText35());
                 });
 
             // waits for the user to click the button
-            requestCloseDepedantAppsEvent.WaitOne();
+            closeDependentAppsEvent.WaitOne();
             asked = true;
         }
     }
