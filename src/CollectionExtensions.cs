@@ -48,10 +48,10 @@ internal static class CollectionExtensions
 	/// collection's items not found in the first; Except also drops duplicates within that tail.
 	/// </summary>
 	public static List<T> MergeMissing<T>(this ICollection<T> collection,
-								   ICollection<T> collection2)
+								   ICollection<T> others)
 	{
 		var result = new List<T>(collection);
-		result.AddRange(collection2.Except(collection));
+		result.AddRange(others.Except(collection));
 
 		return result;
 	}

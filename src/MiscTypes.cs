@@ -181,7 +181,7 @@ public sealed class StreamMerger
               }
               else
               {
-                for (int index1 = 0; index1 < size; ++index1)
+                for (int i = 0; i < size; ++i)
                   memoryStream.WriteByte(targetData[address++]);
               }
             }
@@ -190,7 +190,7 @@ public sealed class StreamMerger
             StreamMerger.CheckRange(dataPosition, 1, data.Length);
             // A run consumes one byte from the data section and repeats it size times.
             byte value = data[dataPosition++];
-            for (int index1 = 0; index1 < size; ++index1)
+            for (int i = 0; i < size; ++i)
               memoryStream.WriteByte(value);
             break;
           default:
