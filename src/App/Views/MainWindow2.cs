@@ -26,7 +26,7 @@ namespace App.Views {
                 SetContent(new LoginPage());
             }
             MouseDown += OnWindowMouseDown;
-            LauncherSettingsService.Instance.AddSignInChanged(OnSettingsChanged);
+            LauncherSettingsService.Instance.AddSignInChanged(OnSignInChanged);
             AppServices.GetDispatcher().RunInBackground(FetchServerAddress);
         }
 
@@ -102,7 +102,7 @@ namespace App.Views {
             contentLoaded = true;
         }
 
-        private void OnSettingsChanged(object sender, EventArgs e) {
+        private void OnSignInChanged(object sender, EventArgs e) {
             if (LauncherSettingsService.Instance.GetValue().HasValue) {
                 GetInstance().SetContent(new DashboardView());
                 return;
