@@ -137,8 +137,7 @@ internal static class CollectionExtensions
 		where TValue : IComparable<TValue>
 	{
 		// Sorts the whole sequence, so this costs O(n log n); First throws on an empty source.
-		var first = source.OrderByDescending(keySelector).First();
-		return first;
+		return source.OrderByDescending(keySelector).First();
 	}
 
 	/// <summary>
@@ -149,8 +148,7 @@ internal static class CollectionExtensions
 														Func<T, TValue> keySelector)
 		where TValue : IComparable<TValue>
 	{
-		var first = source.OrderByDescending(keySelector).FirstOrDefault();
-		return first;
+		return source.OrderByDescending(keySelector).FirstOrDefault();
 	}
 
 	/// <summary>
@@ -159,8 +157,7 @@ internal static class CollectionExtensions
 	public static T MinBy<T, TValue>(this IEnumerable<T> source, Func<T, TValue> keySelector)
 		where TValue : IComparable<TValue>
 	{
-		var first = source.OrderBy(keySelector).First();
-		return first;
+		return source.OrderBy(keySelector).First();
 	}
 
 	/// <summary>
@@ -170,8 +167,7 @@ internal static class CollectionExtensions
 	public static T MinByOrDefault<T, TValue>(this IEnumerable<T> source, Func<T, TValue> keySelector)
 		where TValue : IComparable<TValue>
 	{
-		var first = source.OrderBy(keySelector).FirstOrDefault();
-		return first;
+		return source.OrderBy(keySelector).FirstOrDefault();
 	}
 				
 	/// <summary>
